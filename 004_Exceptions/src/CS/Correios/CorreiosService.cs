@@ -1,0 +1,50 @@
+using JaldaTo.Integrations.Captcha;
+using JaldaTo.Integrations.Correios.Providers;
+using JaldaTo.Utils.DI;
+using JaldaTo.Utils.Exceptions;
+using JaldaTo.Utils.Exceptions.Models;
+using JaldaTo.Utils.LibHttps.Models;
+using JaldaTo.Utils.Validations;
+using System.Diagnostics.CodeAnalysis;
+using System.Net.Http.Headers;
+using System.Security.Cryptography;
+
+namespace JaldaTo.Integrations.Correios
+{
+    public class CorreiosService
+    {
+        private Correios_ViaSiteApi Correios_ViaSiteApi { get; set; }
+        public CorreiosService(Correios_ViaSiteApi pCorreios_ViaSiteApi)
+        {
+            Correios_ViaSiteApi = pCorreios_ViaSiteApi;
+        }
+        public CorreiosService()
+        {
+            Correios_ViaSiteApi = new Correios_ViaSiteApi();
+        }
+
+        public virtual async Task<EnderecoCepModel> ConsultaCEP(string pCep)
+        {
+            return await Correios_ViaSiteApi.ConsultaCEP(pCep, null);
+        }
+        public virtual async Task<EnderecoCepModel> ConsultaCEPComCaptcha(string pCep, CaptchaModel pCaptchaModel)
+        {
+            return await Correios_ViaSiteApi.ConsultaCEP(pCep, pCaptchaModel);
+        }
+        public virtual async Task<CaptchaModel> GetCaptcha()
+        {
+            return await Correios_ViaSiteApi.GetCaptcha();
+        }
+    }
+
+    public class EnderecoCepModel
+    {
+        public string Bairro { get; set; } = "";
+        public string Cep { get; set; } = "";
+        public string Cidade { get; set; } = "";
+        public string Complemento2 { get; set; } = "";
+        public string End { get; set; } = "";
+        public string Uf { get; set; } = "";
+        public LogRequestResponse LogRequest { get; set; } = new();
+    }
+}

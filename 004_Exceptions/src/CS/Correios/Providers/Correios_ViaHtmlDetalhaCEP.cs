@@ -1,0 +1,87 @@
+using JaldaTo.Integrations.Captcha;
+using JaldaTo.Utils.DI;
+using JaldaTo.Utils.Exceptions;
+using JaldaTo.Utils.Validations;
+using System.Net.Http.Headers;
+using System.Text;
+using System.Text.RegularExpressions;
+using JaldaTo.Exceptions;
+using JaldaTo.Utils.Exceptions.Models;
+using JaldaTo.Utils.LibHttps.Overrides;
+using JaldaTo.Integrations.Correios.Utils;
+
+namespace JaldaTo.Integrations.Correios.Providers
+{
+    [Injectable]
+    [Obsolete]
+    public class Correios_ViaHtmlDetalhaCEP : ICorreiosProvider
+    {
+        public const string CEP_URL_BASE = "https://www2.correios.com.br/";
+        public const string CEP_URL_PATH = "sistemas/buscacep/detalhaCEP.cfm";
+        public const string CEP_ERROR_PARSE = "CEP_ERROR_PARSE";
+
+        public virtual async Task<EnderecoCepModel> ConsultaCEP(string pCep, CaptchaModel? pCaptchaModel)
+        {
+            string cep = StringExtension.ApenasNumeros(pCep);
+            LibHttpClient client = LibHttp.NewClient(CEP_URL_BASE);
+
+            var url = CEP_URL_BASE + CEP_URL_PATH;
+            HttpRequestMessage request = new HttpRequestMessage()
+            {
+                Method = HttpMethod.Post,
+                RequestUri = new Uri(url),
+            };
+            request.Headers.Add("Referer", CEP_URL_BASE);
+            request.Content = new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                { "CEP", cep },
+            });
+            var response = await client.SendAsync(request);
+            var dados = await response.Content.ReadAsByteArrayAsync();
+            var html = Encoding.GetEncoding("ISO-8859-1").GetString(dados);
+
+            var divConteudo = html.Extract("<div class=\"ctrlcontent\">", $"{cep.PadLeft(8).Substring(5)}</td>") ?? "";
+            if (divConteudo.IsEmpty())
+                throw (await response.AddLogRequestInException(new ValmelorException("Falha ao analisar o retorno dos Correios!") { Data = { { CEP_ERROR_PARSE, true } } }));
+            if (!divConteudo.Contains("<table"))
+            {
+                var mensagem = divConteudo.Extract("<p>", "</p>") ?? "";
+                throw (await response.AddLogRequestInException(new ValmelorException("Não foi possível consultar o CEP informado!\nRetorno do Correios: " + mensagem)));
+            }
+            EnderecoCepModel endereco = new EnderecoCepModel
+            {
+                LogRequest = await response.GetLogRequestResponse(),
+                Cep = cep,
+            };
+
+            Regex regexLinha = new Regex(@"<td.*?>(.*?)<\/td>");
+
+            var htmlLogradouro = divConteudo.Extract("Logradouro:", "</tr>") ?? "";
+            var matchLogradouro = regexLinha.Match(htmlLogradouro);
+            if (matchLogradouro is not null && matchLogradouro.Success)
+            {
+                var logradouroComplemento = CepParserUtils.SplitRuaComplemento(matchLogradouro.Groups[1].Value);
+                endereco.End = logradouroComplemento.Rua;
+                endereco.Complemento2 = logradouroComplemento.Complemento;
+            }
+
+            var htmlBairro = divConteudo.Extract("Bairro:", "</tr>") ?? "";
+            var matchBairro = regexLinha.Match(htmlBairro);
+            if (matchBairro is not null && matchBairro.Success)
+                endereco.Bairro = matchBairro.Groups[1].Value;
+
+            var htmlCidadeUf = divConteudo.Extract("Localidade/UF:", "</tr>") ?? "";
+            var matchCidadeUf = regexLinha.Match(htmlCidadeUf);
+            if (matchCidadeUf is not null && matchCidadeUf.Success)
+            {
+                endereco.Cidade = matchCidadeUf.Groups[1].Value.Split('/').First();
+                endereco.Uf = matchCidadeUf.Groups[1].Value.Split('/').Last();
+            }
+
+            if (endereco.End.IsEmpty() && endereco.Bairro.IsEmpty() && endereco.Cidade.IsEmpty() && endereco.Uf.IsEmpty())
+                throw (await response.AddLogRequestInException(new ValmelorException("Falha ao analisar o retorno dos Correios!") { Data = { { CEP_ERROR_PARSE, true } } }));
+
+            return endereco;
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using System;
+using System.Text.RegularExpressions;
+
+namespace JaldaTo.Converter.Currency;
+
+public class CurrencyConverter
+{
+    public static string ToString(decimal value, int decimais = 2)
+    {
+        return decimal.Parse(value.ToString()).ToString($"C{decimais}");
+    }
+
+    public static decimal ToDecimal(string texto, int decimais = 2)
+    {
+        var v = Regex.Replace(texto,"\\D","");
+        if (v.Length <= 0)
+            return decimal.Zero;
+            
+        if(!long.TryParse(v, out var longValue))
+            return decimal.Zero;
+            
+        if (longValue > 0)
+        {
+            var multiplier  = Math.Pow(10, decimais); //10 ^ decimals
+            return longValue / (decimal)multiplier;
+        }
+        else
+        {
+            return decimal.Zero;
+        }
+    }
+}

@@ -1,0 +1,5 @@
+namespace JaldaTo.Exceptions.RegistraValmelor;
+
+public class InformacoesInternetModel {
+   public string IpExterno { get; set; } = "";
+}

@@ -1,0 +1,8 @@
+namespace JaldaTo.Valmelor_Api
+{
+    public enum TipoOrdenacaoEnum
+    {
+        Asc,
+        Dsc
+    }
+}

@@ -1,0 +1,7 @@
+using System;
+
+namespace JaldaTo.Utils.Typescript;
+
+public class CfgTypescriptGeneratorAttribute:Attribute
+{
+}

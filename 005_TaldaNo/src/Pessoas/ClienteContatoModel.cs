@@ -1,0 +1,6 @@
+namespace TaldaNo.Pessoas
+{
+    public class ClienteContatoModel : ContatoModel<ClienteModel>
+    {
+    }
+}

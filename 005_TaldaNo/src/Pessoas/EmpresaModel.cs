@@ -1,0 +1,9 @@
+namespace TaldaNo.Pessoas
+{
+    public class EmpresaModel: PessoaModel
+    {
+        public EmpresaModel()
+        {
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using System.Threading.Tasks;
+using JaldaTo.Utils.DI;
+
+namespace CyleRa.Components
+{
+    [InjectableAttribute]
+    class SpeechToTextFakeImplementation : ISpeechToText
+    {
+        public async Task<string> StartSpeechToText(string fraseInformativa)
+        {
+            return null;
+        }
+    }
+}

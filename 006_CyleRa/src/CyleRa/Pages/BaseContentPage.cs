@@ -1,0 +1,9 @@
+using System;
+
+namespace CyleRa.Pages
+{
+    public abstract class BaseContentPage : BaseContentPage<bool>
+    {
+        protected BaseContentPage(IServiceProvider pServiceProvider) : base(pServiceProvider) { }
+    }
+}

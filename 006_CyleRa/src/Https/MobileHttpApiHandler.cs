@@ -1,0 +1,88 @@
+using JaldaTo;
+using JaldaTo.Exceptions;
+using JaldaTo.Valmelor_Api;
+using TaldaNo.Configuracoes;
+using CyleRa.Services;
+using System;
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace CyleRa.Https
+{
+    public class MobileHttpApiHandler : BaseHttpApiHandler, IHttpNestedClientHandler
+    {
+        private ConfigService ckm;
+
+        public MobileHttpApiHandler(ConfigService ConfigService)
+        {
+            this.ckm = ConfigService;
+        }
+
+        decimal IHttpNestedClientHandler.Order => base.Order;
+
+        public override async Task<HttpResponseMessage> SendAsync(Func<HttpRequestMessage, LibHttpConfig, CancellationToken, Task<HttpResponseMessage>> sendAsync, HttpRequestMessage request, LibHttpConfig httpConfig, CancellationToken cancellationToken)
+        {
+            try
+            {
+                return await base.SendAsync(sendAsync, request, httpConfig, cancellationToken);
+            }
+            catch (ValmelorException ex) when (ex.Data.LibGetValueOrDefault("HTTP_IS_TIMEOUT", false))
+            {
+                Uri uri = request.RequestUri;
+
+                string empresacliente = await ckm.Get<string>(Config.GERAL_ID_EMPRESA, false);
+
+                if (!empresacliente.IsEmpty())
+                {
+                    string novaurl = await ObterEnderecoAPI(empresacliente) ?? "";
+
+                    if (!novaurl.IsEmpty() && !novaurl.Equals(uri.Authority, StringComparison.OrdinalIgnoreCase))
+                    {
+                        string baseUrl = uri.Scheme + "://" + novaurl;
+
+                        await ckm.Set(Config.GERAL_URL_API, baseUrl);
+                        request.RequestUri = new Uri(baseUrl + uri.PathAndQuery);
+
+                        ex.Data.Add("HTTP_RETRY_REQUESTED", true);
+                    }
+                }
+
+                throw;
+            }
+        }
+
+        public async Task<string> ObterEnderecoAPI(string idEmpresa, CancellationTokenSource pCancellationToken = null)
+        {
+            CancellationTokenSource cancellationToken = pCancellationToken ?? new CancellationTokenSource();
+
+            HttpClient httpClient = LibHttp.NewClient("https://consulta-ip.example");
+
+            HttpResponseMessage response = await httpClient.GetAsync("fv/consultar_ip.php?identificador=" + idEmpresa.ApenasNumeros(), cancellationToken.Token);
+
+            string responsestring = await response.ReadStringResponse();
+
+            return responsestring;
+        }
+
+        public override async Task<string> GetUrlApi()
+        {
+            return await ckm.Get<string>(Config.GERAL_URL_API, false);
+        }
+
+        public override async Task<string> GetCurrentToken()
+        {
+            return (await ckm.Get<Valmelor_Authentication_Interfaces.LoginApiModel>(Config.AUTHENTICACAO_LOGIN, false))?.Token ?? "";
+        }
+
+        public override async Task SetNewToken(string newToken)
+        {
+            Valmelor_Authentication_Interfaces.LoginApiModel loginApi = await ckm.Get<Valmelor_Authentication_Interfaces.LoginApiModel>(Config.AUTHENTICACAO_LOGIN, false);
+
+            if (loginApi != null)
+                loginApi.Token = newToken;
+
+            await ckm.Set(Config.AUTHENTICACAO_LOGIN, loginApi);
+        }
+    }
+}
