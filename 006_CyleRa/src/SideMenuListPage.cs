@@ -13,10 +13,7 @@ using CyleRa.Util;
 using Xamarin.CommunityToolkit.Markup;
 using System.IO;
 using CyleRa.Services.Sincronizacao;
-using CyleRa.Domain.MenuSideBarModel;
 using Xamarin.CommunityToolkit.Extensions;
-using CyleRa.Util.Images;
-using CyleRa.Resources;
 using JaldaTo;
 
 
@@ -48,6 +45,14 @@ namespace CyleRa.Components
         }
 
         private SideMenuItem ItemSelected;
+
+        /// <summary>O menu fica aberto o tempo todo: salvar e carregar o usuario nao mostram o carregando.</summary>
+        private bool SemLoadSalvar;
+        private bool SemLoadCarregar;
+
+        private Color corPrimaria = Color.Black;
+        private Color corSecundaria = Color.Black;
+        private Color corItemSelecionado = Color.Transparent;
 
         private string _VersaoAtual = "";
 
@@ -96,6 +101,8 @@ namespace CyleRa.Components
             SemLoadCarregar = true;
             Usuario = await UsuarioService.GetUsuarioLogado();
             Usuario.PropertyChanged += RegistraAlteracaoUsuarioEvent;
+            VersaoAtual = await AtualizadorService.VersaoApkAtual();
+            VersionCode = (await AtualizadorService.BuildVersionAtual()).ToString();
             ApplicationService.AtualizadorService.VerificarVersao();
             TemaStyle.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(TemaStyle)) this.AplicaTema(); };
             this.AplicaTema();
@@ -145,8 +152,8 @@ namespace CyleRa.Components
                 {
                     var streamRetorno = await ImagemService.CropImage(streamImagem, CropShapeType.Rectangle,
                                                                         "Imagem de Fundo",
-                                                                        widthRatio: 100,
-                                                                        heightRatio: 50);
+                                                                        aspectRatioX: 100,
+                                                                        aspectRatioY: 50);
                     Usuario.ImagemPlanoFundo = await FileService.SalvarArquivo(streamRetorno, Guid.NewGuid().ToString(), "Fotos/usuario", false);
                 }
             }
@@ -171,8 +178,8 @@ namespace CyleRa.Components
                 {
                     streamImagem = await ImagemService.CropImage(streamImagem, CropShapeType.Rectangle,
                                                                         "Foto do usuário",
-                                                                        widthRatio: 1,
-                                                                        heightRatio: 1);
+                                                                        aspectRatioX: 1,
+                                                                        aspectRatioY: 1);
                     Usuario.FotoUsuario = await FileService.SalvarArquivo(streamImagem, Guid.NewGuid().ToString(), "Fotos/usuario", false);
                 }
             }

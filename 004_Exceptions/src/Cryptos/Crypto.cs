@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Text;
-using JaldaTo.Converters;
 using JaldaTo.Exceptions;
 using System.Runtime.Versioning;
 using System.Threading.Tasks;

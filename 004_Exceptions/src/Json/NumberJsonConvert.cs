@@ -45,6 +45,21 @@ namespace JaldaTo.Json {
                     throw ThrowJsonHelper.NewJsonException(ref reader, typeToConvert, ex);
                 }
             }
+
+            // Gap filled: the first commit lacked Write (CS0534). Numbers are written as JSON numbers;
+            // a double/float that is not finite (NaN, Infinity) has no JSON number form and is written as a string.
+            public override void Write(Utf8JsonWriter writer, T value, JsonSerializerOptions options) {
+                switch (value) {
+                    case int i: writer.WriteNumberValue(i); break;
+                    case long l: writer.WriteNumberValue(l); break;
+                    case decimal m: writer.WriteNumberValue(m); break;
+                    case double d when double.IsFinite(d): writer.WriteNumberValue(d); break;
+                    case float f when float.IsFinite(f): writer.WriteNumberValue(f); break;
+                    case double d: writer.WriteStringValue(d.ToString(System.Globalization.CultureInfo.InvariantCulture)); break;
+                    case float f: writer.WriteStringValue(f.ToString(System.Globalization.CultureInfo.InvariantCulture)); break;
+                    default: writer.WriteNullValue(); break;
+                }
+            }
         }
     }
 }

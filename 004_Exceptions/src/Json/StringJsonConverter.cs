@@ -28,9 +28,9 @@ namespace JaldaTo.Json {
         }
 
         public override void Write(Utf8JsonWriter writer, string value, JsonSerializerOptions options) {
-            if (options.DefaultIgnoreCondition != JsonIgnoreCondition.WhenWritingDefault || !value.IsEmpty()) {
-                writer.WriteStringValue(value);
-            }
+            // Mended: skipping the value here left a property name without a value (invalid JSON);
+            // a converter cannot drop the property, so the text is always written.
+            writer.WriteStringValue(value);
         }
     }
 

@@ -63,13 +63,13 @@ namespace CyleRa.Services
 
         public void PopModalRequested(object sender, ModalPoppingEventArgs e)
         {
-            if (e.Modal is IBasePage basePage)
+            if (NavegacaoBasePage.BasePageDoModal(e.Modal) is IBasePage basePage)
                 e.Cancel = !(basePage.PopModalRequested());
         }
 
         public void PushModalRequested(object sender, ModalPushingEventArgs e)
         {
-            if (e.Modal is IBasePage basePage)
+            if (NavegacaoBasePage.BasePageDoModal(e.Modal) is IBasePage basePage)
                 basePage.PushModalRequested();
         }
     }

@@ -24,9 +24,9 @@ namespace NordaNor.Internal
             services.AddScoped<CustomStateManager>();
             services.AddScoped(typeof(IStateManager), s =>
             {
-                DBContextScope dbContextScope = ((DBContextBase)s.GetRequiredService<ICurrentDbContext>().Context).ScopedServiceProvider.GetRequiredService<DBContextScope>();
-                dbContextScope.ServiceProviderEntity ??= s;
-                return dbContextScope.ServiceProviderEntity.GetRequiredService<CustomStateManager>();
+                DBContextBase context = (DBContextBase)s.GetRequiredService<ICurrentDbContext>().Context;
+                DBContextScope dbContextScope = context.ScopedServiceProvider.GetRequiredService<DBContextScope>();
+                return dbContextScope.ResolveStateManager(context.GetType(), s);
             });
 
             services.AddScoped(typeof(QueryContextDependencies), s =>

@@ -1,12 +1,8 @@
 using JaldaTo.Integrations.Confaz.Models;
-using System.Net.Http.Headers;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
 using JaldaTo.Exceptions;
-using JaldaTo.Utils.Exceptions;
-using JaldaTo.Utils.Exceptions.Models;
-using JaldaTo.Utils.LibHttps.Overrides;
 
 namespace JaldaTo.Integrations.Confaz
 {

@@ -1,11 +1,6 @@
 using JaldaTo.Integrations.Captcha;
 using JaldaTo.Integrations.Correios.Providers;
-using JaldaTo.Utils.DI;
-using JaldaTo.Utils.Exceptions;
-using JaldaTo.Utils.Exceptions.Models;
 using JaldaTo.Utils.LibHttps.Models;
-using JaldaTo.Utils.Validations;
-using System.Diagnostics.CodeAnalysis;
 using System.Net.Http.Headers;
 using System.Security.Cryptography;
 

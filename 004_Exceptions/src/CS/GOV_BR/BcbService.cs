@@ -1,6 +1,3 @@
-using JaldaTo.Utils.DI;
-using JaldaTo.Utils.Exceptions;
-using JaldaTo.Utils.Exceptions.Models;
 using System.Net.Http;
 using System.Text.Json.Serialization;
 

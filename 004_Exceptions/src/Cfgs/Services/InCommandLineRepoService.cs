@@ -1,4 +1,3 @@
-using JaldaTo.Cfgs;
 
 namespace JaldaTo.Cfgs.Services;
 

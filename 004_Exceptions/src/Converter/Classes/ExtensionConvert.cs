@@ -1,4 +1,3 @@
-using JaldaTo.Converter.Colors;
 using System;
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;

@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 using System.Text.Json;
 using Microsoft.Extensions.Logging;
 using JaldaTo.Utils;
-using JaldaTo.Utils.Network;
 
 
 

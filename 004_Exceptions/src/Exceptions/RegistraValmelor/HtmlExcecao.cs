@@ -1,4 +1,3 @@
-using JaldaTo.Exceptions.RegistraValmelor.Models;
 using System;
 using System.Threading.Tasks;
 using System.Data;
@@ -74,8 +73,7 @@ namespace JaldaTo.Exceptions.RegistraValmelor
                 if (!pDadosExcecao.DadosExtras.IsEmpty())
                     sqlOuXml = sqlOuXml.StrCat("\n", JsonLib.JsonSerialize(pDadosExcecao.DadosExtras, new JsonSerializerOptions(JsonLib.DefaultOptions) { WriteIndented = true }));
 
-                if (!sqlOuXml.IsEmpty())
-                    corpoHtml.Replace("|XMlouSQL|", "<pre>" + sqlOuXml.EscapeToHtml() + "</pre>");
+                corpoHtml.Replace("|XMlouSQL|", sqlOuXml.IsEmpty() ? "" : "<pre>" + sqlOuXml.EscapeToHtml() + "</pre>");
             }
             catch (Exception ex)
             {

@@ -1,4 +1,3 @@
-using JaldaTo.Exceptions.RegistraValmelor.Models;
 using JaldaTo.Utils.DI;
 using System;
 using System.Threading.Tasks;

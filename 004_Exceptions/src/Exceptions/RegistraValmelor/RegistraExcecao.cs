@@ -1,7 +1,5 @@
 using System.Net.Http;
-using JaldaTo.Clientes;
 using JaldaTo.Cryptos;
-using JaldaTo.HTTPClient;
 using JaldaTo.Valmelor;
 
 namespace JaldaTo.Exceptions.RegistraValmelor;

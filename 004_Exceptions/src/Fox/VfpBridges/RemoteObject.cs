@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Dynamic;
-using System.Reflection;
 using System.Threading.Tasks;
 using JaldaTo.Tasks;
 

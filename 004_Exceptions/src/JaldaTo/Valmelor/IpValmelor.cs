@@ -3,8 +3,6 @@ using System.IO;
 using System.Reflection;
 using System.Threading.Tasks;
 using JaldaTo.Files;
-using JaldaTo.Utils.HttpClients;
-using JaldaTo.Utils.LibHttps;
 
 namespace JaldaTo.Valmelor
 {
@@ -39,21 +37,24 @@ namespace JaldaTo.Valmelor
 			}
 
 
+			// Mended: the fallback was "http://fornecedor-adm.example", which the portal client turned into
+			// "http://http://fornecedor-adm.example:81"; it is a host name like the other answers.
 			if (blError || string.IsNullOrEmpty(sIP))
-				sIP = @"http://fornecedor-adm.example";
+				sIP = "fornecedor-adm.example";
 
-			return sIP;
+			return sIP.Trim();
+
 		}
 
 		public static async Task<string> ArquivoIPValmelor()
 		{
 			string sIPLocal = "";
-			string? sPath = System.IO.Path.GetDirectoryName(Assembly.GetEntryAssembly()?.Location);
-			string sArqLocal = sPath + @"\IP.txt";
+			// Mended: the path was built with a literal backslash (Windows only); IP.txt sits in the program folder.
+			string sArqLocal = System.IO.Path.Combine(JaldaTo.Utils.ProgramUtil.GetPathProgram(), "IP.txt");
 
 			if (await FileAsync.ExistsAsync(sArqLocal))
 			{
-				sIPLocal = await FileAsync.ReadAllTextAsync(sArqLocal);
+				sIPLocal = (await FileAsync.ReadAllTextAsync(sArqLocal)).Trim();
 			}
 			return sIPLocal;
 		}

@@ -1,7 +1,6 @@
 using System.Net.Http;
 using System.Threading.Tasks;
 using JaldaTo.Utils.HttpClients;
-using JaldaTo.Utils.LibHttps;
 using JaldaTo.Utils.LibHttps.Overrides;
 
 namespace JaldaTo.Valmelor
@@ -12,9 +11,15 @@ namespace JaldaTo.Valmelor
 		{
 			string strIpOfertasNuvemShop = await IpValmelor.GetIpValmelor();
 
+			// The portal listens on http port 81. An address that already has a scheme or a port
+			// (e.g. "http://127.0.0.1:5080" in IP.txt) is used as it is.
+			string url = strIpOfertasNuvemShop.Contains("://") ? strIpOfertasNuvemShop
+				: strIpOfertasNuvemShop.Contains(':') ? $"http://{strIpOfertasNuvemShop}"
+				: $"http://{strIpOfertasNuvemShop}:81";
+
 			return LibHttp.NewClient
 			(
-				requestUri: $"http://{strIpOfertasNuvemShop}:81"
+				requestUri: url
 			);
 		}
 	}

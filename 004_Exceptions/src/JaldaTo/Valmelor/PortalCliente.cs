@@ -2,9 +2,7 @@ using System;
 using System.Net.NetworkInformation;
 using System.Threading.Tasks;
 using JaldaTo.Applications;
-using JaldaTo.Valmelor.PcInformations;
 using JaldaTo.Utils;
-using JaldaTo.Utils.Http;
 
 namespace JaldaTo.Valmelor
 {

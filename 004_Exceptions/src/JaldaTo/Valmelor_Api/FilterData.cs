@@ -1,4 +1,3 @@
-using JaldaTo;
 
 namespace JaldaTo.Valmelor_Api
 {

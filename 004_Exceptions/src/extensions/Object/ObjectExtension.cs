@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Diagnostics.CodeAnalysis;
-using System.Text.Json;
 
 namespace JaldaTo
 {

@@ -1,4 +1,3 @@
-using JaldaTo.Attributes;
 using JaldaTo.Reflection;
 using TaldaNo.Produtos;
 using System;

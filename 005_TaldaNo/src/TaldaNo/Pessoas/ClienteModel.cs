@@ -1,4 +1,3 @@
-using Valmelor_Authentication_Interfaces.Crypto;
 using TaldaNo.Enderecos;
 using TaldaNo.Produtos;
 using System;

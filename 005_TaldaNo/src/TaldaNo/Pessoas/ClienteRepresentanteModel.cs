@@ -1,5 +1,4 @@
 using JaldaTo.Reflection;
-using JaldaTo.Verification;
 using System;
 using System.Text.Json.Serialization;
 

@@ -1,9 +1,7 @@
-using Valmelor_Authentication_Interfaces.Crypto;
 using JaldaTo.Reflection;
 using System;
 using System.Drawing;
 using JaldaTo.Converter.Colors;
-using JaldaTo.Verification;
 using System.Text.Json.Serialization;
 using System.Collections.ObjectModel;
 

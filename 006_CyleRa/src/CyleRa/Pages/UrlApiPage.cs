@@ -13,7 +13,6 @@ using Application = Xamarin.Forms.Application;
 using ObjectExtension = JaldaTo.ObjectExtension;
 using System.Diagnostics;
 using static Xamarin.Forms.Grid;
-using CyleRa.Styles;
 
 namespace CyleRa.Pages
 {
@@ -281,7 +280,7 @@ namespace CyleRa.Pages
                                 ()=> new IconButton(MaterialIconsEnum.search)
                                     .SetTapCommand(()=>BuscaEnderecoValmelorTask==null
                                         ? LocalizarEnderecoServidorValmelor()
-                                        : CancelaBuscaServidorValmelor(), async:true)
+                                        : CancelaBuscaServidorValmelor(), naoDesativarComponente: true)
                                     .Bind(this, x=>x.BuscaEnderecoValmelorTask, task=> task==null ? MaterialIconsEnum.search : MaterialIconsEnum.highlight_off, Button.TextProperty)
                                     .Bind(this, x=>x.HabilitarConexaoPorID, BindingMode.Default, VisualElement.IsEnabledProperty))
                                 .Bind(this, v =>v.HabilitarConexaoPorID, BindingMode.Default, VisualElement.IsVisibleProperty),
@@ -302,7 +301,7 @@ namespace CyleRa.Pages
                                             new IconButton(MaterialIconsEnum.search)
                                             .SetTapCommand(()=>BuscaEnderecoApiTask==null
                                                 ? LocalizarEnderecoServidor()
-                                                : CancelaBuscaServidor(), async:true)
+                                                : CancelaBuscaServidor(), naoDesativarComponente: true)
                                                 .Bind(this, x=>x.BuscaEnderecoApiTask, task=> task==null ? MaterialIconsEnum.search : MaterialIconsEnum.highlight_off, Button.TextProperty)
                                         }
                                     }),

@@ -2,7 +2,6 @@ using JaldaTo;
 using JaldaTo.Exceptions;
 using CyleRa.Components;
 using CyleRa.Configuration;
-using CyleRa.Extensions;
 using CyleRa.Util;
 using System;
 using System.Drawing;

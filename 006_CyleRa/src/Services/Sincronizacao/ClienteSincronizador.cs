@@ -34,7 +34,7 @@ namespace CyleRa.Services.Sincronizacao
         }
         protected override async Task RemoveRegistrosLocais(IEnumerable<string> registros)
         {
-            DBContext dbContext = DBContextFactory.NewDBContext(pCreateScope: true);
+            DBContext dbContext = DBContextFactory.NewDBContext(createScope: true);
 
             List<ClienteModel> removerRegistros = await dbContext.Cliente
                     .QueryRemoveRegistrosSincronizador()

@@ -42,7 +42,7 @@ namespace CyleRa.Services.Sincronizacao
         }
         protected override async Task EnviaRegistroApi(ExceptionModel pRegistro, HttpClient httpClient)
         {
-            DBContextApp dbContext = DBContextFactory.NewDBContextApp(pCreateScope: true);
+            DBContextApp dbContext = DBContextFactory.NewDBContextApp(createScope: true);
             ExceptionModel registro = await dbContext.Excecoes.GetAsync(pRegistro.Id);
             DadosExcecao dadosExececoes = registro.DadosExcecao;
 

@@ -139,6 +139,29 @@ namespace CyleRa.Services
 			return $"{diretorio}/{AppInfo.PackageName}_{pVersao}.apk";
 		}
 
+		/// <summary>
+		/// Verifica em segundo plano se ha versao nova (VerificarAtualizacao), sem travar quem chamou;
+		/// falhas (sem conexao, API fora) so ficam registradas e deixam o download pendente.
+		/// </summary>
+		public void VerificarVersao()
+		{
+			if (!Atualizador.PermiteAtualizacao)
+				return;
+
+			CyleRa.Util.TaskUtil.RunNoWait(async () =>
+			{
+				try
+				{
+					await VerificarAtualizacao();
+				}
+				catch (Exception ex)
+				{
+					DownloadPendente = true;
+					await Error.HandleException(ex, true, true);
+				}
+			});
+		}
+
 		public async Task VerificarAtualizacao()
 		{
 			var packageName = AppInfo.PackageName;

@@ -3,7 +3,6 @@ using NordaNor;
 using JaldaTo;
 using TaldaNo.Configuracoes;
 using TaldaNo.Enderecos;
-using TaldaNo.Entidades.Pedido;
 using TaldaNo.Pessoas;
 using CyleRa;
 using CyleRa.Components;
@@ -11,6 +10,7 @@ using CyleRa.DataBase;
 using CyleRa.Entidades;
 using CyleRa.Pages;
 using CyleRa.Util;
+using ObsaRio.Views.Pedido;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -271,13 +271,8 @@ namespace ObsaRio.Views.Cliente
                                                                                                                                             {
                                                                                                                                                 menu.AddOption(new MenuActionSheetOption("Alterar Operação", async () => 
                                                                                                                                                 {
-                                                                                                                                                    cliente.Id = (await DBContextFactory.NewDBContext().ClienteListagem.GetAsync(cliente.Id, true)).IdClienteMatriz;
-                                                                                                                                                    var pedido = PageFactory.GetPage<PedidoPage>();
-                                                                                                                                                    pedido.Chave = null;
-                                                                                                                                                    PedidoModel model = new PedidoModel();
-                                                                                                                                                    model.SetCliente(cliente);
-                                                                                                                                                    model.TipoOperacao = endereco.TipoOperacao;
-                                                                                                                                                    pedido.Pedido = model;
+                                                                                                                                                    var pedido = PageFactory.GetPage<PedidoDetail>();
+                                                                                                                                                    await pedido.NovoParaCliente(cliente.Id, endereco.Id);
                                                                                                                                                     await pedido.Show(TipoAberturaEnum.PopModal);
                                                                                                                                                 }, MaterialIconsEnum.settings));
                                                                                                                                             }

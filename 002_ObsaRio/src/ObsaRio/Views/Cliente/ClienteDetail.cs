@@ -291,8 +291,6 @@ namespace ObsaRio.Views.Cliente
                                         Text = "Excluir o Contato"
                                     }.Bind(this, c => c.BloquearAlteracao, bloquear => !bloquear, propertyGet: VisualElement.IsEnabledProperty)
                                     .SetTapCommand(()=> RemoverContato(contato))
-                                    .Bind(this, c => c.BloquearAlteracao, bloquear => !bloquear, propertyGet: VisualElement.IsEnabledProperty)
-                                    .Bind(this, c => c.Cliente.Nome)
                                     .Bind(this, c => c.Cliente.Contatos.Count, count => count > 1, propertyGet: VisualElement.IsVisibleProperty)
                                 }
                             }
@@ -488,7 +486,7 @@ namespace ObsaRio.Views.Cliente
         private async Task BuscaCidades()
         {
             DBContext context = this.DBContextFactory.NewDBContext();
-            var query = context.Cidade.QueryLista(desabilitarTracking: false);
+            var query = context.Cidade.AsTracking().QueryLista();
             Cidades = await query.ToListAsync();
 
             CidadesPorEstado = Cidades

@@ -1,12 +1,8 @@
 using JaldaTo.Integrations.Captcha;
 using JaldaTo.Utils.DI;
-using JaldaTo.Utils.Exceptions;
-using JaldaTo.Utils.Validations;
-using System.Net.Http.Headers;
 using System.Text;
 using System.Text.RegularExpressions;
 using JaldaTo.Exceptions;
-using JaldaTo.Utils.Exceptions.Models;
 using JaldaTo.Utils.LibHttps.Overrides;
 using JaldaTo.Integrations.Correios.Utils;
 

@@ -2,10 +2,6 @@ using JaldaTo.Integrations.Captcha;
 using JaldaTo.Integrations.Correios.Utils;
 using JaldaTo.Exceptions;
 using JaldaTo.Utils.DI;
-using JaldaTo.Utils.Exceptions;
-using JaldaTo.Utils.Exceptions.Models;
-using JaldaTo.Utils.Validations;
-using System.Net;
 using System.Net.Http.Headers;
 
 namespace JaldaTo.Integrations.Correios.Providers

@@ -1,9 +1,6 @@
 using JaldaTo.Integrations.Captcha;
 using JaldaTo.Exceptions;
-using JaldaTo.Utils.DI;
 using System.Net.Http.Headers;
-using JaldaTo.Utils.Exceptions;
-using JaldaTo.Utils.Exceptions.Models;
 using JaldaTo.Utils.LibHttps.Overrides;
 using System.Xml;
 

@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using JaldaTo.Exceptions;
-using JaldaTo.Utils.Http;
 using JaldaTo.Utils.HttpClients;
 
 namespace JaldaTo.Valmelor_Api

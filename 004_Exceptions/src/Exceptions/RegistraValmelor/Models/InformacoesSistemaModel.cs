@@ -1,4 +1,3 @@
-using JaldaTo.Versao;
 
 namespace JaldaTo.Exceptions.RegistraValmelor;
 

@@ -5,7 +5,6 @@ using System.Net.Http;
 using System.Text.Json;
 using System.Threading.Tasks;
 using JaldaTo.Utils;
-using JaldaTo.Utils.Http;
 using JaldaTo.Utils.OS;
 
 namespace JaldaTo.Valmelor.PcInformations

@@ -5,8 +5,6 @@ using System.Net.Http.Headers;
 using System.Threading;
 using System.Threading.Tasks;
 using JaldaTo.Exceptions;
-using JaldaTo.Utils.LibHttps;
-using JaldaTo.Utils.LibHttps.Overrides;
 
 namespace JaldaTo.Valmelor_Api
 {
@@ -71,8 +69,20 @@ namespace JaldaTo.Valmelor_Api
 			if (!response.IsSuccessStatusCode)
 			{
 				// Ler exceção retornada pelo WEB API
-				HttpException httpException = await response.ReadAs<HttpException>();
+				// Mended: a body that is not the API's exception JSON (plain text, HTML) made ReadAs throw a JsonException.
+				HttpException httpException = null;
+				try
+				{
+					httpException = await response.ReadAs<HttpException>();
+				}
+				catch (System.Text.Json.JsonException)
+				{
+				}
+				if (httpException != null && httpException.CustomMessage.IsEmpty())
+					httpException = null;
 				httpException ??= await HttpException.CreateInstance(response);
+				if (httpException.StatusCode == 0 || httpException.StatusCode == 400)
+					httpException.StatusCode = (int)response.StatusCode;
 				httpException.Aviso = true;
 				throw httpException;
 			}

@@ -4,7 +4,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
 using JaldaTo.Exceptions;
-using JaldaTo.Utils.LibHttps;
 using JaldaTo.Utils.LibHttps.Overrides;
 
 namespace JaldaTo.Valmelor_Api

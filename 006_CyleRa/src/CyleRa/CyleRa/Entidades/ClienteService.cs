@@ -18,7 +18,6 @@ using JaldaTo.Utils.HttpClients;
 using CyleRa.DataBase;
 using CyleRa.Util;
 using CyleRa.Services;
-using CyleRa.Interfaces.Entidades;
 
 using NordaNor;
 

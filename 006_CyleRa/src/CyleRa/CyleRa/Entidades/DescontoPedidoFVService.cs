@@ -6,7 +6,6 @@ using JaldaTo.Enums;
 using JaldaTo.Exceptions;
 
 using CyleRa.DataBase;
-using CyleRa.Interfaces.Entidades;
 using CyleRa.Services;
 
 using TaldaNo;

@@ -5,7 +5,6 @@ using TaldaNo.Configuracoes;
 using CyleRa.Applications;
 using CyleRa.Components;
 using CyleRa.Configuration;
-using CyleRa.Pages.Templates.ViewModels;
 using CyleRa.Services;
 using CyleRa.Util;
 using System;

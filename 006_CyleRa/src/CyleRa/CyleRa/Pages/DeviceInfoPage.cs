@@ -8,7 +8,6 @@ using JaldaTo.Utils.LibHttps.Overrides;
 using TaldaNo.Configuracoes;
 using CyleRa.Components;
 using CyleRa.Configuration;
-using CyleRa.Pages.Templates.ViewModels;
 using CyleRa.Services;
 using System;
 using System.Threading.Tasks;

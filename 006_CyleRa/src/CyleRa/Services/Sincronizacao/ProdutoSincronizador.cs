@@ -8,7 +8,6 @@ using JaldaTo.Valmelor_Api.Models;
 using TaldaNo.Configuracoes;
 using TaldaNo.Produtos;
 using CyleRa.Entidades;
-using CyleRa.Services.Synchronize;
 using System;
 using System.Collections.Generic;
 using System.Linq;

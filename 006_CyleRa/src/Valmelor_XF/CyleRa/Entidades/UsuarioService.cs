@@ -10,7 +10,7 @@ using NordaNor;
 using TaldaNo.Pedidos;
 using Valmelor_Authentication_Interfaces;
 using Microsoft.Extensions.DependencyInjection;
-using static CyleRa.DataBase.DBPedidoFVExtension;
+using static CyleRa.Entidades.DBPedidoFVExtension;
 using Microsoft.EntityFrameworkCore;
 
 namespace CyleRa.Entidades

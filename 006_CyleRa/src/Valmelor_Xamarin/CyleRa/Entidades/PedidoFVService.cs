@@ -95,7 +95,7 @@ namespace CyleRa.Entidades
             if (!String.IsNullOrEmpty(idCliente))
             {
                 var cliente =
-                    await dbContext.Cliente.GetAsync<ClienteModel>(idCliente, throwErrorNotFound: false);
+                    await dbContext.Cliente.GetAsync<ClienteModel>(idCliente);
                 if (cliente != null && cliente.Ativo)
                 {
                     await TrocaClientePedido(pedido, idCliente);
@@ -183,7 +183,7 @@ namespace CyleRa.Entidades
         public async Task TrocaClientePedido(PedidoFVModel pPedido, string idCliente)
         {
             var dbContext = DBContextFactory.NewDBContext();
-            var cliente = await dbContext.Cliente.GetAsync<ClienteModel>(idCliente, throwErrorNotFound: false);
+            var cliente = await dbContext.Cliente.GetAsync<ClienteModel>(idCliente);
 
             if (cliente == null)
             {

@@ -53,7 +53,7 @@ namespace CyleRa.Components
             SetItemsSource(funcItemsSource);
 
             var reloadProperty = ReloadProperty.Create<PickerTyped<TItem>>(() => SetItemsSource(funcItemsSource));
-            this.Bind(pContext, keySelector, reloadProperty: reloadProperty);
+            this.Bind(pContext, keySelector, property: reloadProperty);
             return this;
         }
 
@@ -138,7 +138,7 @@ namespace CyleRa.Components
 
         public PickerTyped<TItem> SetItemDysplay(Func<TItem, Task<string>> funcAsync)
         {
-            this.ObservableProperty(p => p.ItemsSource, asyncObservable: async (IList pItemSource) =>
+            this.ObservableProperty(p => p.ItemsSource, pFunc: async (IList pItemSource) =>
             {
                 await ApplicationService.ConfigureThreadEvents();
                 using (await LockConcurrencyDetector.EnterCriticalSectionAsync(default, ""))
@@ -205,7 +205,7 @@ namespace CyleRa.Components
                     DeviceUtil.BeginInvokeOnMainThread(BindKey);
             }
             BindKey();
-            this.ObservableProperty(p => p.ItemsSource, asyncObservable: SelectOpConfigure);
+            this.ObservableProperty(p => p.ItemsSource, pFunc: SelectOpConfigure);
             return this;
         }
 

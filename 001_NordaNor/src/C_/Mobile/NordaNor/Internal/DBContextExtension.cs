@@ -7,7 +7,8 @@ namespace NordaNor.Internal
     {
         public static IStateManager GetStateManager(this DBContextBase pDbContext)
         {
-            return pDbContext.ScopedServiceProvider.GetRequiredService<DBContextScope>().ServiceProviderEntity.GetRequiredService<IStateManager>();
+            DBContextScope scope = pDbContext.ScopedServiceProvider.GetRequiredService<DBContextScope>();
+            return (scope.GetServiceProviderEntity(pDbContext.GetType()) ?? scope.ServiceProviderEntity).GetRequiredService<IStateManager>();
         }
     }
 }

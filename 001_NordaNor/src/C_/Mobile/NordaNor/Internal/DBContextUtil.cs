@@ -1,4 +1,5 @@
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Microsoft.EntityFrameworkCore.Metadata;
 using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 using Valmelor_Authentication_Interfaces;
@@ -196,6 +197,34 @@ namespace NordaNor.Internal
                 v => v != default(DateTime?) ? string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:yyyy\\-MM\\-dd HH\\:mm\\:ss.FFFFFFF}", v) : string.Empty,
                 v => !string.IsNullOrWhiteSpace(v) ? (DateTime.TryParse(v, out parsedDateTime) ? parsedDateTime : default(DateTime?)) : default(DateTime?)
             );
+        }
+
+        /// <summary>
+        /// Stores a property as a JSON text column (<see cref="DBJsonConfig.DefaultOptions"/>); a column that does
+        /// not parse reads back as a new, empty object (see <see cref="DeserializeObject{TObject}"/>).
+        /// </summary>
+        public static ValueConverter<TObject, string> JsonValueConverter<TObject>() where TObject : class, new()
+        {
+            return new ValueConverter<TObject, string>(
+                v => SerializeObject(v),
+                v => DeserializeObject<TObject>(v));
+        }
+
+        /// <summary>
+        /// Compares JSON-stored values by their JSON text, so that changes inside the object (an e-mail added
+        /// to a collection) are detected, and snapshots them by a JSON round trip.
+        /// </summary>
+        public static ValueComparer<TObject> JsonValueComparer<TObject>() where TObject : class, new()
+        {
+            return new ValueComparer<TObject>(
+                (a, b) => SerializeObject(a) == SerializeObject(b),
+                v => SerializeObject(v).GetHashCode(),
+                v => v == null ? null : DeserializeObject<TObject>(SerializeObject(v)));
+        }
+
+        public static string SerializeObject<TObject>(TObject pValue)
+        {
+            return pValue == null ? "" : JaldaTo.JsonLib.JsonSerialize(pValue, DBJsonConfig.DefaultOptions);
         }
 
         public static TObject DeserializeObject<TObject>(string pJson) where TObject : class, new()

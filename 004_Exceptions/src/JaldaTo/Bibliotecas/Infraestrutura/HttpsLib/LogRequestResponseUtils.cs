@@ -1,4 +1,3 @@
-using JaldaTo.Tasks;
 using JaldaTo.Utils.LibHttps.Models;
 using JaldaTo.Utils.LibHttps.Overrides;
 using System;

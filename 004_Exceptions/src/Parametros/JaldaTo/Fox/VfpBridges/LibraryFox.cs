@@ -1,9 +1,7 @@
-using Microsoft.CSharp.RuntimeBinder;
 using JaldaTo.Exceptions.Log;
 using System;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using System.Text.Json;
 using System.Text.RegularExpressions;
 
 namespace JaldaTo.Fox.VfpBridges

@@ -130,6 +130,19 @@ namespace CyleRa.Pages
                   case TipoAberturaEnum.Flyout:
                      await ChangeFlyout();
                      break;
+                  case TipoAberturaEnum.Reset:
+                     await NavegacaoBasePage.FechaModais();
+                     await ChangeRootPage();
+                     break;
+                  case TipoAberturaEnum.InsideModal:
+                     await NavegacaoBasePage.PushInsideModal(this);
+                     break;
+                  case TipoAberturaEnum.PopModal:
+                     await NavegacaoBasePage.PushPopModal(this);
+                     break;
+                  case TipoAberturaEnum.InNavigationPush:
+                     await NavegacaoBasePage.PushInNavigation(this);
+                     break;
                   default:
                      throw new Exception("Tipo de abertura da página não suportado!");
                }
@@ -285,9 +298,12 @@ namespace CyleRa.Pages
                switch (TipoAbertura)
                {
                   case TipoAberturaEnum.Normal:
+                  case TipoAberturaEnum.PopModal:
+                  case TipoAberturaEnum.InNavigationPush:
                      await Navigation.PopAsync();
                      break;
                   case TipoAberturaEnum.Modal:
+                  case TipoAberturaEnum.InsideModal:
                      try
                      {
                         await Navigation.PopModalAsync();
@@ -298,7 +314,8 @@ namespace CyleRa.Pages
 
                      break;
                   default:
-                     Navigation.RemovePage(this);
+                     NavegacaoBasePage.RemoveSeNaoForRaiz(this);
+                     CloseEvent.TrySetResult(pRetorno);
                      break;
                }
             });

@@ -52,6 +52,9 @@ namespace CyleRa.Components
         }
 
 
+        /// <summary>Mostra o campo vazio quando o valor e zero.</summary>
+        public bool BlankIfZero { get; set; }
+
         public override object BindConverter(object valor, string propertyName)
         {
             object value = base.BindConverter(valor, propertyName);
@@ -168,6 +171,9 @@ namespace CyleRa.Components
                 decimal divisor = (decimal)Math.Pow(10, Decimais);
 
                 result = (Math.Truncate(valor * divisor) / divisor).ToString(string.Format("N{0}", Decimais));
+
+                if (BlankIfZero && valor == 0)
+                    result = "";
             }
 
             return result;

@@ -1,5 +1,4 @@
 using TaldaNo.Produtos;
-using CyleRa.Helpers;
 using System;
 using System.Linq;
 using System.Threading;
@@ -14,6 +13,15 @@ namespace CyleRa.Services.Sincronizacao
 {
 	public class ProdutoAtributoSincronizador : SincronizadorIntegradorBase<ProdutoAtributoModel>
 	{
+		public override string FriendlyName { get; set; } = "Atributos dos Produtos";
+		private readonly FileService FileService;
+
+		public ProdutoAtributoSincronizador(IServiceProvider pServiceProvider, FileService pFileService) : base(pServiceProvider, "mobile/produto-atributo")
+		{
+			PossuiComplementos = true;
+			FileService = pFileService;
+		}
+
 		public override async Task SincronizarComplementos()
 		{
 			//Atualizando as imagens do Produto-Atributo

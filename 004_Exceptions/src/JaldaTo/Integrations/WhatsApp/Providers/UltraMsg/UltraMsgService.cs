@@ -5,9 +5,7 @@ using System.Threading.Tasks;
 using JaldaTo.Exceptions;
 using JaldaTo.Integrations.WhatsApp.Models;
 using JaldaTo.Integrations.WhatsApp.Util;
-using JaldaTo.Utils;
 using JaldaTo.Utils.LibHttps.Overrides;
-using UniversalTypeConverter.Json;
 
 namespace JaldaTo.Integrations.WhatsApp.Providers.UltraMsg;
 

@@ -4,12 +4,9 @@ using System.Net.Http;
 using System.Text;
 using System.Text.Json;
 using System.Threading.Tasks;
-using UniversalTypeConverter;
 using JaldaTo.Integrations.WhatsApp.Models;
 using JaldaTo.Integrations.WhatsApp.Util;
-using JaldaTo.Utils;
 using JaldaTo.Utils.LibHttps.Overrides;
-using UniversalTypeConverter.Json;
 
 namespace JaldaTo.Integrations.WhatsApp.Providers.WhatsGw;
 

@@ -10,7 +10,6 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using JaldaTo.Exceptions;
 using JaldaTo.Integrations.IBPT.Model;
-using JaldaTo.Utils.LibHttps;
 using JaldaTo.Utils.LibHttps.Overrides;
 
 namespace JaldaTo.Integrations.Ibpt

@@ -9,7 +9,6 @@ using TaldaNo.Produtos;
 using CyleRa.DataBase;
 using CyleRa.Services;
 using CyleRa.Util;
-using CyleRa.ViewModels.Pedidos.FrenteLoja;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,0 +1,4 @@
+namespace TaldaNo.Produtos
+{
+    public enum TipoAtributoEnum { Texto, Cor }
+}

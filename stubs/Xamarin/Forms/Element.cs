@@ -1,0 +1,488 @@
+// Stand-in for Xamarin.Forms on this machine: the element tree (Element, VisualElement, View) with
+// BindingContext inheritance, resources, styles, behaviours, effects and gesture recognizers.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.Linq;
+using System.Threading.Tasks;
+using Xamarin.Forms.Internals;
+using Xamarin.Forms.Shapes;
+
+namespace Xamarin.Forms
+{
+    public abstract class Element : BindableObject, IElementController
+    {
+        public static readonly BindableProperty AutomationIdProperty = BindableProperty.Create(nameof(AutomationId), typeof(string), typeof(Element), null);
+        public static readonly BindableProperty ClassIdProperty = BindableProperty.Create(nameof(ClassId), typeof(string), typeof(Element), null);
+
+        Element _parent;
+        readonly List<Element> _logicalChildren = new List<Element>();
+        ObservableCollection<Effect> _effects;
+
+        public Guid Id { get; } = Guid.NewGuid();
+        public string StyleId { get; set; }
+        public string AutomationId { get => (string)GetValue(AutomationIdProperty); set => SetValue(AutomationIdProperty, value); }
+        public string ClassId { get => (string)GetValue(ClassIdProperty); set => SetValue(ClassIdProperty, value); }
+
+        public event EventHandler<ElementEventArgs> ChildAdded;
+        public event EventHandler<ElementEventArgs> ChildRemoved;
+        public event EventHandler<ElementEventArgs> DescendantAdded;
+        public event EventHandler<ElementEventArgs> DescendantRemoved;
+        public event EventHandler ParentChanged;
+        public event EventHandler<ParentChangingEventArgs> ParentChanging;
+
+        public Element Parent
+        {
+            get => _parent;
+            set
+            {
+                if (_parent == value) return;
+                ParentChanging?.Invoke(this, new ParentChangingEventArgs(_parent, value));
+                OnPropertyChanging(nameof(Parent));
+                _parent = value;
+                if (value != null) SetInheritedBindingContext(this, value.BindingContext);
+                RefreshDynamicResources();
+                OnParentSet();
+                ParentChanged?.Invoke(this, EventArgs.Empty);
+                OnPropertyChanged(nameof(Parent));
+            }
+        }
+
+        public Element RealParent => _parent;
+
+        public IList<Effect> Effects
+        {
+            get
+            {
+                if (_effects == null)
+                {
+                    _effects = new ObservableCollection<Effect>();
+                    _effects.CollectionChanged += (s, e) =>
+                    {
+                        if (e.OldItems != null) foreach (Effect fx in e.OldItems) fx.SendDetached();
+                        if (e.NewItems != null) foreach (Effect fx in e.NewItems) fx.SendAttached(this);
+                    };
+                }
+                return _effects;
+            }
+        }
+
+        internal IEnumerable<Effect> EffectsOrEmpty => (IEnumerable<Effect>)_effects ?? Array.Empty<Effect>();
+
+        /// <summary>The children this element holds, in order; the text screen walks them.</summary>
+        public IReadOnlyList<Element> LogicalChildren => _logicalChildren;
+
+        protected virtual void OnParentSet() { }
+
+        protected virtual void OnChildAdded(Element child)
+        {
+            child.Parent = this;
+            ChildAdded?.Invoke(this, new ElementEventArgs(child));
+            OnDescendantAdded(child);
+        }
+
+        protected virtual void OnChildRemoved(Element child, int oldLogicalIndex)
+        {
+            if (child.Parent == this) child.Parent = null;
+            ChildRemoved?.Invoke(this, new ElementEventArgs(child));
+            OnDescendantRemoved(child);
+        }
+
+        protected virtual void OnChildRemoved(Element child) => OnChildRemoved(child, -1);
+
+        void OnDescendantAdded(Element child)
+        {
+            DescendantAdded?.Invoke(this, new ElementEventArgs(child));
+            _parent?.OnDescendantAdded(child);
+        }
+
+        void OnDescendantRemoved(Element child)
+        {
+            DescendantRemoved?.Invoke(this, new ElementEventArgs(child));
+            _parent?.OnDescendantRemoved(child);
+        }
+
+        /// <summary>Adds a logical child: parent set, binding context inherited.</summary>
+        internal void AddLogical(Element child, int index = -1)
+        {
+            if (child == null) return;
+            if (_logicalChildren.Contains(child)) return;
+            if (index < 0 || index > _logicalChildren.Count) _logicalChildren.Add(child);
+            else _logicalChildren.Insert(index, child);
+            OnChildAdded(child);
+        }
+
+        internal void RemoveLogical(Element child)
+        {
+            if (child == null) return;
+            int i = _logicalChildren.IndexOf(child);
+            if (i < 0) return;
+            _logicalChildren.RemoveAt(i);
+            OnChildRemoved(child, i);
+        }
+
+        internal void MoveLogical(Element child, int newIndex)
+        {
+            if (!_logicalChildren.Remove(child)) return;
+            _logicalChildren.Insert(Math.Min(newIndex, _logicalChildren.Count), child);
+        }
+
+        protected override void OnBindingContextChanged()
+        {
+            foreach (var c in _logicalChildren.ToArray()) SetInheritedBindingContext(c, BindingContext);
+            foreach (var fx in EffectsOrEmpty) SetInheritedBindingContext(fx, BindingContext);
+            foreach (var o in InheritingObjects()) SetInheritedBindingContext(o, BindingContext);
+            base.OnBindingContextChanged();
+        }
+
+        /// <summary>Objects that are not children but take the element's binding context (behaviours, recognizers, toolbar items).</summary>
+        internal virtual IEnumerable<BindableObject> InheritingObjects() => Array.Empty<BindableObject>();
+
+        public IEnumerable<Element> Descendants()
+        {
+            foreach (var c in _logicalChildren)
+            {
+                yield return c;
+                foreach (var d in c.Descendants()) yield return d;
+            }
+        }
+
+        public void SetDynamicResource(BindableProperty property, string key)
+        {
+            SetDynamicResourceKey(property, key);
+            DynamicResourceRegistry.Track(this);
+            if (TryFindResource(key, out var v)) SetValueCore(property, v, fromBinding: true);
+        }
+
+        public void RemoveDynamicResource(BindableProperty property) => SetDynamicResourceKey(property, null);
+
+        internal void RefreshDynamicResources()
+        {
+            foreach (var kv in DynamicResourceKeys().ToList())
+                if (TryFindResource(kv.Value, out var v)) SetValueCore(kv.Key, v, fromBinding: true);
+        }
+
+        internal virtual ResourceDictionary OwnResources => null;
+
+        public bool TryFindResource(string key, out object value)
+        {
+            for (var e = this; e != null; e = e.Parent)
+            {
+                var r = e.OwnResources;
+                if (r != null && r.TryGetValue(key, out value)) return true;
+            }
+            var app = Application.Current;
+            if (app != null && app.Resources.TryGetValue(key, out value)) return true;
+            value = null;
+            return false;
+        }
+
+        public Element FindByName(string name) => Descendants().FirstOrDefault(d => d.StyleId == name);
+
+        public override string ToString() => GetType().Name;
+    }
+
+    public interface IElementController { }
+
+    public class ElementEventArgs : EventArgs
+    {
+        public ElementEventArgs(Element element) { Element = element; }
+        public Element Element { get; }
+    }
+
+    public class ParentChangingEventArgs : EventArgs
+    {
+        public ParentChangingEventArgs(Element oldParent, Element newParent) { OldParent = oldParent; NewParent = newParent; }
+        public Element OldParent { get; }
+        public Element NewParent { get; }
+    }
+
+    /// <summary>Keeps the elements that use dynamic resources so a resource change reaches them.</summary>
+    static class DynamicResourceRegistry
+    {
+        static readonly List<WeakReference<Element>> Elements = new List<WeakReference<Element>>();
+
+        public static void Track(Element e)
+        {
+            lock (Elements)
+            {
+                foreach (var w in Elements) if (w.TryGetTarget(out var x) && x == e) return;
+                if (Elements.Count > 256) Elements.RemoveAll(w => !w.TryGetTarget(out _));
+                Elements.Add(new WeakReference<Element>(e));
+            }
+        }
+
+        public static void Refresh()
+        {
+            List<Element> live = new List<Element>();
+            lock (Elements)
+                foreach (var w in Elements) if (w.TryGetTarget(out var x)) live.Add(x);
+            foreach (var e in live) e.RefreshDynamicResources();
+        }
+    }
+
+    public abstract class NavigableElement : Element
+    {
+        public INavigation Navigation => NavigationProxy.For(this);
+    }
+
+    public class FocusEventArgs : EventArgs
+    {
+        public FocusEventArgs(VisualElement visualElement, bool isFocused) { VisualElement = visualElement; IsFocused = isFocused; }
+        public VisualElement VisualElement { get; }
+        public bool IsFocused { get; }
+    }
+
+    public interface IVisual { }
+
+    public static class VisualMarker
+    {
+        sealed class Marker : IVisual { public string Name; public override string ToString() => Name; }
+        public static IVisual MatchParent { get; } = new Marker { Name = "MatchParent" };
+        public static IVisual Default { get; } = new Marker { Name = "Default" };
+        public static IVisual Material { get; } = new Marker { Name = "Material" };
+    }
+
+    public class VisualElement : NavigableElement
+    {
+        public static readonly BindableProperty StyleProperty = BindableProperty.Create(nameof(Style), typeof(Style), typeof(VisualElement), null,
+            propertyChanged: (b, o, n) => ((VisualElement)b).StyleChanged((Style)o, (Style)n));
+        public static readonly BindableProperty IsVisibleProperty = BindableProperty.Create(nameof(IsVisible), typeof(bool), typeof(VisualElement), true);
+        public static readonly BindableProperty IsEnabledProperty = BindableProperty.Create(nameof(IsEnabled), typeof(bool), typeof(VisualElement), true);
+        public static readonly BindableProperty OpacityProperty = BindableProperty.Create(nameof(Opacity), typeof(double), typeof(VisualElement), 1d);
+        public static readonly BindableProperty BackgroundColorProperty = BindableProperty.Create(nameof(BackgroundColor), typeof(Color), typeof(VisualElement), Color.Default);
+        public static readonly BindableProperty BackgroundProperty = BindableProperty.Create(nameof(Background), typeof(Brush), typeof(VisualElement), null);
+        public static readonly BindableProperty WidthRequestProperty = BindableProperty.Create(nameof(WidthRequest), typeof(double), typeof(VisualElement), -1d);
+        public static readonly BindableProperty HeightRequestProperty = BindableProperty.Create(nameof(HeightRequest), typeof(double), typeof(VisualElement), -1d);
+        public static readonly BindableProperty MinimumWidthRequestProperty = BindableProperty.Create(nameof(MinimumWidthRequest), typeof(double), typeof(VisualElement), -1d);
+        public static readonly BindableProperty MinimumHeightRequestProperty = BindableProperty.Create(nameof(MinimumHeightRequest), typeof(double), typeof(VisualElement), -1d);
+        public static readonly BindableProperty InputTransparentProperty = BindableProperty.Create(nameof(InputTransparent), typeof(bool), typeof(VisualElement), false);
+        public static readonly BindableProperty ScaleProperty = BindableProperty.Create(nameof(Scale), typeof(double), typeof(VisualElement), 1d);
+        public static readonly BindableProperty RotationProperty = BindableProperty.Create(nameof(Rotation), typeof(double), typeof(VisualElement), 0d);
+        public static readonly BindableProperty TranslationXProperty = BindableProperty.Create(nameof(TranslationX), typeof(double), typeof(VisualElement), 0d);
+        public static readonly BindableProperty TranslationYProperty = BindableProperty.Create(nameof(TranslationY), typeof(double), typeof(VisualElement), 0d);
+        public static readonly BindableProperty FlowDirectionProperty = BindableProperty.Create(nameof(FlowDirection), typeof(FlowDirection), typeof(VisualElement), FlowDirection.MatchParent);
+        public static readonly BindableProperty VisualProperty = BindableProperty.Create(nameof(Visual), typeof(IVisual), typeof(VisualElement), VisualMarker.MatchParent);
+        public static readonly BindableProperty ClipProperty = BindableProperty.Create(nameof(Clip), typeof(Geometry), typeof(VisualElement), null);
+        static readonly BindablePropertyKey IsFocusedPropertyKey = BindableProperty.CreateReadOnly(nameof(IsFocused), typeof(bool), typeof(VisualElement), false);
+        public static readonly BindableProperty IsFocusedProperty = IsFocusedPropertyKey.BindableProperty;
+        public static readonly BindableProperty WidthProperty = BindableProperty.Create(nameof(Width), typeof(double), typeof(VisualElement), -1d);
+        public static readonly BindableProperty HeightProperty = BindableProperty.Create(nameof(Height), typeof(double), typeof(VisualElement), -1d);
+
+        ObservableCollection<Behavior> _behaviors;
+        ObservableCollection<TriggerBase> _triggers;
+        ResourceDictionary _resources;
+
+        public bool IsVisible { get => (bool)GetValue(IsVisibleProperty); set => SetValue(IsVisibleProperty, value); }
+        public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty); set => SetValue(IsEnabledProperty, value); }
+        public double Opacity { get => (double)GetValue(OpacityProperty); set => SetValue(OpacityProperty, value); }
+        public Color BackgroundColor { get => (Color)GetValue(BackgroundColorProperty); set => SetValue(BackgroundColorProperty, value); }
+        public Brush Background { get => (Brush)GetValue(BackgroundProperty); set => SetValue(BackgroundProperty, value); }
+        public double WidthRequest { get => (double)GetValue(WidthRequestProperty); set => SetValue(WidthRequestProperty, value); }
+        public double HeightRequest { get => (double)GetValue(HeightRequestProperty); set => SetValue(HeightRequestProperty, value); }
+        public double MinimumWidthRequest { get => (double)GetValue(MinimumWidthRequestProperty); set => SetValue(MinimumWidthRequestProperty, value); }
+        public double MinimumHeightRequest { get => (double)GetValue(MinimumHeightRequestProperty); set => SetValue(MinimumHeightRequestProperty, value); }
+        public bool InputTransparent { get => (bool)GetValue(InputTransparentProperty); set => SetValue(InputTransparentProperty, value); }
+        public double Scale { get => (double)GetValue(ScaleProperty); set => SetValue(ScaleProperty, value); }
+        public double Rotation { get => (double)GetValue(RotationProperty); set => SetValue(RotationProperty, value); }
+        public double TranslationX { get => (double)GetValue(TranslationXProperty); set => SetValue(TranslationXProperty, value); }
+        public double TranslationY { get => (double)GetValue(TranslationYProperty); set => SetValue(TranslationYProperty, value); }
+        public FlowDirection FlowDirection { get => (FlowDirection)GetValue(FlowDirectionProperty); set => SetValue(FlowDirectionProperty, value); }
+        public IVisual Visual { get => (IVisual)GetValue(VisualProperty); set => SetValue(VisualProperty, value); }
+        public Geometry Clip { get => (Geometry)GetValue(ClipProperty); set => SetValue(ClipProperty, value); }
+        public bool IsFocused => (bool)GetValue(IsFocusedProperty);
+        public double Width => (double)GetValue(WidthProperty);
+        public double Height => (double)GetValue(HeightProperty);
+        public double X => 0;
+        public double Y => 0;
+        public Rectangle Bounds => new Rectangle(0, 0, Width, Height);
+        public Style Style { get => (Style)GetValue(StyleProperty); set => SetValue(StyleProperty, value); }
+        public IList<string> StyleClass { get; set; }
+
+        public event EventHandler<FocusEventArgs> Focused;
+        public event EventHandler<FocusEventArgs> Unfocused;
+        public event EventHandler SizeChanged;
+        public event EventHandler ChildrenReordered;
+        public event EventHandler MeasureInvalidated;
+
+        public IList<Behavior> Behaviors
+        {
+            get
+            {
+                if (_behaviors == null)
+                {
+                    _behaviors = new ObservableCollection<Behavior>();
+                    _behaviors.CollectionChanged += (s, e) =>
+                    {
+                        if (e.OldItems != null) foreach (Behavior b in e.OldItems) b.DetachFrom(this);
+                        if (e.NewItems != null) foreach (Behavior b in e.NewItems) b.AttachTo(this);
+                    };
+                }
+                return _behaviors;
+            }
+        }
+
+        public IList<TriggerBase> Triggers
+        {
+            get
+            {
+                if (_triggers == null)
+                {
+                    _triggers = new ObservableCollection<TriggerBase>();
+                    _triggers.CollectionChanged += (s, e) =>
+                    {
+                        if (e.OldItems != null) foreach (TriggerBase t in e.OldItems) t.DetachFrom(this);
+                        if (e.NewItems != null) foreach (TriggerBase t in e.NewItems) t.AttachTo(this);
+                    };
+                }
+                return _triggers;
+            }
+        }
+
+        public ResourceDictionary Resources
+        {
+            get => _resources ??= new ResourceDictionary();
+            set { _resources = value; RefreshDynamicResources(); }
+        }
+
+        internal override ResourceDictionary OwnResources => _resources;
+
+        internal override IEnumerable<BindableObject> InheritingObjects()
+        {
+            if (_behaviors != null) foreach (var b in _behaviors) yield return b;
+            if (_triggers != null) foreach (var t in _triggers) yield return t;
+        }
+
+        void StyleChanged(Style oldStyle, Style newStyle)
+        {
+            oldStyle?.UnApply(this);
+            newStyle?.Apply(this);
+        }
+
+        public bool Focus()
+        {
+            if (!IsEnabled || !IsVisible) return false;
+            var current = FocusTracker.Current;
+            if (current == this) return true;
+            current?.Unfocus();
+            FocusTracker.Current = this;
+            SetValue(IsFocusedPropertyKey, true);
+            Focused?.Invoke(this, new FocusEventArgs(this, true));
+            return true;
+        }
+
+        public void Unfocus()
+        {
+            if (!IsFocused) return;
+            if (FocusTracker.Current == this) FocusTracker.Current = null;
+            SetValue(IsFocusedPropertyKey, false);
+            Unfocused?.Invoke(this, new FocusEventArgs(this, false));
+        }
+
+        public virtual SizeRequest Measure(double widthConstraint, double heightConstraint, MeasureFlags flags = MeasureFlags.None)
+            => new SizeRequest(new Size(WidthRequest, HeightRequest));
+
+        protected virtual void OnSizeAllocated(double width, double height) { }
+        protected virtual void InvalidateMeasure() => MeasureInvalidated?.Invoke(this, EventArgs.Empty);
+        public void Layout(Rectangle bounds)
+        {
+            SetValue(WidthProperty, bounds.Width);
+            SetValue(HeightProperty, bounds.Height);
+            OnSizeAllocated(bounds.Width, bounds.Height);
+            SizeChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        protected virtual void OnChildrenReordered() => ChildrenReordered?.Invoke(this, EventArgs.Empty);
+        public void BatchBegin() { }
+        public void BatchCommit() { }
+
+        /// <summary>True when this element and every ancestor are visible.</summary>
+        internal bool IsShown()
+        {
+            for (Element e = this; e != null; e = e.Parent)
+                if (e is VisualElement v && !v.IsVisible) return false;
+            return true;
+        }
+    }
+
+    static class FocusTracker
+    {
+        static VisualElement _current;
+        public static VisualElement Current { get => _current; set => _current = value; }
+    }
+
+    public class View : VisualElement, IViewController
+    {
+        public static readonly BindableProperty MarginProperty = BindableProperty.Create(nameof(Margin), typeof(Thickness), typeof(View), default(Thickness));
+        public static readonly BindableProperty HorizontalOptionsProperty = BindableProperty.Create(nameof(HorizontalOptions), typeof(LayoutOptions), typeof(View), LayoutOptions.Fill);
+        public static readonly BindableProperty VerticalOptionsProperty = BindableProperty.Create(nameof(VerticalOptions), typeof(LayoutOptions), typeof(View), LayoutOptions.Fill);
+
+        ObservableCollection<IGestureRecognizer> _gestures;
+
+        public Thickness Margin { get => (Thickness)GetValue(MarginProperty); set => SetValue(MarginProperty, value); }
+        public LayoutOptions HorizontalOptions { get => (LayoutOptions)GetValue(HorizontalOptionsProperty); set => SetValue(HorizontalOptionsProperty, value); }
+        public LayoutOptions VerticalOptions { get => (LayoutOptions)GetValue(VerticalOptionsProperty); set => SetValue(VerticalOptionsProperty, value); }
+
+        public IList<IGestureRecognizer> GestureRecognizers
+        {
+            get
+            {
+                if (_gestures == null)
+                {
+                    _gestures = new ObservableCollection<IGestureRecognizer>();
+                    _gestures.CollectionChanged += (s, e) =>
+                    {
+                        if (e.NewItems != null) foreach (var g in e.NewItems.OfType<GestureRecognizer>()) { g.Parent = this; }
+                    };
+                }
+                return _gestures;
+            }
+        }
+
+        internal IEnumerable<IGestureRecognizer> GesturesOrEmpty => (IEnumerable<IGestureRecognizer>)_gestures ?? Array.Empty<IGestureRecognizer>();
+
+        internal override IEnumerable<BindableObject> InheritingObjects()
+        {
+            foreach (var o in base.InheritingObjects()) yield return o;
+            if (_gestures != null) foreach (var g in _gestures.OfType<BindableObject>()) yield return g;
+        }
+
+        protected override void OnBindingContextChanged()
+        {
+            base.OnBindingContextChanged();
+        }
+    }
+
+    public interface IViewController { }
+
+    public struct SizeRequest
+    {
+        public SizeRequest(Size request, Size minimum) { Request = request; Minimum = minimum; }
+        public SizeRequest(Size request) { Request = request; Minimum = request; }
+        public Size Request { get; set; }
+        public Size Minimum { get; set; }
+    }
+
+    [Flags]
+    public enum MeasureFlags { None = 0, IncludeMargins = 1 }
+
+    /// <summary>Animations finish at once: there are no pixels to move.</summary>
+    public static class ViewExtensions
+    {
+        public static Task<bool> FadeTo(this VisualElement view, double opacity, uint length = 250, Easing easing = null)
+        { view.Opacity = opacity; return Task.FromResult(true); }
+        public static Task<bool> ScaleTo(this VisualElement view, double scale, uint length = 250, Easing easing = null)
+        { view.Scale = scale; return Task.FromResult(true); }
+        public static Task<bool> RotateTo(this VisualElement view, double rotation, uint length = 250, Easing easing = null)
+        { view.Rotation = rotation; return Task.FromResult(true); }
+        public static Task<bool> RelRotateTo(this VisualElement view, double drotation, uint length = 250, Easing easing = null)
+        { view.Rotation += drotation; return Task.FromResult(true); }
+        public static Task<bool> TranslateTo(this VisualElement view, double x, double y, uint length = 250, Easing easing = null)
+        { view.TranslationX = x; view.TranslationY = y; return Task.FromResult(true); }
+        public static Task<bool> LayoutTo(this VisualElement view, Rectangle bounds, uint length = 250, Easing easing = null)
+        { view.Layout(bounds); return Task.FromResult(true); }
+        public static void CancelAnimations(this VisualElement view) { }
+    }
+}

@@ -1,0 +1,57 @@
+// Stand-in for Xamarin.Essentials (MediaPicker, FileBase/FileResult, Screenshot). The camera and the gallery
+// are the person at the screen: they answer with the path of an image file on this machine, or cancel.
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using Xamarin.Libs.Phone;
+
+namespace Xamarin.Essentials
+{
+    public class FileBase
+    {
+        public FileBase(string fullPath)
+        {
+            if (string.IsNullOrWhiteSpace(fullPath)) throw new ArgumentNullException(nameof(fullPath));
+            FullPath = Path.GetFullPath(fullPath);
+            FileName = Path.GetFileName(FullPath);
+        }
+
+        public string FullPath { get; }
+        public string FileName { get; }
+
+        public Task<Stream> OpenReadAsync() => Task.FromResult<Stream>(File.OpenRead(FullPath));
+    }
+
+    public class FileResult : FileBase
+    {
+        public FileResult(string fullPath) : base(fullPath) { }
+    }
+
+    public static class MediaPicker
+    {
+        public static Task<FileResult> CapturePhotoAsync()
+            => Ask("camera", "Camera", "Take a photo: answer with the path of an image file on this machine");
+
+        public static Task<FileResult> PickPhotoAsync()
+            => Ask("gallery", "Photos", "Pick a photo: answer with the path of an image file on this machine");
+
+        static async Task<FileResult> Ask(string kind, string title, string message)
+        {
+            var path = await Screen.AskText(kind, title, message, "path of the image");
+            return string.IsNullOrWhiteSpace(path) ? null : new FileResult(path.Trim());
+        }
+    }
+
+    public static class Screenshot
+    {
+        /// <summary>The phone's screen is text, not pixels: there is nothing to capture.</summary>
+        public static Task<ScreenshotResult> CaptureAsync()
+            => Task.FromException<ScreenshotResult>(new FeatureNotSupportedException("The text screen has no pixels to capture."));
+    }
+
+    public class ScreenshotResult
+    {
+        ScreenshotResult() { }
+        public Task<Stream> OpenReadAsync() => Task.FromException<Stream>(new FeatureNotSupportedException());
+    }
+}
