@@ -204,37 +204,40 @@ namespace JaldaTo.Utils.LibHttps.Overrides
 
         public async Task<T> GetAsync<T>(string requestUri, CancellationToken cancellationToken = default)
         {
-            using var response = await GetAsync(requestUri, cancellationToken);
+            using var response = await base.GetAsync(requestUri, cancellationToken);
             return await ReadBody<T>(response);
         }
 
-        /// <summary>POSTs <paramref name="body"/> as JSON and returns the answer as it is.</summary>
+        /// <summary>POSTs <paramref name="body"/> as JSON (an HttpContent as it is) and returns the answer as it is.</summary>
+        /// <remarks>A call with a derived content (StringContent, FormUrlEncodedContent...) binds here, so content passes through.</remarks>
         public Task<HttpResponseMessage> PostAsync<TIn>(string requestUri, TIn body, CancellationToken cancellationToken = default)
-            => PostAsync(requestUri, ToJsonContent(body), cancellationToken);
+            => base.PostAsync(requestUri, ToJsonContent(body), cancellationToken);
 
         public async Task<TOut> PostAsync<TIn, TOut>(string requestUri, TIn body, CancellationToken cancellationToken = default)
         {
-            using var response = await PostAsync(requestUri, ToJsonContent(body), cancellationToken);
+            using var response = await base.PostAsync(requestUri, ToJsonContent(body), cancellationToken);
             return await ReadBody<TOut>(response);
         }
 
+        /// <summary>PUTs <paramref name="body"/> as JSON (an HttpContent as it is) and returns the answer as it is.</summary>
         public Task<HttpResponseMessage> PutAsync<TIn>(string requestUri, TIn body, CancellationToken cancellationToken = default)
-            => PutAsync(requestUri, ToJsonContent(body), cancellationToken);
+            => base.PutAsync(requestUri, ToJsonContent(body), cancellationToken);
 
         public async Task<TOut> PutAsync<TIn, TOut>(string requestUri, TIn body, CancellationToken cancellationToken = default)
         {
-            using var response = await PutAsync(requestUri, ToJsonContent(body), cancellationToken);
+            using var response = await base.PutAsync(requestUri, ToJsonContent(body), cancellationToken);
             return await ReadBody<TOut>(response);
         }
 
         public async Task<TOut> DeleteAsync<TOut>(string requestUri, CancellationToken cancellationToken = default)
         {
-            using var response = await DeleteAsync(requestUri, cancellationToken);
+            using var response = await base.DeleteAsync(requestUri, cancellationToken);
             return await ReadBody<TOut>(response);
         }
 
-        public StringContent ToJsonContent<TIn>(TIn body) =>
-            new StringContent(JsonLib.JsonSerialize(body, JsonOptions), Encoding.UTF8, "application/json");
+        /// <summary>The body as JSON content; a body that is already an HttpContent is returned as it is.</summary>
+        public HttpContent ToJsonContent<TIn>(TIn body) =>
+            body as HttpContent ?? new StringContent(JsonLib.JsonSerialize(body, JsonOptions), Encoding.UTF8, "application/json");
 
         private async Task<T> ReadBody<T>(HttpResponseMessage response)
         {

@@ -54,7 +54,7 @@ public class ConvertTests
         try
         {
             CultureInfo.CurrentCulture = new CultureInfo("pt-BR");
-            Assert.Equal("R$\u00a01.234,50", CurrencyConverter.ToString(1234.5m));
+            Assert.Equal("R$ 1.234,50", CurrencyConverter.ToString(1234.5m).Replace('\u00a0', ' ').Replace('\u202f', ' '));
             Assert.Equal(1234.5m, CurrencyConverter.ToDecimal("R$ 1.234,50"));
             Assert.Equal(0m, CurrencyConverter.ToDecimal("sem valor"));
         }

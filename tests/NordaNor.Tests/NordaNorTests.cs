@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using JaldaTo.Exceptions;
 using JaldaTo.Exceptions.RegistraValmelor;
+using JaldaTo.Tasks;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Metadata;
@@ -114,7 +115,7 @@ namespace NordaNor.Tests
 
             var raw = Query(context, "SELECT Id, typeof(DateCreated), DateCreated, typeof(DateUpdated), DateUpdated FROM PedidoFV ORDER BY Id");
             Assert.Equal("p1|text|2024-03-05 14:30:00|text|2024-03-06 08:00:00", raw[0]);
-            Assert.Equal("p2|text|2023-11-20 09:00:00|text|", raw[1]);
+            Assert.Equal("p2|text|2023-11-20 09:00:00|null|", raw[1]); // EF hands no null to a converter
 
             var found = await context.PedidoFV.Where(p => p.DateCreated.DbToLocalString().Contains("05/03/2024")).ToListAsync();
             Assert.Equal("p1", Assert.Single(found).Id);
@@ -167,6 +168,29 @@ namespace NordaNor.Tests
             Assert.False(waiting.IsCompleted);
             held.Dispose();
             Assert.Equal(40, await waiting);
+        }
+
+        [Fact]
+        public async Task LockConcurrencyDetector_is_an_async_lock_released_once()
+        {
+            var gate = new LockConcurrencyDetector();
+            var first = await gate.EnterCriticalSectionAsync();
+            var second = gate.EnterCriticalSectionAsync(default, "segundo");
+            await Task.Delay(100);
+            Assert.False(second.IsCompleted);
+            Assert.Null(gate.TryEnterCriticalSection());
+
+            first.Dispose();
+            var held = await second;
+            Assert.Equal("segundo", held.Name);
+            first.Dispose(); // a second Dispose does not release the lock again
+            Assert.True(gate.IsLocked);
+
+            using var cancel = new System.Threading.CancellationTokenSource(50);
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => gate.EnterCriticalSectionAsync(cancel.Token));
+            held.Dispose();
+            using (gate.EnterCriticalSection()) Assert.True(gate.IsLocked);
+            Assert.False(gate.IsLocked);
         }
 
         [Fact]

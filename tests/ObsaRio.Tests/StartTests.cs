@@ -17,19 +17,24 @@ namespace ObsaRio.Tests
     public class StartTests
     {
         [Fact]
-        public async Task The_start_brings_a_new_phone_to_the_API_address_screen()
+        public async Task The_start_brings_a_new_phone_to_the_API_address_screen_and_on_to_the_device_screen()
         {
             await using var servidores = await Servidores.Iniciar(0);
             string pasta = Path.Combine(Path.GetTempPath(), "obsario-start-" + Guid.NewGuid().ToString("N"));
             try
             {
-                var platform = new AndroidSpecificPlatform(new Settings(pasta, "aparelho-teste"));
-                using var tela = new Xamarin.Forms.TextScreen(() => new App(platform));
+                AndroidSpecificPlatform platform = MainActivity.OnCreate(new Settings(pasta, "aparelho-teste"));
+                var tela = new Xamarin.Forms.TextScreen(TextWriter.Null);
+                tela.Start(() => new App(platform));
 
                 string primeiraTela = tela.Execute("wait Endereço da API");
-
                 Assert.Contains("Endereço da API", primeiraTela);
                 Assert.True(File.Exists(Path.Combine(pasta, "databases", "Valmelor_FV_App.db")));
+
+                tela.Execute("type Endereço da API: " + servidores.Endereco());
+                tela.Execute("tap Ok");
+                string segundaTela = tela.Execute("wait Informações do Dispositivo");
+                Assert.Contains("Informações do Dispositivo", segundaTela);
             }
             finally
             {

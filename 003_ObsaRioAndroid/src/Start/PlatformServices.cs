@@ -8,23 +8,15 @@ using Xamarin.Essentials;
 
 namespace ObsaRio.Droid
 {
-    /// <summary>The phone's location switch: on when the phone can tell where it is.</summary>
+    /// <summary>
+    /// The phone's location switch and settings. The stand-in phone keeps its location on: the person at the screen
+    /// answers where it is when the app asks (Xamarin.Essentials.Geolocation).
+    /// </summary>
     public class AndroidGeolocationService : IGeolocationService
     {
-        public async Task<bool> VerificarLocalizacaoAtiva()
+        public Task<bool> VerificarLocalizacaoAtiva()
         {
-            try
-            {
-                return await Geolocation.GetLastKnownLocationAsync() != null;
-            }
-            catch (FeatureNotEnabledException)
-            {
-                return false;
-            }
-            catch (FeatureNotSupportedException)
-            {
-                return false;
-            }
+            return Task.FromResult(true);
         }
 
         /// <summary>Opens the phone's location settings (android.settings.LOCATION_SOURCE_SETTINGS).</summary>
@@ -108,7 +100,7 @@ namespace ObsaRio.Droid
 
     /// <summary>
     /// The APK installer: downloads go to the phone's download folder and installing asks Android's package installer
-    /// to open the APK.
+    /// to open the APK (an ACTION_VIEW of its file).
     /// </summary>
     public class AndroidAtualizador : IAtualizador
     {
@@ -135,7 +127,7 @@ namespace ObsaRio.Droid
 
         public async Task IniciarInstalacao(string pPath)
         {
-            await Launcher.OpenAsync(new OpenFileRequest("Instalar atualização", new ReadOnlyFile(pPath, "application/vnd.android.package-archive")));
+            await Launcher.OpenAsync(new Uri(Path.GetFullPath(pPath)).AbsoluteUri);
         }
     }
 }

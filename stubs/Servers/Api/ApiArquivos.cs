@@ -133,7 +133,7 @@ public static class ApiArquivos
 
     private static IResult Imagem(Armazem a, string pArquivo, int pLargura)
     {
-        var def = Jd.Get(a.LerSemente("imagens.json"), pArquivo);
+        var def = Jd.Prop(a.LerSemente("imagens.json"), pArquivo);
         if (def == null)
         {
             string caminho = Seguro(Path.Combine(a.PastaSementes, "arquivos"), pArquivo);
@@ -157,7 +157,8 @@ public static class ApiArquivos
 
     private static JsonObject Versao(Armazem a, string pPacote) =>
         (a.LerSemente("apk/versoes.json") as JsonArray)?.OfType<JsonObject>()
-        .Where(v => string.Equals(Jd.Str(v, "Pacote"), pPacote, StringComparison.OrdinalIgnoreCase))
+        .Where(v => (Jd.Get(v, "Pacote") is JsonArray pacotes ? pacotes.Select(Jd.Texto) : new[] { Jd.Str(v, "Pacote") })
+            .Any(x => string.Equals(x, pPacote, StringComparison.OrdinalIgnoreCase)))
         .OrderByDescending(v => Jd.Dec(v, "VersionCode")).FirstOrDefault();
 
     private static byte[] Apk(Armazem a, string pPacote, out JsonObject v)

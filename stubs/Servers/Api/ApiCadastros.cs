@@ -117,7 +117,7 @@ public static class ApiCadastros
         });
     }
 
-    public static string H(string s) => System.Net.WebUtility.HtmlEncode(s ?? "");
+    public static string H(string s) => Jd.Html(s);
 
     private static void IdsInternos(JsonObject pDoc, JsonObject pExistente, string pLista, string pPrefixo)
     {

@@ -38,7 +38,7 @@ public static class ApiWeb
         return Results.Text(html, "text/html; charset=utf-8", Encoding.UTF8, pStatus);
     }
 
-    private static string H(string s) => System.Net.WebUtility.HtmlEncode(s ?? "");
+    private static string H(string s) => Jd.Html(s);
     private static string M(decimal v) => v.ToString("C2", PtBr);
 
     private static string Indicadores(Armazem a, Sessao sessao)

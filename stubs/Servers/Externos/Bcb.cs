@@ -52,6 +52,7 @@ public class Bcb : ServicoExterno
             {
                 var data = Jd.Data(Jd.Str(c, "data"));
                 if (data == null || data.Value.Date < de.Date || data.Value.Date > ate.Date) continue;
+                if (data.Value.DayOfWeek is DayOfWeek.Saturday or DayOfWeek.Sunday) continue; // no PTAX on weekends
                 var linha = new JsonObject
                 {
                     ["cotacaoCompra"] = Jd.Dec(c, "compra"),

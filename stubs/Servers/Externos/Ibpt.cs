@@ -172,6 +172,8 @@ public class Ibpt : ServicoExterno
 
     private static string Digitos(string s) => new string((s ?? "").Where(char.IsDigit).ToArray());
 
+    private static string Dia(string s) => Jd.Data(s) is DateTime d ? d.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture) : s;
+
     private static byte[] Zip(JsonObject d, Solicitacao s)
     {
         var ci = CultureInfo.GetCultureInfo("pt-BR");
@@ -189,7 +191,7 @@ public class Ibpt : ServicoExterno
                         Jd.Str(item, "codigo"), Jd.Str(item, "ex") ?? "", Jd.Str(item, "tipo") ?? "0", Jd.Str(item, "descricao"),
                         Jd.Dec(item, "nacionalfederal").ToString("0.00", ci), Jd.Dec(item, "importadosfederal").ToString("0.00", ci),
                         estadual.ToString("0.00", ci), Jd.Dec(item, "municipal").ToString("0.00", ci),
-                        Jd.Str(d, "VigenciaInicio"), Jd.Str(d, "VigenciaFim"), Jd.Str(d, "Chave"), s.Versao, Jd.Str(d, "Fonte")));
+                        Dia(Jd.Str(d, "VigenciaInicio")), Dia(Jd.Str(d, "VigenciaFim")), Jd.Str(d, "Chave"), s.Versao, Jd.Str(d, "Fonte")));
             }
         }
         return ms.ToArray();

@@ -31,8 +31,9 @@ public abstract class ServicoExterno
     /// <summary>The service's own root as the caller sees it (for links inside pages).</summary>
     public string BaseCliente(HttpContext ctx)
     {
-        string raiz = $"{ctx.Request.Scheme}://{ctx.Request.Host}/";
-        return ctx.Items.ContainsKey("servico-via-host") ? raiz : raiz + Prefixo + "/";
+        // reached by the real host (through a handler that points the library here): the real site is https
+        if (ctx.Items.ContainsKey("servico-via-host") && Hosts.Length > 0) return $"https://{ctx.Request.Host.Host}/";
+        return $"{ctx.Request.Scheme}://{ctx.Request.Host}/{Prefixo}/";
     }
 
     protected RouteGroupBuilder Grupo(WebApplication app) => app.MapGroup("/" + Prefixo);
@@ -43,5 +44,5 @@ public abstract class ServicoExterno
     protected static IResult Texto(string pTexto, int pStatus = 200, string pTipo = "text/plain; charset=utf-8") =>
         Results.Text(pTexto, pTipo, Encoding.UTF8, pStatus);
 
-    protected static string H(string s) => System.Net.WebUtility.HtmlEncode(s ?? "");
+    protected static string H(string s) => Infra.Jd.Html(s);
 }

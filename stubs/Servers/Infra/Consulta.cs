@@ -176,14 +176,39 @@ public class Consulta
         };
     }
 
+    /// <summary>The values at a dotted path; lists on the way are walked (filter.Enderecos.Estado).</summary>
+    public static List<JsonNode> Folhas(JsonNode pNo, string pCaminho)
+    {
+        var r = new List<JsonNode>();
+        void Ir(JsonNode n, string[] partes, int i)
+        {
+            if (n is JsonArray a) { foreach (var x in a) Ir(x, partes, i); return; }
+            if (i == partes.Length) { if (n != null) r.Add(n); return; }
+            var filho = Jd.Get(n, partes[i]);
+            if (filho != null) Ir(filho, partes, i + 1);
+        }
+        Ir(pNo, pCaminho.Split('.'), 0);
+        return r;
+    }
+
     private static bool Atende(JsonObject d, Filtro f, Config pConfig, string pColecao)
     {
-        JsonNode v = Jd.Get(d, f.Campo);
+        var folhas = Folhas(d, f.Campo);
         var lista = pConfig.EnumDe(pColecao, f.Campo.Split('.').Last());
         switch (f.Condicao)
         {
-            case "EqEmpty": return v == null || string.IsNullOrEmpty(Jd.Texto(v));
-            case "NEqEmpty": return !(v == null || string.IsNullOrEmpty(Jd.Texto(v)));
+            case "EqEmpty": return folhas.All(v => string.IsNullOrEmpty(Jd.Texto(v)));
+            case "NEqEmpty": return folhas.Any(v => !string.IsNullOrEmpty(Jd.Texto(v)));
+            case "NEq": case "RoundNEq": return folhas.All(v => f.Valores.All(x => Comparar(v, x, lista) != 0));
+        }
+        if (f.Condicao is "Eq" or "RoundEq" && f.Valores.Count == 0) return true;
+        return folhas.Any(v => AtendeValor(v, f, lista));
+    }
+
+    private static bool AtendeValor(JsonNode v, Filtro f, EnumMapa lista)
+    {
+        switch (f.Condicao)
+        {
             case "Like": case "LikeRight": case "LikeLeft":
             {
                 string t = Jd.Texto(v) ?? "";
@@ -194,14 +219,12 @@ public class Consulta
                     _ => t.Contains(x ?? "", StringComparison.OrdinalIgnoreCase),
                 });
             }
-            case "Eq": case "RoundEq": return f.Valores.Count == 0 || f.Valores.Any(x => Comparar(v, x, lista) == 0);
-            case "NEq": case "RoundNEq": return f.Valores.All(x => Comparar(v, x, lista) != 0);
+            case "Eq": case "RoundEq": return f.Valores.Any(x => Comparar(v, x, lista) == 0);
             case "Gt": case "RoundGt": return Primeiro(f) is string g && Comparar(v, g, lista) > 0;
             case "GtEq": case "RoundGtEq": return Primeiro(f) is string ge && Comparar(v, ge, lista) >= 0;
             case "Lt": case "RoundLt": return (f.Ate ?? f.Valores.FirstOrDefault()) is string l && Comparar(v, l, lista) < 0;
             case "LtEq": case "RoundLtEq": return (f.Ate ?? f.Valores.FirstOrDefault()) is string le && Comparar(v, le, lista) <= 0;
             case "Between":
-                if (v == null) return false;
                 if (!string.IsNullOrEmpty(f.De) && Comparar(v, f.De, lista) < 0) return false;
                 if (!string.IsNullOrEmpty(f.Ate) && Comparar(v, f.Ate, lista, true) > 0) return false;
                 return true;

@@ -48,6 +48,10 @@ public static class Jd
         return atual;
     }
 
+    /// <summary>A property by its exact name (dots included), ignoring case.</summary>
+    public static JsonNode Prop(JsonNode pNo, string pNome) =>
+        pNo is JsonObject o && Key(o, pNome) is string k ? o[k] : null;
+
     public static string Key(JsonObject o, string pNome)
     {
         foreach (var kv in o)
@@ -111,6 +115,10 @@ public static class Jd
         if (s == null) return pPadrao;
         return s.Equals("true", StringComparison.OrdinalIgnoreCase) || s == "1" || s.Equals("S", StringComparison.OrdinalIgnoreCase);
     }
+
+    /// <summary>HTML text escaping that keeps accented letters as they are.</summary>
+    public static string Html(string s) =>
+        (s ?? "").Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;");
 
     public static JsonObject Clone(JsonObject o) => (JsonObject)o.DeepClone();
 

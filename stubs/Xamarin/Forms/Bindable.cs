@@ -152,6 +152,7 @@ namespace Xamarin.Forms
             public object Value;
             public bool IsSet;
             public bool FromInheritance;
+            public bool FromStyle;
             public BindingBase Binding;
             public string DynamicResourceKey;
         }
@@ -195,10 +196,10 @@ namespace Xamarin.Forms
         public void SetValue(BindableProperty property, object value)
         {
             if (property.IsReadOnly) throw new InvalidOperationException($"The BindableProperty \"{property.PropertyName}\" is readonly.");
-            SetValueCore(property, value, fromBinding: false);
+            SetValueInternal(property, value, ValueSource.Local);
         }
 
-        public void SetValue(BindablePropertyKey propertyKey, object value) => SetValueCore(propertyKey.BindableProperty, value, false);
+        public void SetValue(BindablePropertyKey propertyKey, object value) => SetValueInternal(propertyKey.BindableProperty, value, ValueSource.Local);
 
         public void ClearValue(BindableProperty property)
         {
@@ -211,32 +212,59 @@ namespace Xamarin.Forms
 
         public void ClearValue(BindablePropertyKey propertyKey) => ClearValue(propertyKey.BindableProperty);
 
-        internal void SetValueCore(BindableProperty property, object value, bool fromBinding, bool fromInheritance = false, bool fromStyle = false)
+        /// <summary>Sets the value as the platform does: the bindings on the property stay unless the flags clear them.</summary>
+        public void SetValueCore(BindableProperty property, object value, Xamarin.Forms.Internals.SetValueFlags attributes = Xamarin.Forms.Internals.SetValueFlags.None)
+        {
+            var s = GetSlot(property, true);
+            if ((attributes & Xamarin.Forms.Internals.SetValueFlags.ClearDynamicResource) != 0) s.DynamicResourceKey = null;
+            var b = s.Binding;
+            if (b != null)
+            {
+                var mode = b.EffectiveMode(property);
+                bool oneWay = mode == BindingMode.OneWay || mode == BindingMode.OneTime;
+                if (oneWay && (attributes & Xamarin.Forms.Internals.SetValueFlags.ClearOneWayBindings) != 0
+                    || !oneWay && (attributes & Xamarin.Forms.Internals.SetValueFlags.ClearTwoWayBindings) != 0)
+                    RemoveBinding(property);
+            }
+            SetValueInternal(property, value, ValueSource.Core);
+        }
+
+        internal enum ValueSource { Local, Binding, Inherited, Style, Trigger, Core, Resource }
+
+        internal void SetValueInternal(BindableProperty property, object value, ValueSource source)
         {
             if (property == null) throw new ArgumentNullException(nameof(property));
             value = property.ConvertIn(value);
             if (property.ValidateValue != null && !property.ValidateValue(this, value))
                 throw new ArgumentException($"Value is an invalid value for {property.PropertyName}", nameof(value));
+            if (value != null && !property.ReturnType.IsInstanceOfType(value))
+            {
+                if (source == ValueSource.Binding || source == ValueSource.Resource) value = property.DefaultValue;
+                else throw new ArgumentException($"Value {value} is an invalid value for {property.PropertyName}", nameof(value));
+            }
             if (property.CoerceValue != null) value = property.CoerceValue(this, value);
             var s = GetSlot(property, true);
-            if (fromInheritance && s.IsSet && !s.FromInheritance) return;
-            if (!fromBinding && !fromStyle && s.DynamicResourceKey != null) s.DynamicResourceKey = null;
+            bool explicitValue = s.IsSet && !s.FromInheritance && !s.FromStyle;
+            if (source == ValueSource.Inherited && explicitValue) return;
+            if (source == ValueSource.Style && (explicitValue || s.Binding != null || s.DynamicResourceKey != null)) return;
+            if (source == ValueSource.Local && s.DynamicResourceKey != null) s.DynamicResourceKey = null;
             var binding = s.Binding;
-            if (!fromBinding && !fromInheritance && binding != null && !fromStyle)
+            if (source == ValueSource.Local && binding != null)
             {
                 var mode = binding.EffectiveMode(property);
                 if (mode == BindingMode.OneWay || mode == BindingMode.OneTime) { s.Binding = null; binding.Unapply(this, property); binding = null; }
             }
             s.IsSet = true;
-            s.FromInheritance = fromInheritance;
+            s.FromInheritance = source == ValueSource.Inherited;
+            s.FromStyle = source == ValueSource.Style;
             bool changed = Store(property, s, value);
-            if (changed && !fromBinding && binding != null) binding.TargetChanged(this, property);
+            if (changed && source != ValueSource.Binding && binding != null) binding.TargetChanged(this, property);
         }
 
         bool Store(BindableProperty property, Slot s, object value)
         {
             var old = s.Value;
-            if (Equals(old, value)) return false;
+            if (property == BindingContextProperty ? ReferenceEquals(old, value) : Equals(old, value)) return false;
             property.PropertyChanging?.Invoke(this, old, value);
             OnPropertyChanging(property.PropertyName);
             s.Value = value;
@@ -274,7 +302,7 @@ namespace Xamarin.Forms
             var s = bindable.GetSlot(BindingContextProperty, true);
             if (s.Binding != null) { s.Binding.Apply(bindable, BindingContextProperty, value); return; }
             if (s.IsSet && !s.FromInheritance) return;
-            bindable.SetValueCore(BindingContextProperty, value, false, fromInheritance: true);
+            bindable.SetValueInternal(BindingContextProperty, value, ValueSource.Inherited);
         }
 
         void BindingContextPropertyChanged()
@@ -538,7 +566,7 @@ namespace Xamarin.Forms
             void SetTarget(object v, bool raw)
             {
                 _updating = true;
-                try { Target.SetValueCore(Property, v, fromBinding: true); }
+                try { Target.SetValueInternal(Property, v, BindableObject.ValueSource.Binding); }
                 finally { _updating = false; }
             }
 
@@ -558,6 +586,7 @@ namespace Xamarin.Forms
                 if (_b.Converter != null)
                     value = _b.Converter.ConvertBack(value, pi.PropertyType, _b.ConverterParameter, CultureInfo.CurrentUICulture);
                 if (value == BindableProperty.UnsetValue) return;
+                if (value == null && pi.PropertyType.IsValueType && Nullable.GetUnderlyingType(pi.PropertyType) == null) return;
                 if (_b.StringFormat == null || pi.PropertyType == typeof(string) || value == null || pi.PropertyType.IsInstanceOfType(value))
                     value = TypeConversion.Convert(value, pi.PropertyType);
                 else return;
@@ -614,4 +643,10 @@ namespace Xamarin.Forms
             IValueConverter converter = null, string stringFormat = null)
             => self.SetBinding(targetProperty, new Binding(path, mode, converter, stringFormat: stringFormat));
     }
+}
+
+namespace Xamarin.Forms.Internals
+{
+    [Flags]
+    public enum SetValueFlags { None = 0, ClearOneWayBindings = 1 << 0, ClearTwoWayBindings = 1 << 1, ClearDynamicResource = 1 << 2, RaiseOnEqual = 1 << 3 }
 }

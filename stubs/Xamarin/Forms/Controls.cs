@@ -338,14 +338,10 @@ namespace Xamarin.Forms
 
         readonly LockableObservableListWrapper _items = new LockableObservableListWrapper();
         BindingBase _itemDisplayBinding;
-        bool _settingSelection;
 
         public Picker()
         {
-            _items.CollectionChanged += (s, e) =>
-            {
-                if (ItemsSource == null) { var idx = SelectedIndex; SetValue(SelectedIndexProperty, Math.Min(idx, _items.Count - 1)); ClampSelectedItem(); }
-            };
+            _items.CollectionChanged += OnItemsCollectionChanged;
         }
 
         public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
@@ -363,20 +359,36 @@ namespace Xamarin.Forms
         public BindingBase ItemDisplayBinding
         {
             get => _itemDisplayBinding;
-            set { _itemDisplayBinding = value; ResetItems(); }
+            set { if (_itemDisplayBinding == value) return; _itemDisplayBinding = value; ResetItems(); }
         }
 
         public event EventHandler SelectedIndexChanged;
 
+        // The selection rules below are Xamarin.Forms' own: a change of the items clamps the index,
+        // a new ItemsSource refills Items, index and item follow each other.
         int CoerceIndex(int v) => Math.Max(-1, Math.Min(v, _items.Count - 1));
+
+        void OnItemsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            var oldIndex = SelectedIndex;
+            var newIndex = SelectedIndex = CoerceIndex(SelectedIndex);
+            if (oldIndex == newIndex) UpdateSelectedItem(newIndex);
+        }
 
         void OnItemsSourceChanged(IList old, IList now)
         {
             if (old is INotifyCollectionChanged o) o.CollectionChanged -= OnItemsSourceCollectionChanged;
             if (now is INotifyCollectionChanged n) n.CollectionChanged += OnItemsSourceCollectionChanged;
-            _items.IsLocked = now != null;
-            if (now == null) { _items.InternalClear(); SelectedIndex = -1; }
-            ResetItems();
+            if (now != null)
+            {
+                _items.IsLocked = true;
+                ResetItems();
+            }
+            else
+            {
+                _items.InternalClear();
+                _items.IsLocked = false;
+            }
         }
 
         void OnItemsSourceCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
@@ -389,11 +401,7 @@ namespace Xamarin.Forms
             if (ItemsSource == null) return;
             _items.InternalClear();
             foreach (var item in ItemsSource) _items.InternalAdd(GetDisplayMember(item));
-            var sel = SelectedItem;
-            int index = sel == null ? -1 : ItemsSource.IndexOf(sel);
-            _settingSelection = true;
-            try { SetValue(SelectedIndexProperty, index); } finally { _settingSelection = false; }
-            if (index < 0 && sel != null) SelectedItem = null;
+            UpdateSelectedItem(SelectedIndex);
         }
 
         internal string GetDisplayMember(object item)
@@ -401,8 +409,8 @@ namespace Xamarin.Forms
             if (item == null) return "";
             if (ItemDisplayBinding == null) return item.ToString();
             var probe = new DisplayProbe();
-            probe.BindingContext = item;
             probe.SetBinding(DisplayProbe.ValueProperty, ItemDisplayBinding is Binding b ? b.Clone() : ItemDisplayBinding);
+            probe.BindingContext = item;
             var s = probe.GetValue(DisplayProbe.ValueProperty)?.ToString() ?? "";
             probe.RemoveBinding(DisplayProbe.ValueProperty);
             return s;
@@ -415,32 +423,21 @@ namespace Xamarin.Forms
 
         void OnSelectedIndexChanged()
         {
-            if (!_settingSelection) ClampSelectedItem();
+            UpdateSelectedItem(SelectedIndex);
             SelectedIndexChanged?.Invoke(this, EventArgs.Empty);
         }
 
-        void ClampSelectedItem()
+        void UpdateSelectedItem(int index)
         {
-            int index = SelectedIndex;
-            _settingSelection = true;
-            try
-            {
-                if (ItemsSource != null) SelectedItem = index >= 0 && index < ItemsSource.Count ? ItemsSource[index] : null;
-                else SelectedItem = index >= 0 && index < _items.Count ? _items[index] : null;
-            }
-            finally { _settingSelection = false; }
+            if (index == -1) { SelectedItem = null; return; }
+            if (ItemsSource != null) { SelectedItem = index < ItemsSource.Count ? ItemsSource[index] : null; return; }
+            SelectedItem = Items[index];
         }
 
         void OnSelectedItemChanged(object item)
         {
-            if (_settingSelection) return;
-            _settingSelection = true;
-            try
-            {
-                SelectedIndex = ItemsSource != null ? (item == null ? -1 : ItemsSource.IndexOf(item)) : (item == null ? -1 : _items.IndexOf(item.ToString()));
-            }
-            finally { _settingSelection = false; }
-            SelectedIndexChanged?.Invoke(this, EventArgs.Empty);
+            if (ItemsSource != null) SelectedIndex = ItemsSource.IndexOf(item);
+            else SelectedIndex = item == null ? -1 : Items.IndexOf(item as string ?? item.ToString());
         }
     }
 

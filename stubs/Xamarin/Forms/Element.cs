@@ -132,12 +132,11 @@ namespace Xamarin.Forms
         protected override void OnBindingContextChanged()
         {
             foreach (var c in _logicalChildren.ToArray()) SetInheritedBindingContext(c, BindingContext);
-            foreach (var fx in EffectsOrEmpty) SetInheritedBindingContext(fx, BindingContext);
             foreach (var o in InheritingObjects()) SetInheritedBindingContext(o, BindingContext);
             base.OnBindingContextChanged();
         }
 
-        /// <summary>Objects that are not children but take the element's binding context (behaviours, recognizers, toolbar items).</summary>
+        /// <summary>Objects that are not children but take the element's binding context (gesture recognizers, toolbar items, context actions).</summary>
         internal virtual IEnumerable<BindableObject> InheritingObjects() => Array.Empty<BindableObject>();
 
         public IEnumerable<Element> Descendants()
@@ -153,7 +152,7 @@ namespace Xamarin.Forms
         {
             SetDynamicResourceKey(property, key);
             DynamicResourceRegistry.Track(this);
-            if (TryFindResource(key, out var v)) SetValueCore(property, v, fromBinding: true);
+            if (TryFindResource(key, out var v)) SetValueInternal(property, v, ValueSource.Resource);
         }
 
         public void RemoveDynamicResource(BindableProperty property) => SetDynamicResourceKey(property, null);
@@ -161,7 +160,7 @@ namespace Xamarin.Forms
         internal void RefreshDynamicResources()
         {
             foreach (var kv in DynamicResourceKeys().ToList())
-                if (TryFindResource(kv.Value, out var v)) SetValueCore(kv.Key, v, fromBinding: true);
+                if (TryFindResource(kv.Value, out var v)) SetValueInternal(kv.Key, v, ValueSource.Resource);
         }
 
         internal virtual ResourceDictionary OwnResources => null;
@@ -348,12 +347,6 @@ namespace Xamarin.Forms
         }
 
         internal override ResourceDictionary OwnResources => _resources;
-
-        internal override IEnumerable<BindableObject> InheritingObjects()
-        {
-            if (_behaviors != null) foreach (var b in _behaviors) yield return b;
-            if (_triggers != null) foreach (var t in _triggers) yield return t;
-        }
 
         void StyleChanged(Style oldStyle, Style newStyle)
         {

@@ -237,7 +237,7 @@ namespace Xamarin.Forms
         public int ItemIndex { get; }
     }
 
-    public abstract class ItemsView<TVisual> : View where TVisual : BindableObject
+    public abstract class ItemsView<TVisual> : View where TVisual : Element
     {
         public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(ItemsView<TVisual>), null,
             propertyChanged: (b, o, n) => ((ItemsView<TVisual>)b).Rows.SetSource((IEnumerable)n));
@@ -248,7 +248,7 @@ namespace Xamarin.Forms
 
         internal ItemsView()
         {
-            Rows = new ItemRows(item => (Element)CreateRow(item), (i, row) => AddLogical(row, RowOffset + i), row => RemoveLogical(row), RowsChanged);
+            Rows = new ItemRows(item => CreateRow(item), (i, row) => AddLogical(row, RowOffset + i), row => RemoveLogical(row), RowsChanged);
         }
 
         public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
@@ -262,8 +262,9 @@ namespace Xamarin.Forms
             TVisual row;
             var template = ItemTemplate?.SelectDataTemplate(item, this);
             var content = template?.CreateContent();
-            row = content as TVisual ?? CreateDefault(item);
+            row = content as TVisual;
             if (row == null && content is View v && typeof(TVisual) == typeof(Cell)) row = (TVisual)(object)new ViewCell { View = v };
+            row ??= CreateDefault(item);
             row.BindingContext = item;
             return row;
         }
@@ -352,10 +353,19 @@ namespace Xamarin.Forms
             else { _footer = el; AddLogical(el); }
         }
 
+        readonly HashSet<Cell> _appeared = new HashSet<Cell>();
+
+        /// <summary>Every row is on the screen (the text screen has no scrolling): new cells appear once.</summary>
         internal override void RowsChanged()
         {
-            foreach (var (item, row) in Rows.Rows)
-                if (row is Cell c) c.SendAppearing();
+            var live = new HashSet<Cell>(Rows.Rows.Select(r => r.Row).OfType<Cell>());
+            foreach (var gone in _appeared.Where(c => !live.Contains(c)).ToList()) { _appeared.Remove(gone); gone.SendDisappearing(); }
+            foreach (var (item, row) in Rows.Rows.ToList())
+                if (row is Cell c && _appeared.Add(c))
+                {
+                    c.SendAppearing();
+                    ItemAppearing?.Invoke(this, new ItemVisibilityEventArgs(item, Rows.IndexOfRow(c)));
+                }
         }
 
         protected override Cell CreateDefault(object item) => new TextCell { Text = item?.ToString() };
@@ -397,7 +407,7 @@ namespace Xamarin.Forms
 
     public enum ListViewSelectionMode { None, Single }
 
-    public abstract class ItemsLayout : BindableObject
+    public abstract class ItemsLayout : BindableObject, IItemsLayout
     {
         protected ItemsLayout(ItemsLayoutOrientation orientation) { Orientation = orientation; }
         public ItemsLayoutOrientation Orientation { get; }

@@ -56,7 +56,7 @@ namespace Xamarin.Forms
         IList<T> Children { get; }
     }
 
-    public abstract class Layout : View
+    public abstract class Layout : View, ILayout
     {
         public static readonly BindableProperty IsClippedToBoundsProperty = BindableProperty.Create(nameof(IsClippedToBounds), typeof(bool), typeof(Layout), false);
         public static readonly BindableProperty CascadeInputTransparentProperty = BindableProperty.Create(nameof(CascadeInputTransparent), typeof(bool), typeof(Layout), true);

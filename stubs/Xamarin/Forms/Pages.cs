@@ -68,7 +68,12 @@ namespace Xamarin.Forms
         T CurrentPage { get; }
     }
 
-    public class Page : VisualElement, IPageController
+    public interface ILayout
+    {
+        event EventHandler LayoutChanged;
+    }
+
+    public class Page : VisualElement, IPageController, ILayout
     {
         public static readonly BindableProperty TitleProperty = BindableProperty.Create(nameof(Title), typeof(string), typeof(Page), null);
         public static readonly BindableProperty IconImageSourceProperty = BindableProperty.Create(nameof(IconImageSource), typeof(ImageSource), typeof(Page), null);

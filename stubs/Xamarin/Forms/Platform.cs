@@ -101,6 +101,11 @@ namespace Xamarin.Forms.Platform.Android.AppCompat
 
 namespace Xamarin.Forms.Shapes
 {
+    public abstract class Shape : View { }
+}
+
+namespace Xamarin.Forms
+{
     public abstract class Geometry : BindableObject { }
 
     public class EllipseGeometry : Geometry

@@ -81,12 +81,12 @@ namespace Xamarin.Forms
         public object Value { get; set; }
         public string TargetName { get; set; }
 
-        internal object Apply(BindableObject target)
+        internal object Apply(BindableObject target, bool fromTrigger = false)
         {
             var old = target.GetValue(Property);
             if (Value is DynamicResource dr && target is Element e) e.SetDynamicResource(Property, dr.Key);
             else if (Value is BindingBase b) target.SetBinding(Property, b is Binding bb ? bb.Clone() : b);
-            else target.SetValueCore(Property, Value, fromBinding: false, fromStyle: true);
+            else target.SetValueInternal(Property, Value, fromTrigger ? BindableObject.ValueSource.Trigger : BindableObject.ValueSource.Style);
             return old;
         }
     }
@@ -156,7 +156,7 @@ namespace Xamarin.Forms
             if (now)
             {
                 st.Active = true;
-                foreach (var s in Setters) st.Saved[s] = s.Apply(target);
+                foreach (var s in Setters) st.Saved[s] = s.Apply(target, fromTrigger: true);
                 foreach (var a in EnterActions) a.Invoke(target);
             }
             else Deactivate(target, st);
@@ -166,7 +166,7 @@ namespace Xamarin.Forms
         {
             st.Active = false;
             foreach (var s in Setters)
-                if (st.Saved.TryGetValue(s, out var old)) target.SetValueCore(s.Property, old, fromBinding: false, fromStyle: true);
+                if (st.Saved.TryGetValue(s, out var old)) target.SetValueInternal(s.Property, old, BindableObject.ValueSource.Trigger);
             st.Saved.Clear();
             foreach (var a in ExitActions) a.Invoke(target);
         }
@@ -278,7 +278,7 @@ namespace Xamarin.Forms
         protected virtual void OnDetachingFrom(T bindable) { }
     }
 
-    public abstract class Effect : BindableObject
+    public abstract class Effect
     {
         internal Effect() { }
         public Element Element { get; private set; }
@@ -289,7 +289,6 @@ namespace Xamarin.Forms
         {
             Element = element;
             IsAttached = true;
-            SetInheritedBindingContext(this, element.BindingContext);
             OnAttached();
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using System.Threading.Tasks;
 using JaldaTo.Files;
 
@@ -8,10 +7,24 @@ namespace JaldaTo.Valmelor
 {
 	public static class IpValmelor
 	{
+		/// <summary>
+		/// Whether the fixed addresses (the vendor's lookup host, its fallback and the internal private IP) may be used when
+		/// there is no IP.txt. Off here: this workplace never sends to them, so the portal is named only by IP.txt.
+		/// </summary>
+		public static bool UsarEnderecosFixos { get; set; }
+
 		public static async Task<string> GetIpValmelor()
 		{
 			string sIP = string.Empty;
 			bool blError = false;
+
+			if (!UsarEnderecosFixos)
+			{
+				string sArquivo = await ArquivoIPValmelor();
+				if (string.IsNullOrEmpty(sArquivo))
+					throw new JaldaTo.Exceptions.ValmelorException("Endereço do portal do fornecedor não configurado: crie o arquivo IP.txt na pasta do programa.");
+				return sArquivo;
+			}
 
 			try
 			{

@@ -2,7 +2,6 @@
 // apps, which are not here; the text screen says what the phone was asked to do.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Libs.Phone;

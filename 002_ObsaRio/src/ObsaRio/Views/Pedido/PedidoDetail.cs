@@ -486,21 +486,15 @@ namespace ObsaRio.Views.Pedido
             await Close(true);
         }
 
-        /// <summary>Where the order was taken, when the phone can tell; the order is saved without it otherwise.</summary>
+        /// <summary>Where the order was taken: the phone's last known position, when it has one (no question to the person).</summary>
         private async Task RegistraLocalizacao()
         {
-            try
-            {
-                if (!await GeolocationService.VerificarPossuiPermissaoLocalizacao())
-                    return;
+            if (!await GeolocationService.VerificarPossuiPermissaoLocalizacao())
+                return;
 
-                var localizacao = await GeolocationService.GetLocation();
-                if (localizacao != null)
-                    await PedidoService.SetarLatitudeLongitude(Pedido, localizacao.Latitude, localizacao.Longitude);
-            }
-            catch (ValmelorException)
-            {
-            }
+            var localizacao = await Xamarin.Essentials.Geolocation.GetLastKnownLocationAsync();
+            if (localizacao != null)
+                await PedidoService.SetarLatitudeLongitude(Pedido, localizacao.Latitude, localizacao.Longitude);
         }
 
         private async Task MaisOpcoes()
