@@ -180,7 +180,7 @@ namespace JaldaTo.Files
     /// <summary>File operations as tasks.</summary>
     public static class FileAsync
     {
-        public static Task<bool> ExistsAsync(string? path) => Task.FromResult(!string.IsNullOrEmpty(path) && File.Exists(path));
+        public static Task<bool> ExistsAsync(this string? path) => Task.FromResult(!string.IsNullOrEmpty(path) && File.Exists(path));
 
         public static Task<string[]> ReadAllLinesAsync(string path) => File.ReadAllLinesAsync(path);
 
@@ -188,7 +188,7 @@ namespace JaldaTo.Files
 
         public static Task WriteAllTextAsync(string path, string text) => File.WriteAllTextAsync(path, text);
 
-        public static Task DeleteAsync(string path)
+        public static Task DeleteAsync(this string path)
         {
             if (File.Exists(path))
                 File.Delete(path);

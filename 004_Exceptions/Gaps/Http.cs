@@ -202,49 +202,29 @@ namespace JaldaTo.Utils.LibHttps.Overrides
             Timeout = System.Threading.Timeout.InfiniteTimeSpan;
         }
 
-        public async Task<T> GetAsync<T>(string requestUri, CancellationToken cancellationToken = default)
-        {
-            using var response = await base.GetAsync(requestUri, cancellationToken);
-            return await ReadBody<T>(response);
-        }
+        public Task<T> GetAsync<T>(string requestUri, CancellationToken cancellationToken = default)
+            => JaldaTo.Utils.HttpClients.HttpClientJsonExtension.GetAsync<T>(this, requestUri, cancellationToken);
 
         /// <summary>POSTs <paramref name="body"/> as JSON (an HttpContent as it is) and returns the answer as it is.</summary>
         /// <remarks>A call with a derived content (StringContent, FormUrlEncodedContent...) binds here, so content passes through.</remarks>
         public Task<HttpResponseMessage> PostAsync<TIn>(string requestUri, TIn body, CancellationToken cancellationToken = default)
             => base.PostAsync(requestUri, ToJsonContent(body), cancellationToken);
 
-        public async Task<TOut> PostAsync<TIn, TOut>(string requestUri, TIn body, CancellationToken cancellationToken = default)
-        {
-            using var response = await base.PostAsync(requestUri, ToJsonContent(body), cancellationToken);
-            return await ReadBody<TOut>(response);
-        }
+        public Task<TOut> PostAsync<TIn, TOut>(string requestUri, TIn body, CancellationToken cancellationToken = default)
+            => JaldaTo.Utils.HttpClients.HttpClientJsonExtension.PostAsync<TIn, TOut>(this, requestUri, body, cancellationToken);
 
         /// <summary>PUTs <paramref name="body"/> as JSON (an HttpContent as it is) and returns the answer as it is.</summary>
         public Task<HttpResponseMessage> PutAsync<TIn>(string requestUri, TIn body, CancellationToken cancellationToken = default)
             => base.PutAsync(requestUri, ToJsonContent(body), cancellationToken);
 
-        public async Task<TOut> PutAsync<TIn, TOut>(string requestUri, TIn body, CancellationToken cancellationToken = default)
-        {
-            using var response = await base.PutAsync(requestUri, ToJsonContent(body), cancellationToken);
-            return await ReadBody<TOut>(response);
-        }
+        public Task<TOut> PutAsync<TIn, TOut>(string requestUri, TIn body, CancellationToken cancellationToken = default)
+            => JaldaTo.Utils.HttpClients.HttpClientJsonExtension.PutAsync<TIn, TOut>(this, requestUri, body, cancellationToken);
 
-        public async Task<TOut> DeleteAsync<TOut>(string requestUri, CancellationToken cancellationToken = default)
-        {
-            using var response = await base.DeleteAsync(requestUri, cancellationToken);
-            return await ReadBody<TOut>(response);
-        }
+        public Task<TOut> DeleteAsync<TOut>(string requestUri, CancellationToken cancellationToken = default)
+            => JaldaTo.Utils.HttpClients.HttpClientJsonExtension.DeleteAsync<TOut>(this, requestUri, cancellationToken);
 
         /// <summary>The body as JSON content; a body that is already an HttpContent is returned as it is.</summary>
-        public HttpContent ToJsonContent<TIn>(TIn body) =>
-            body as HttpContent ?? new StringContent(JsonLib.JsonSerialize(body, JsonOptions), Encoding.UTF8, "application/json");
-
-        private async Task<T> ReadBody<T>(HttpResponseMessage response)
-        {
-            if (typeof(T) == typeof(string))
-                return (T)(object)await response.ReadStringResponse();
-            return (await response.ReadAs<T>(JsonOptions))!;
-        }
+        public HttpContent ToJsonContent<TIn>(TIn body) => JaldaTo.Utils.HttpClients.HttpClientJsonExtension.ToJsonContent(body, JsonOptions);
     }
 
     /// <summary>An answer of a <see cref="LibHttpClient"/>, carrying the log of its request and response.</summary>
@@ -390,6 +370,59 @@ namespace JaldaTo.Utils.LibHttps.Extensions
             foreach (var h in headers)
                 d[h.Key] = h.Value.ToList();
             return d;
+        }
+    }
+}
+
+namespace JaldaTo.Utils.HttpClients
+{
+    /// <summary>
+    /// Typed JSON calls on any HttpClient (the app's callers hold LibHttpApi's client as HttpClient): the body goes as JSON,
+    /// the answer is read as <c>T</c> with <see cref="JsonLib.DefaultHttpClientOptions"/> (or the LibHttpClient's options).
+    /// </summary>
+    public static class HttpClientJsonExtension
+    {
+        private static System.Text.Json.JsonSerializerOptions Options(HttpClient client) =>
+            (client as LibHttpClient)?.JsonOptions ?? JsonLib.DefaultHttpClientOptions;
+
+        public static HttpContent ToJsonContent<TIn>(TIn body, System.Text.Json.JsonSerializerOptions? options = null) =>
+            body as HttpContent ?? new StringContent(JsonLib.JsonSerialize(body, options ?? JsonLib.DefaultHttpClientOptions), Encoding.UTF8, "application/json");
+
+        public static async Task<T> GetAsync<T>(this HttpClient client, string requestUri, CancellationToken cancellationToken = default)
+        {
+            using var response = await client.GetAsync(requestUri, cancellationToken);
+            return await ReadBody<T>(client, response);
+        }
+
+        public static Task<HttpResponseMessage> PostAsync<TIn>(this HttpClient client, string requestUri, TIn body, CancellationToken cancellationToken = default)
+            => client.PostAsync(requestUri, ToJsonContent(body, Options(client)), cancellationToken);
+
+        public static async Task<TOut> PostAsync<TIn, TOut>(this HttpClient client, string requestUri, TIn body, CancellationToken cancellationToken = default)
+        {
+            using var response = await client.PostAsync(requestUri, ToJsonContent(body, Options(client)), cancellationToken);
+            return await ReadBody<TOut>(client, response);
+        }
+
+        public static Task<HttpResponseMessage> PutAsync<TIn>(this HttpClient client, string requestUri, TIn body, CancellationToken cancellationToken = default)
+            => client.PutAsync(requestUri, ToJsonContent(body, Options(client)), cancellationToken);
+
+        public static async Task<TOut> PutAsync<TIn, TOut>(this HttpClient client, string requestUri, TIn body, CancellationToken cancellationToken = default)
+        {
+            using var response = await client.PutAsync(requestUri, ToJsonContent(body, Options(client)), cancellationToken);
+            return await ReadBody<TOut>(client, response);
+        }
+
+        public static async Task<TOut> DeleteAsync<TOut>(this HttpClient client, string requestUri, CancellationToken cancellationToken = default)
+        {
+            using var response = await client.DeleteAsync(requestUri, cancellationToken);
+            return await ReadBody<TOut>(client, response);
+        }
+
+        private static async Task<T> ReadBody<T>(HttpClient client, HttpResponseMessage response)
+        {
+            if (typeof(T) == typeof(string))
+                return (T)(object)await response.ReadStringResponse();
+            return (await response.ReadAs<T>(Options(client)))!;
         }
     }
 }

@@ -345,7 +345,7 @@ namespace CyleRa.Components
                                     item.Children.Add(new Label { }.Icon(pItem.Icon)
                                                                   .Bind(pItem, (c) => c.TextColor, BindingMode.Default, Label.TextColorProperty)
                                                                   .SetFontSize(22)
-                                                                  .FlexSize(flexBasis: .15, useAsBasis: true));
+                                                                  .FlexSize(.15, true));
 
                                 item.Children.Add(new Label
                                 {
@@ -355,7 +355,7 @@ namespace CyleRa.Components
                                 .Bind(pItem, (c) => c.Text)
                                 .Bind(pItem, (c) => c.TextColor, BindingMode.Default, Label.TextColorProperty)
                                 .SetFontSize(17)
-                                .FlexSize(flexBasis: .75, useAsBasis: true));
+                                .FlexSize(.75, true));
 
 
                                 item.Bind(pItem, (c) => c.BackgroundColor, BindingMode.Default, FlexLayout.BackgroundColorProperty);

@@ -8,7 +8,6 @@ using JaldaTo.Exceptions.RegistraValmelor;
 using JaldaTo.UI;
 using JaldaTo.Utils;
 using JaldaTo.Valmelor;
-using JaldaTo.Valmelor.PcInformations;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 
@@ -49,48 +48,16 @@ public class ReportAndLogTests
     }
 
     [Fact]
-    public async Task Crash_report_and_pc_information_go_to_the_portal_named_in_IP_txt()
+    public async Task Without_IP_txt_the_portal_address_is_refused_not_guessed()
     {
-        var received = new Dictionary<string, string>();
-        using var portal = new LocalServer(async ctx =>
-        {
-            var body = await LocalServer.ReadBody(ctx);
-            lock (received) received[ctx.Request.Url!.AbsolutePath] = ctx.Request.ContentType + "\n" + body;
-            await LocalServer.Write(ctx, "ok", type: "text/plain");
-        });
+        // the sending itself is tested against stubs/Servers (ExternalServicesTests)
         var ipFile = Path.Combine(ProgramUtil.GetPathProgram(), "IP.txt");
         File.Delete(ipFile);
-        var semEndereco = await Assert.ThrowsAsync<ValmelorException>(() => IpValmelor.GetIpValmelor()); // fixed vendor addresses are off
+        Assert.False(IpValmelor.UsarEnderecosFixos);
+        var semEndereco = await Assert.ThrowsAsync<ValmelorException>(() => IpValmelor.GetIpValmelor());
         Assert.Contains("IP.txt", semEndereco.Message);
-        await File.WriteAllTextAsync(ipFile, portal.Url.TrimEnd('/') + "\n");
-        try
-        {
-            Assert.Equal(portal.Url.TrimEnd('/'), await IpValmelor.GetIpValmelor());
-            Assert.False(await Interno.IsInterno());
-
-            var dados = await ColetorExcecaoJaldaTo.GetDadosExcecao(Thrown());
-            dados.Empresa.Cnpj = "12345678000195";
-            await RegistraExcecao.EnviarValmelor(dados, new MemoryStream(new byte[] { 0xFF, 0xD8 }));
-            var report = received["/portalcliente/webcontrole.asmx/RegistraFalhaPrograma"];
-            Assert.StartsWith("multipart/form-data", report);
-            Assert.Contains("name=pImagem; filename=img.jpg", report);
-            Assert.Contains("name=pChaveValidacao", report);
-            Assert.Contains("falha <grave>", report);
-            var key64 = report.Split("name=pChaveValidacao")[1].Split("\r\n\r\n")[1].Split("\r\n")[0];
-            Assert.StartsWith("12.345.678/0001-95^", await JaldaTo.Cryptos.Crypto.FromBase64ToString(key64));
-
-            var info = new PcInformation { CnpjEmpresa = "1", NomeEmpresa = "Loja" };
-            ColetaPcInformation.PreencheInformations(info);
-            Assert.False(info.NomeComputador.IsEmpty() || info.VersaoDotNet.IsEmpty() || info.WindowsFriendlyName.IsEmpty());
-            await ColetaPcInformation.EnviarInformacoes(info);
-            var pcInfo = received["/portalcliente/webcontrole.asmx/RegistraPcInfo"];
-            Assert.Contains("\"listaPcInformations\":[{", pcInfo);
-            Assert.Contains("\"NomeEmpresa\":\"Loja\"", pcInfo);
-        }
-        finally
-        {
-            File.Delete(ipFile);
-        }
+        Assert.False(await Interno.IsInterno());
+        await Assert.ThrowsAsync<ValmelorException>(() => RegistraExcecao.EnviarValmelor(new DadosExcecao()));
     }
 
     [Fact]

@@ -1,6 +1,5 @@
 using Microsoft.EntityFrameworkCore;
 using NordaNor;
-using JaldaTo.Valmelor_Api.Enums;
 using TaldaNo.Pessoas;
 using CyleRa.DataBase;
 using System;

@@ -1,7 +1,6 @@
 using JaldaTo;
 using JaldaTo.Exceptions;
 using JaldaTo.Valmelor_Api;
-using JaldaTo.Valmelor_Api.Enums;
 using JaldaTo.Tasks;
 using TaldaNo.Configuracoes;
 using System;

@@ -120,14 +120,14 @@ public static class ApiArquivos
             ["Area"] = sessao?.Area ?? Jd.Str(registro, "DadosExcecao.Empresa.Area") ?? "",
             ["DadosExcecao"] = Jd.Get(registro, "DadosExcecao")?.DeepClone(),
         };
-        var gravado = a.Gravar("excecao", doc);
         if (pImagem != null)
         {
-            a.GravarArquivo($"excecoes/{Jd.Str(gravado, "Id")}.jpg", pImagem);
-            gravado["Imagem"] = $"excecoes/{Jd.Str(gravado, "Id")}.jpg";
-            gravado["TamanhoImagem"] = pImagem.Length;
-            a.Gravar("excecao", gravado, false);
+            string arquivo = $"excecoes/{DateTime.Now:yyyyMMdd_HHmmss}_{Guid.NewGuid():N}.jpg";
+            a.GravarArquivo(arquivo, pImagem);
+            doc["Imagem"] = arquivo;
+            doc["TamanhoImagem"] = pImagem.Length;
         }
+        var gravado = a.Gravar("excecao", doc);
         return s.Json(gravado, "excecao");
     }
 

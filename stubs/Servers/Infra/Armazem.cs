@@ -109,6 +109,8 @@ public class Armazem
     /// <summary>Inserts or replaces (by Id) a document, stamping DateUpdated, and saves the collection.</summary>
     public JsonObject Gravar(string pColecao, JsonObject pDoc, bool pCarimbar = true)
     {
+        // a stored document is only read afterwards: keep a fully built copy, safe to read from many requests
+        pDoc = (JsonObject)pDoc.DeepClone();
         lock (Trava)
         {
             if (!Colecoes.TryGetValue(pColecao, out var l)) Colecoes[pColecao] = l = new List<JsonObject>();

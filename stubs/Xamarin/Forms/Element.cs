@@ -14,8 +14,6 @@ namespace Xamarin.Forms
 {
     public abstract class Element : BindableObject, IElementController
     {
-        public static readonly BindableProperty AutomationIdProperty = BindableProperty.Create(nameof(AutomationId), typeof(string), typeof(Element), null);
-        public static readonly BindableProperty ClassIdProperty = BindableProperty.Create(nameof(ClassId), typeof(string), typeof(Element), null);
 
         Element _parent;
         readonly List<Element> _logicalChildren = new List<Element>();
@@ -23,8 +21,6 @@ namespace Xamarin.Forms
 
         public Guid Id { get; } = Guid.NewGuid();
         public string StyleId { get; set; }
-        public string AutomationId { get => (string)GetValue(AutomationIdProperty); set => SetValue(AutomationIdProperty, value); }
-        public string ClassId { get => (string)GetValue(ClassIdProperty); set => SetValue(ClassIdProperty, value); }
 
         public event EventHandler<ElementEventArgs> ChildAdded;
         public event EventHandler<ElementEventArgs> ChildRemoved;
@@ -202,13 +198,20 @@ namespace Xamarin.Forms
     static class DynamicResourceRegistry
     {
         static readonly List<WeakReference<Element>> Elements = new List<WeakReference<Element>>();
+        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Element, object> Tracked = new System.Runtime.CompilerServices.ConditionalWeakTable<Element, object>();
+        static int _pruneAt = 1024;
 
         public static void Track(Element e)
         {
             lock (Elements)
             {
-                foreach (var w in Elements) if (w.TryGetTarget(out var x) && x == e) return;
-                if (Elements.Count > 256) Elements.RemoveAll(w => !w.TryGetTarget(out _));
+                if (Tracked.TryGetValue(e, out _)) return;
+                Tracked.Add(e, null);
+                if (Elements.Count >= _pruneAt)
+                {
+                    Elements.RemoveAll(w => !w.TryGetTarget(out _));
+                    _pruneAt = Math.Max(1024, Elements.Count * 2);
+                }
                 Elements.Add(new WeakReference<Element>(e));
             }
         }
@@ -252,11 +255,8 @@ namespace Xamarin.Forms
         public static readonly BindableProperty IsEnabledProperty = BindableProperty.Create(nameof(IsEnabled), typeof(bool), typeof(VisualElement), true);
         public static readonly BindableProperty OpacityProperty = BindableProperty.Create(nameof(Opacity), typeof(double), typeof(VisualElement), 1d);
         public static readonly BindableProperty BackgroundColorProperty = BindableProperty.Create(nameof(BackgroundColor), typeof(Color), typeof(VisualElement), Color.Default);
-        public static readonly BindableProperty BackgroundProperty = BindableProperty.Create(nameof(Background), typeof(Brush), typeof(VisualElement), null);
         public static readonly BindableProperty WidthRequestProperty = BindableProperty.Create(nameof(WidthRequest), typeof(double), typeof(VisualElement), -1d);
         public static readonly BindableProperty HeightRequestProperty = BindableProperty.Create(nameof(HeightRequest), typeof(double), typeof(VisualElement), -1d);
-        public static readonly BindableProperty MinimumWidthRequestProperty = BindableProperty.Create(nameof(MinimumWidthRequest), typeof(double), typeof(VisualElement), -1d);
-        public static readonly BindableProperty MinimumHeightRequestProperty = BindableProperty.Create(nameof(MinimumHeightRequest), typeof(double), typeof(VisualElement), -1d);
         public static readonly BindableProperty InputTransparentProperty = BindableProperty.Create(nameof(InputTransparent), typeof(bool), typeof(VisualElement), false);
         public static readonly BindableProperty ScaleProperty = BindableProperty.Create(nameof(Scale), typeof(double), typeof(VisualElement), 1d);
         public static readonly BindableProperty RotationProperty = BindableProperty.Create(nameof(Rotation), typeof(double), typeof(VisualElement), 0d);
@@ -278,11 +278,8 @@ namespace Xamarin.Forms
         public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty); set => SetValue(IsEnabledProperty, value); }
         public double Opacity { get => (double)GetValue(OpacityProperty); set => SetValue(OpacityProperty, value); }
         public Color BackgroundColor { get => (Color)GetValue(BackgroundColorProperty); set => SetValue(BackgroundColorProperty, value); }
-        public Brush Background { get => (Brush)GetValue(BackgroundProperty); set => SetValue(BackgroundProperty, value); }
         public double WidthRequest { get => (double)GetValue(WidthRequestProperty); set => SetValue(WidthRequestProperty, value); }
         public double HeightRequest { get => (double)GetValue(HeightRequestProperty); set => SetValue(HeightRequestProperty, value); }
-        public double MinimumWidthRequest { get => (double)GetValue(MinimumWidthRequestProperty); set => SetValue(MinimumWidthRequestProperty, value); }
-        public double MinimumHeightRequest { get => (double)GetValue(MinimumHeightRequestProperty); set => SetValue(MinimumHeightRequestProperty, value); }
         public bool InputTransparent { get => (bool)GetValue(InputTransparentProperty); set => SetValue(InputTransparentProperty, value); }
         public double Scale { get => (double)GetValue(ScaleProperty); set => SetValue(ScaleProperty, value); }
         public double Rotation { get => (double)GetValue(RotationProperty); set => SetValue(RotationProperty, value); }

@@ -186,7 +186,10 @@ namespace Xamarin.Forms
                 bool modal = app.ModalStack.Count > 0;
                 var chain = PageChain(top).ToList();
                 var leaf = chain.Last();
-                var title = chain.Select(p => p.Title).LastOrDefault(t => !string.IsNullOrWhiteSpace(t)) ?? leaf.GetType().Name;
+                var titled = chain.Where((p, i) => !string.IsNullOrWhiteSpace(p.Title) && (p is TabbedPage || i == chain.Count - 1))
+                    .Select(p => p.Title).Distinct().ToList();
+                if (titled.Count == 0) titled = chain.Select(p => p.Title).Where(t => !string.IsNullOrWhiteSpace(t)).TakeLast(1).ToList();
+                var title = titled.Count > 0 ? string.Join(" / ", titled) : leaf.GetType().Name;
                 var flyout = chain.OfType<FlyoutPage>().FirstOrDefault();
                 sb.Append("== ").Append(ScreenText.Readable(title));
                 if (modal) sb.Append(" (modal)");
@@ -383,7 +386,7 @@ namespace Xamarin.Forms
         }
 
         static string LabelText(Label l)
-            => ScreenText.Readable(l.FormattedText != null ? l.FormattedText.ToString() : l.Text) ?? "";
+            => ScreenText.Readable(l.Text) ?? "";
 
         static string Kind(Element e)
         {
@@ -443,7 +446,7 @@ namespace Xamarin.Forms
                     var sel = p.SelectedIndex >= 0 && p.SelectedIndex < p.Items.Count ? ScreenText.Readable(p.Items[p.SelectedIndex]) : "";
                     var opts = p.Items.Take(12).Select(ScreenText.Readable).ToList();
                     var more = p.Items.Count > 12 ? $" … ({p.Items.Count} items)" : "";
-                    return $"picker{(label != null ? " \"" + label + "\"" : "")}: {sel}{off}  <{string.Join(" | ", opts)}{more}>";
+                    return $"picker{(label != null ? " \"" + label + "\"" : "")}: {(sel.Length > 0 ? sel : "(none)")}{off}  <{string.Join(" | ", opts)}{more}>";
                 }
                 case DatePicker d:
                     return "date: " + d.Date.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture) + off;

@@ -57,6 +57,16 @@ namespace CyleRa.Components
             return bindable.Bind(property, propertyName, converterBack != null ? BindingMode.TwoWay : BindingMode.OneWay, multipleConverter, source: pContext);
         }
 
+        /// <summary>Binding de mao unica com conversor para a propriedade informada.</summary>
+        public static TBindable Bind<TBindable, TContext, TComponentProperty, TContextProperty>(this TBindable bindable, TContext pContext,
+            Expression<Func<TContext, TContextProperty>> keySelector,
+            Func<TContextProperty, TComponentProperty> converter, BindableProperty propertyGet)
+            where TBindable : BindableObject
+            where TContext : INotifyPropertyChanged
+        {
+            return bindable.Bind(pContext, keySelector, converter, null, propertyGet);
+        }
+
         private static void AddDispatcherBehavior(MultipleValueConverter multipleConverter,
             BindableObject bindableObject, string propertyName)
         {

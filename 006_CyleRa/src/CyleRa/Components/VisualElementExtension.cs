@@ -1,4 +1,3 @@
-using Rg.Plugins.Popup.Extensions;
 
 using CyleRa.Applications;
 using CyleRa.Pages;

@@ -10,7 +10,7 @@ namespace CyleRa.Components
     {
         public static T BindProgress<T, TContext>(this T pProgressBar, TContext pContext, Expression<System.Func<TContext, double>> keySelector) where T : ProgressBar where TContext : class, INotifyPropertyChanged
         {
-            ObservableProperty(pContext, keySelector, async (double percentual) => {
+            pContext.ObservableProperty(keySelector, async (double percentual) => {
                 await DeviceUtil.InvokeOnMainThreadAsync(async () =>
                 {
                     await pProgressBar.ProgressTo(percentual / 100, 100, Easing.Linear);

@@ -13,11 +13,9 @@ namespace Xamarin.Essentials
         {
             if (string.IsNullOrWhiteSpace(fullPath)) throw new ArgumentNullException(nameof(fullPath));
             FullPath = Path.GetFullPath(fullPath);
-            FileName = Path.GetFileName(FullPath);
         }
 
         public string FullPath { get; }
-        public string FileName { get; }
 
         public Task<Stream> OpenReadAsync() => Task.FromResult<Stream>(File.OpenRead(FullPath));
     }
@@ -35,10 +33,17 @@ namespace Xamarin.Essentials
         public static Task<FileResult> PickPhotoAsync()
             => Ask("gallery", "Photos", "Pick a photo: answer with the path of an image file on this machine");
 
+        /// <summary>Asks until the person names a file that exists, or cancels (null).</summary>
         static async Task<FileResult> Ask(string kind, string title, string message)
         {
-            var path = await Screen.AskText(kind, title, message, "path of the image");
-            return string.IsNullOrWhiteSpace(path) ? null : new FileResult(path.Trim());
+            while (true)
+            {
+                var path = await Screen.AskText(kind, title, message, "path of the image");
+                if (string.IsNullOrWhiteSpace(path)) return null;
+                path = path.Trim().Trim('"');
+                if (File.Exists(path)) return new FileResult(path);
+                message = "No such file: " + path + ". Answer with the path of an image file on this machine";
+            }
         }
     }
 

@@ -44,9 +44,6 @@ namespace Xamarin.Essentials
 
     public static class FileSystem
     {
-        /// <summary>The app's private files folder (Android: /data/data/&lt;package&gt;/files).</summary>
-        public static string AppDataDirectory => Folder("files");
-
         /// <summary>The app's cache folder (Android: /data/data/&lt;package&gt;/cache).</summary>
         public static string CacheDirectory => Folder("cache");
 

@@ -28,7 +28,7 @@ namespace Xamarin.Libs.Phone
             return answer == cancel ? null : answer;
         }
 
-        /// <summary>A dialog that takes text: what the person typed, or null when they cancelled (or the token did).</summary>
+        /// <summary>A dialog that takes text: what the person typed, or null when they cancelled (`back`, Cancel, or the token).</summary>
         public static async Task<string> AskText(string kind, string title, string message, string placeholder, CancellationToken token = default)
         {
             var dialog = new ScreenDialog(kind, title, message, new[] { Ok, Cancel }, acceptsText: true, placeholder: placeholder)
@@ -36,8 +36,10 @@ namespace Xamarin.Libs.Phone
                 AcceptButton = Ok,
                 CancelAnswer = Cancel,
             };
+            string answer;
             using (token.Register(() => dialog.Close(null)))
-                return await ScreenLayers.Show(dialog);
+                answer = await ScreenLayers.Show(dialog);
+            return answer == Cancel ? null : answer;
         }
     }
 }

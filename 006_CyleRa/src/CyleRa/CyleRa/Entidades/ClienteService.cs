@@ -10,7 +10,6 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 
 using JaldaTo;
-using JaldaTo.Enums;
 using JaldaTo.Exceptions;
 using JaldaTo.Valmelor_Api;
 using JaldaTo.Utils.HttpClients;

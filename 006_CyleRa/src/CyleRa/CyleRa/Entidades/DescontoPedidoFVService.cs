@@ -1,8 +1,8 @@
+using NordaNor;
 using System;
 using System.Threading.Tasks;
 
 using JaldaTo;
-using JaldaTo.Enums;
 using JaldaTo.Exceptions;
 
 using CyleRa.DataBase;

@@ -4,7 +4,6 @@ using JaldaTo;
 using JaldaTo.Exceptions;
 using JaldaTo.Files;
 using JaldaTo.Valmelor_Api;
-using JaldaTo.Valmelor_Api.Models;
 using TaldaNo.Configuracoes;
 using TaldaNo.Produtos;
 using CyleRa.Entidades;

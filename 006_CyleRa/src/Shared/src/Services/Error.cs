@@ -1,7 +1,6 @@
 using Xamarin.Forms;
 
 using Microsoft.Extensions.DependencyInjection;
-using JaldaTo.Extensions;
 using System;
 using CyleRa.Applications;
 using CyleRa.Components;

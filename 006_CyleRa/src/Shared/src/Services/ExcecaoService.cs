@@ -1,7 +1,6 @@
 using Microsoft.Extensions.DependencyInjection;
 using JaldaTo;
 using JaldaTo.Exceptions.RegistraValmelor;
-using JaldaTo.Extensions;
 using JaldaTo.Json.NewtonsoftMigrate;
 using JaldaTo.Valmelor_Api;
 using JaldaTo.Utils.HttpClients;

@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
-using JaldaTo.Constantes;
 using TaldaNo.Pessoas;
 using CyleRa.DataBase;
 

@@ -25,7 +25,6 @@ using System.Net.Http.Headers;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Security.Cryptography;
-using System.Web.Services;
 using Xamarin.Forms.Xaml;
 using Xamarin.CommunityToolkit.Markup;
 using System.Diagnostics.CodeAnalysis;

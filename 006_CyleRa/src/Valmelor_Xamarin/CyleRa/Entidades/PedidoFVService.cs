@@ -11,18 +11,16 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using FluentValidation;
 using Microsoft.EntityFrameworkCore;
+using NordaNor;
 using Microsoft.Extensions.DependencyInjection;
 using Valmelor_Authentication_Interfaces;
 using JaldaTo;
-using JaldaTo.Annotations;
 using JaldaTo.Exceptions;
-using JaldaTo.Extensions;
 using JaldaTo.Valmelor_Api;
 using JaldaTo.Utils.Html;
 using JaldaTo.Utils.HttpClients;
 using TaldaNo.Configuracoes;
 using TaldaNo.Enderecos;
-using TaldaNo.Interfaces;
 using TaldaNo.Pedidos;
 using TaldaNo.Pedidos.Validacoes;
 using TaldaNo.Pessoas;
@@ -198,7 +196,7 @@ namespace CyleRa.Entidades
             var mensagemAcumulada = cliente.ObservacoesCredito;
             if (cliente.CreditoBloqueado)
             {
-                mensagemAcumulada = mensagemAcumulada.Concat("\n\n", "Este cliente está com o crédito bloqueado!");
+                mensagemAcumulada = mensagemAcumulada.StrCat("\n\n", "Este cliente está com o crédito bloqueado!");
             }
 
             if (!string.IsNullOrEmpty(mensagemAcumulada))
@@ -391,7 +389,7 @@ namespace CyleRa.Entidades
             {
                 await PedidoFVValidator.ValidateAndThrowAsync(pPedido);
             }
-            catch (ValidationException e)
+            catch (FluentValidation.ValidationException e)
             {
                 throw new ValmelorException(await TrocaId(e.Message));
             }

@@ -14,7 +14,6 @@ using Xamarin.CommunityToolkit.Extensions;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using Xamarin.Forms.Internals;
-using JaldaTo.Resource.Localization;
 
 namespace CyleRa.Components
 {
@@ -59,7 +58,7 @@ namespace CyleRa.Components
 
         public PickerTyped<TItem> SetItemsSource(Func<Task<ObservableCollection<TItem>>> funcItemsSource)
         {
-            TaskUtil.RunNoWait(async () =>
+            CyleRa.Util.TaskUtil.RunNoWait(async () =>
             {
                 using (await LockConcurrencyDetector.EnterCriticalSectionAsync(default, ""))
                 {

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;
-using Xamarin.CommunityToolkit.ObjectModel;
 using CyleRa.DataBase;
 using Microsoft.Extensions.DependencyInjection;
 using JaldaTo;

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
-using Valmelor_Authentication_Interfaces.Interfaces;
 using JaldaTo;
 using JaldaTo.Applications;
 using TaldaNo.Configuracoes;

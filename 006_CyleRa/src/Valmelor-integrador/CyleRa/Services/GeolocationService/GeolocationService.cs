@@ -6,7 +6,6 @@ using Xamarin.Essentials;
 
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using Xamarin.Forms.PlatformConfiguration.TizenSpecific;
 using static Xamarin.Essentials.Permissions;
 
 namespace CyleRa.Services.GeolocationService

@@ -1,7 +1,6 @@
 using JaldaTo.Reflection;
 using System;
 using System.Linq.Expressions;
-using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.Forms;
 
 namespace CyleRa.Components

@@ -3,7 +3,6 @@ using NordaNor;
 using JaldaTo;
 using JaldaTo.Exceptions;
 using TaldaNo.Configuracoes;
-using TaldaNo.Estoque;
 using TaldaNo.Pedidos;
 using TaldaNo.Produtos;
 using CyleRa.DataBase;
