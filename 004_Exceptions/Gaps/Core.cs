@@ -231,13 +231,19 @@ namespace JaldaTo.Tasks
 {
     public static class TaskUtil
     {
-        /// <summary>Continues the caller on a thread-pool thread (off the UI thread).</summary>
+        /// <summary>Continues the caller on a thread-pool thread, with no synchronization context (off the UI thread).</summary>
         public static async Task ChangeThread()
         {
-            if (SynchronizationContext.Current == null && Thread.CurrentThread.IsThreadPoolThread)
-                return;
-            await Task.Run(() => { }).ConfigureAwait(false);
-            await Task.Yield();
+            await new ThreadPoolAwaitable();
+        }
+
+        private readonly struct ThreadPoolAwaitable : System.Runtime.CompilerServices.ICriticalNotifyCompletion
+        {
+            public ThreadPoolAwaitable GetAwaiter() => this;
+            public bool IsCompleted => SynchronizationContext.Current == null && Thread.CurrentThread.IsThreadPoolThread;
+            public void GetResult() { }
+            public void OnCompleted(Action continuation) => ThreadPool.QueueUserWorkItem(_ => continuation());
+            public void UnsafeOnCompleted(Action continuation) => ThreadPool.UnsafeQueueUserWorkItem(_ => continuation(), null);
         }
 
         /// <summary>Starts the work and does not wait for it; a failure is written to the log.</summary>

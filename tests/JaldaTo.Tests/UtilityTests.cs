@@ -94,6 +94,23 @@ public class UtilityTests
         Assert.Equal(new[] { 2, 4 }, await new[] { 1, 2 }.SelectAsync(n => Task.FromResult(n * 2)));
         Assert.Equal(3, new[] { 1, 2, 3 }.ToObservableCollection().Count);
         Assert.Equal(7, TaskUtil.RunSync(async () => { await Task.Delay(1); return 7; }));
+        int antes = 0, depois = 0;
+        SynchronizationContext? contexto = new();
+        var telaThread = new Thread(() =>
+        {
+            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+            antes = Environment.CurrentManagedThreadId;
+            Func<Task> trabalho = async () =>
+            {
+                await TaskUtil.ChangeThread();
+                (depois, contexto) = (Environment.CurrentManagedThreadId, SynchronizationContext.Current);
+            };
+            trabalho().Wait();
+        });
+        telaThread.Start();
+        telaThread.Join();
+        Assert.NotEqual(antes, depois);
+        Assert.Null(contexto);
 
         var source = new MemoryStream(new byte[] { 1, 2, 3 }) { Position = 2 };
         var copy = await source.CreateMemoryStream();

@@ -428,11 +428,6 @@ namespace Xamarin.Forms
         public string Url { get; }
     }
 
-    public class WebNavigatingEventArgs : WebNavigationEventArgs
-    {
-        public WebNavigatingEventArgs(WebNavigationEvent navigationEvent, WebViewSource source, string url) : base(navigationEvent, source, url) { }
-        public bool Cancel { get; set; }
-    }
 
     public class WebNavigatedEventArgs : WebNavigationEventArgs
     {
@@ -487,9 +482,6 @@ namespace Xamarin.Forms
             Device.BeginInvokeOnMainThread(() =>
             {
                 if (Source != source) return;
-                var args = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, source, url);
-                Navigating?.Invoke(this, args);
-                if (args.Cancel) return;
                 Navigated?.Invoke(this, new WebNavigatedEventArgs(WebNavigationEvent.NewPage, source, url, WebNavigationResult.Success));
             });
         }

@@ -22,12 +22,6 @@ namespace Xamarin.Forms
         public Guid Id { get; } = Guid.NewGuid();
         public string StyleId { get; set; }
 
-        public event EventHandler<ElementEventArgs> ChildAdded;
-        public event EventHandler<ElementEventArgs> ChildRemoved;
-        public event EventHandler<ElementEventArgs> DescendantAdded;
-        public event EventHandler<ElementEventArgs> DescendantRemoved;
-        public event EventHandler ParentChanged;
-        public event EventHandler<ParentChangingEventArgs> ParentChanging;
 
         public Element Parent
         {
@@ -35,13 +29,11 @@ namespace Xamarin.Forms
             set
             {
                 if (_parent == value) return;
-                ParentChanging?.Invoke(this, new ParentChangingEventArgs(_parent, value));
                 OnPropertyChanging(nameof(Parent));
                 _parent = value;
                 if (value != null) SetInheritedBindingContext(this, value.BindingContext);
                 RefreshDynamicResources();
                 OnParentSet();
-                ParentChanged?.Invoke(this, EventArgs.Empty);
                 OnPropertyChanged(nameof(Parent));
             }
         }
@@ -72,32 +64,11 @@ namespace Xamarin.Forms
 
         protected virtual void OnParentSet() { }
 
-        protected virtual void OnChildAdded(Element child)
-        {
-            child.Parent = this;
-            ChildAdded?.Invoke(this, new ElementEventArgs(child));
-            OnDescendantAdded(child);
-        }
+        protected virtual void OnChildAdded(Element child) => child.Parent = this;
 
         protected virtual void OnChildRemoved(Element child, int oldLogicalIndex)
         {
             if (child.Parent == this) child.Parent = null;
-            ChildRemoved?.Invoke(this, new ElementEventArgs(child));
-            OnDescendantRemoved(child);
-        }
-
-        protected virtual void OnChildRemoved(Element child) => OnChildRemoved(child, -1);
-
-        void OnDescendantAdded(Element child)
-        {
-            DescendantAdded?.Invoke(this, new ElementEventArgs(child));
-            _parent?.OnDescendantAdded(child);
-        }
-
-        void OnDescendantRemoved(Element child)
-        {
-            DescendantRemoved?.Invoke(this, new ElementEventArgs(child));
-            _parent?.OnDescendantRemoved(child);
         }
 
         /// <summary>Adds a logical child: parent set, binding context inherited.</summary>
@@ -181,18 +152,7 @@ namespace Xamarin.Forms
 
     public interface IElementController { }
 
-    public class ElementEventArgs : EventArgs
-    {
-        public ElementEventArgs(Element element) { Element = element; }
-        public Element Element { get; }
-    }
 
-    public class ParentChangingEventArgs : EventArgs
-    {
-        public ParentChangingEventArgs(Element oldParent, Element newParent) { OldParent = oldParent; NewParent = newParent; }
-        public Element OldParent { get; }
-        public Element NewParent { get; }
-    }
 
     /// <summary>Keeps the elements that use dynamic resources so a resource change reaches them.</summary>
     static class DynamicResourceRegistry
@@ -249,59 +209,32 @@ namespace Xamarin.Forms
 
     public class VisualElement : NavigableElement
     {
-        public static readonly BindableProperty StyleProperty = BindableProperty.Create(nameof(Style), typeof(Style), typeof(VisualElement), null,
-            propertyChanged: (b, o, n) => ((VisualElement)b).StyleChanged((Style)o, (Style)n));
         public static readonly BindableProperty IsVisibleProperty = BindableProperty.Create(nameof(IsVisible), typeof(bool), typeof(VisualElement), true);
         public static readonly BindableProperty IsEnabledProperty = BindableProperty.Create(nameof(IsEnabled), typeof(bool), typeof(VisualElement), true);
-        public static readonly BindableProperty OpacityProperty = BindableProperty.Create(nameof(Opacity), typeof(double), typeof(VisualElement), 1d);
         public static readonly BindableProperty BackgroundColorProperty = BindableProperty.Create(nameof(BackgroundColor), typeof(Color), typeof(VisualElement), Color.Default);
         public static readonly BindableProperty WidthRequestProperty = BindableProperty.Create(nameof(WidthRequest), typeof(double), typeof(VisualElement), -1d);
         public static readonly BindableProperty HeightRequestProperty = BindableProperty.Create(nameof(HeightRequest), typeof(double), typeof(VisualElement), -1d);
         public static readonly BindableProperty InputTransparentProperty = BindableProperty.Create(nameof(InputTransparent), typeof(bool), typeof(VisualElement), false);
-        public static readonly BindableProperty ScaleProperty = BindableProperty.Create(nameof(Scale), typeof(double), typeof(VisualElement), 1d);
-        public static readonly BindableProperty RotationProperty = BindableProperty.Create(nameof(Rotation), typeof(double), typeof(VisualElement), 0d);
-        public static readonly BindableProperty TranslationXProperty = BindableProperty.Create(nameof(TranslationX), typeof(double), typeof(VisualElement), 0d);
-        public static readonly BindableProperty TranslationYProperty = BindableProperty.Create(nameof(TranslationY), typeof(double), typeof(VisualElement), 0d);
-        public static readonly BindableProperty FlowDirectionProperty = BindableProperty.Create(nameof(FlowDirection), typeof(FlowDirection), typeof(VisualElement), FlowDirection.MatchParent);
         public static readonly BindableProperty VisualProperty = BindableProperty.Create(nameof(Visual), typeof(IVisual), typeof(VisualElement), VisualMarker.MatchParent);
         public static readonly BindableProperty ClipProperty = BindableProperty.Create(nameof(Clip), typeof(Geometry), typeof(VisualElement), null);
         static readonly BindablePropertyKey IsFocusedPropertyKey = BindableProperty.CreateReadOnly(nameof(IsFocused), typeof(bool), typeof(VisualElement), false);
         public static readonly BindableProperty IsFocusedProperty = IsFocusedPropertyKey.BindableProperty;
-        public static readonly BindableProperty WidthProperty = BindableProperty.Create(nameof(Width), typeof(double), typeof(VisualElement), -1d);
-        public static readonly BindableProperty HeightProperty = BindableProperty.Create(nameof(Height), typeof(double), typeof(VisualElement), -1d);
 
         ObservableCollection<Behavior> _behaviors;
-        ObservableCollection<TriggerBase> _triggers;
         ResourceDictionary _resources;
 
         public bool IsVisible { get => (bool)GetValue(IsVisibleProperty); set => SetValue(IsVisibleProperty, value); }
         public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty); set => SetValue(IsEnabledProperty, value); }
-        public double Opacity { get => (double)GetValue(OpacityProperty); set => SetValue(OpacityProperty, value); }
         public Color BackgroundColor { get => (Color)GetValue(BackgroundColorProperty); set => SetValue(BackgroundColorProperty, value); }
         public double WidthRequest { get => (double)GetValue(WidthRequestProperty); set => SetValue(WidthRequestProperty, value); }
         public double HeightRequest { get => (double)GetValue(HeightRequestProperty); set => SetValue(HeightRequestProperty, value); }
         public bool InputTransparent { get => (bool)GetValue(InputTransparentProperty); set => SetValue(InputTransparentProperty, value); }
-        public double Scale { get => (double)GetValue(ScaleProperty); set => SetValue(ScaleProperty, value); }
-        public double Rotation { get => (double)GetValue(RotationProperty); set => SetValue(RotationProperty, value); }
-        public double TranslationX { get => (double)GetValue(TranslationXProperty); set => SetValue(TranslationXProperty, value); }
-        public double TranslationY { get => (double)GetValue(TranslationYProperty); set => SetValue(TranslationYProperty, value); }
-        public FlowDirection FlowDirection { get => (FlowDirection)GetValue(FlowDirectionProperty); set => SetValue(FlowDirectionProperty, value); }
         public IVisual Visual { get => (IVisual)GetValue(VisualProperty); set => SetValue(VisualProperty, value); }
         public Geometry Clip { get => (Geometry)GetValue(ClipProperty); set => SetValue(ClipProperty, value); }
         public bool IsFocused => (bool)GetValue(IsFocusedProperty);
-        public double Width => (double)GetValue(WidthProperty);
-        public double Height => (double)GetValue(HeightProperty);
-        public double X => 0;
-        public double Y => 0;
-        public Rectangle Bounds => new Rectangle(0, 0, Width, Height);
-        public Style Style { get => (Style)GetValue(StyleProperty); set => SetValue(StyleProperty, value); }
-        public IList<string> StyleClass { get; set; }
 
         public event EventHandler<FocusEventArgs> Focused;
         public event EventHandler<FocusEventArgs> Unfocused;
-        public event EventHandler SizeChanged;
-        public event EventHandler ChildrenReordered;
-        public event EventHandler MeasureInvalidated;
 
         public IList<Behavior> Behaviors
         {
@@ -320,23 +253,6 @@ namespace Xamarin.Forms
             }
         }
 
-        public IList<TriggerBase> Triggers
-        {
-            get
-            {
-                if (_triggers == null)
-                {
-                    _triggers = new ObservableCollection<TriggerBase>();
-                    _triggers.CollectionChanged += (s, e) =>
-                    {
-                        if (e.OldItems != null) foreach (TriggerBase t in e.OldItems) t.DetachFrom(this);
-                        if (e.NewItems != null) foreach (TriggerBase t in e.NewItems) t.AttachTo(this);
-                    };
-                }
-                return _triggers;
-            }
-        }
-
         public ResourceDictionary Resources
         {
             get => _resources ??= new ResourceDictionary();
@@ -344,12 +260,6 @@ namespace Xamarin.Forms
         }
 
         internal override ResourceDictionary OwnResources => _resources;
-
-        void StyleChanged(Style oldStyle, Style newStyle)
-        {
-            oldStyle?.UnApply(this);
-            newStyle?.Apply(this);
-        }
 
         public bool Focus()
         {
@@ -370,23 +280,6 @@ namespace Xamarin.Forms
             SetValue(IsFocusedPropertyKey, false);
             Unfocused?.Invoke(this, new FocusEventArgs(this, false));
         }
-
-        public virtual SizeRequest Measure(double widthConstraint, double heightConstraint, MeasureFlags flags = MeasureFlags.None)
-            => new SizeRequest(new Size(WidthRequest, HeightRequest));
-
-        protected virtual void OnSizeAllocated(double width, double height) { }
-        protected virtual void InvalidateMeasure() => MeasureInvalidated?.Invoke(this, EventArgs.Empty);
-        public void Layout(Rectangle bounds)
-        {
-            SetValue(WidthProperty, bounds.Width);
-            SetValue(HeightProperty, bounds.Height);
-            OnSizeAllocated(bounds.Width, bounds.Height);
-            SizeChanged?.Invoke(this, EventArgs.Empty);
-        }
-
-        protected virtual void OnChildrenReordered() => ChildrenReordered?.Invoke(this, EventArgs.Empty);
-        public void BatchBegin() { }
-        public void BatchCommit() { }
 
         /// <summary>True when this element and every ancestor are visible.</summary>
         internal bool IsShown()
@@ -447,32 +340,5 @@ namespace Xamarin.Forms
 
     public interface IViewController { }
 
-    public struct SizeRequest
-    {
-        public SizeRequest(Size request, Size minimum) { Request = request; Minimum = minimum; }
-        public SizeRequest(Size request) { Request = request; Minimum = request; }
-        public Size Request { get; set; }
-        public Size Minimum { get; set; }
-    }
 
-    [Flags]
-    public enum MeasureFlags { None = 0, IncludeMargins = 1 }
-
-    /// <summary>Animations finish at once: there are no pixels to move.</summary>
-    public static class ViewExtensions
-    {
-        public static Task<bool> FadeTo(this VisualElement view, double opacity, uint length = 250, Easing easing = null)
-        { view.Opacity = opacity; return Task.FromResult(true); }
-        public static Task<bool> ScaleTo(this VisualElement view, double scale, uint length = 250, Easing easing = null)
-        { view.Scale = scale; return Task.FromResult(true); }
-        public static Task<bool> RotateTo(this VisualElement view, double rotation, uint length = 250, Easing easing = null)
-        { view.Rotation = rotation; return Task.FromResult(true); }
-        public static Task<bool> RelRotateTo(this VisualElement view, double drotation, uint length = 250, Easing easing = null)
-        { view.Rotation += drotation; return Task.FromResult(true); }
-        public static Task<bool> TranslateTo(this VisualElement view, double x, double y, uint length = 250, Easing easing = null)
-        { view.TranslationX = x; view.TranslationY = y; return Task.FromResult(true); }
-        public static Task<bool> LayoutTo(this VisualElement view, Rectangle bounds, uint length = 250, Easing easing = null)
-        { view.Layout(bounds); return Task.FromResult(true); }
-        public static void CancelAnimations(this VisualElement view) { }
-    }
 }

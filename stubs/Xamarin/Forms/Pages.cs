@@ -41,18 +41,6 @@ namespace Xamarin.Forms
 
     public class ToolbarItem : MenuItem
     {
-        public ToolbarItem() { }
-        public ToolbarItem(string name, string icon, Action activated, ToolbarItemOrder order = ToolbarItemOrder.Default, int priority = 0)
-        {
-            Text = name;
-            if (!string.IsNullOrEmpty(icon)) IconImageSource = icon;
-            if (activated != null) Clicked += (s, e) => activated();
-            Order = order;
-            Priority = priority;
-        }
-
-        public ToolbarItemOrder Order { get; set; }
-        public int Priority { get; set; }
     }
 
     public interface IPageController

@@ -125,7 +125,6 @@ namespace Xamarin.Forms
         public const string WPF = "WPF";
 
         public static string RuntimePlatform => Android;
-        public static TargetIdiom Idiom { get; set; } = TargetIdiom.Phone;
         public static FlowDirection FlowDirection => FlowDirection.LeftToRight;
         public static bool IsInvokeRequired => !UiLoop.IsUiThread;
         public static IReadOnlyList<string> Flags { get; private set; } = new string[0];
@@ -238,31 +237,7 @@ namespace Xamarin.Forms
         public object Parameter { get; }
     }
 
-    public sealed class SwipeGestureRecognizer : GestureRecognizer
-    {
-        public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(SwipeGestureRecognizer), null);
-        public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(SwipeGestureRecognizer), null);
-        public static readonly BindableProperty DirectionProperty = BindableProperty.Create(nameof(Direction), typeof(SwipeDirection), typeof(SwipeGestureRecognizer), default(SwipeDirection));
 
-        public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
-        public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
-        public SwipeDirection Direction { get => (SwipeDirection)GetValue(DirectionProperty); set => SetValue(DirectionProperty, value); }
-        public event EventHandler<SwipedEventArgs> Swiped;
-
-        public void SendSwiped(View sender, SwipeDirection direction)
-        {
-            var cmd = Command;
-            if (cmd != null && cmd.CanExecute(CommandParameter)) cmd.Execute(CommandParameter);
-            Swiped?.Invoke(sender, new SwipedEventArgs(CommandParameter, direction));
-        }
-    }
-
-    public class SwipedEventArgs : EventArgs
-    {
-        public SwipedEventArgs(object parameter, SwipeDirection direction) { Parameter = parameter; Direction = direction; }
-        public object Parameter { get; }
-        public SwipeDirection Direction { get; }
-    }
 }
 
 namespace Xamarin.Forms.Internals

@@ -79,166 +79,17 @@ namespace Xamarin.Forms
     {
         public BindableProperty Property { get; set; }
         public object Value { get; set; }
-        public string TargetName { get; set; }
-
-        internal object Apply(BindableObject target, bool fromTrigger = false)
-        {
-            var old = target.GetValue(Property);
-            if (Value is DynamicResource dr && target is Element e) e.SetDynamicResource(Property, dr.Key);
-            else if (Value is BindingBase b) target.SetBinding(Property, b is Binding bb ? bb.Clone() : b);
-            else target.SetValueInternal(Property, Value, fromTrigger ? BindableObject.ValueSource.Trigger : BindableObject.ValueSource.Style);
-            return old;
-        }
     }
 
+    /// <summary>A style as data: the text screen shows no colours or fonts, so styles are kept but not applied.</summary>
     public sealed class Style
     {
         public Style(Type targetType) { TargetType = targetType; }
         public Type TargetType { get; }
         public Style BasedOn { get; set; }
-        public string BaseResourceKey { get; set; }
         public bool ApplyToDerivedTypes { get; set; }
-        public bool CanCascade { get; set; }
         public string Class { get; set; }
         public IList<Setter> Setters { get; } = new List<Setter>();
-        public IList<TriggerBase> Triggers { get; } = new List<TriggerBase>();
-        public IList<Behavior> Behaviors { get; } = new List<Behavior>();
-
-        internal void Apply(VisualElement target)
-        {
-            BasedOn?.Apply(target);
-            foreach (var s in Setters) s.Apply(target);
-            foreach (var b in Behaviors) target.Behaviors.Add(b);
-            foreach (var t in Triggers) target.Triggers.Add(t);
-        }
-
-        internal void UnApply(VisualElement target)
-        {
-            foreach (var b in Behaviors) target.Behaviors.Remove(b);
-            foreach (var t in Triggers) target.Triggers.Remove(t);
-            BasedOn?.UnApply(target);
-        }
-    }
-
-    public abstract class TriggerBase : BindableObject
-    {
-        protected TriggerBase(Type targetType) { TargetType = targetType; }
-        public Type TargetType { get; }
-        public IList<Setter> Setters { get; } = new List<Setter>();
-        public IList<TriggerAction> EnterActions { get; } = new List<TriggerAction>();
-        public IList<TriggerAction> ExitActions { get; } = new List<TriggerAction>();
-        public bool IsSealed { get; set; }
-
-        sealed class State { public bool Active; public Dictionary<Setter, object> Saved = new Dictionary<Setter, object>(); public Action Detach; }
-        readonly Dictionary<VisualElement, State> _states = new Dictionary<VisualElement, State>();
-
-        internal void AttachTo(VisualElement target)
-        {
-            var st = new State();
-            _states[target] = st;
-            st.Detach = Watch(target, () => Evaluate(target));
-            Evaluate(target);
-        }
-
-        internal void DetachFrom(VisualElement target)
-        {
-            if (!_states.TryGetValue(target, out var st)) return;
-            st.Detach?.Invoke();
-            if (st.Active) Deactivate(target, st);
-            _states.Remove(target);
-        }
-
-        void Evaluate(VisualElement target)
-        {
-            if (!_states.TryGetValue(target, out var st)) return;
-            bool now = IsTrue(target);
-            if (now == st.Active) return;
-            if (now)
-            {
-                st.Active = true;
-                foreach (var s in Setters) st.Saved[s] = s.Apply(target, fromTrigger: true);
-                foreach (var a in EnterActions) a.Invoke(target);
-            }
-            else Deactivate(target, st);
-        }
-
-        void Deactivate(VisualElement target, State st)
-        {
-            st.Active = false;
-            foreach (var s in Setters)
-                if (st.Saved.TryGetValue(s, out var old)) target.SetValueInternal(s.Property, old, BindableObject.ValueSource.Trigger);
-            st.Saved.Clear();
-            foreach (var a in ExitActions) a.Invoke(target);
-        }
-
-        internal abstract bool IsTrue(VisualElement target);
-        internal abstract Action Watch(VisualElement target, Action changed);
-
-        internal static bool ValueMatches(object current, object expected)
-        {
-            if (Equals(current, expected)) return true;
-            if (current == null || expected == null) return false;
-            return Equals(TypeConversion.Convert(expected, current.GetType()), current);
-        }
-    }
-
-    public abstract class TriggerAction
-    {
-        protected TriggerAction(Type associatedType) { AssociatedType = associatedType; }
-        protected Type AssociatedType { get; }
-        protected abstract void Invoke(object sender);
-        internal void Invoke(VisualElement sender) => Invoke((object)sender);
-    }
-
-    public abstract class TriggerAction<T> : TriggerAction where T : BindableObject
-    {
-        protected TriggerAction() : base(typeof(T)) { }
-        protected override void Invoke(object sender) => Invoke((T)sender);
-        protected abstract void Invoke(T sender);
-    }
-
-    public sealed class Trigger : TriggerBase
-    {
-        public Trigger(Type targetType) : base(targetType) { }
-        public BindableProperty Property { get; set; }
-        public object Value { get; set; }
-
-        internal override bool IsTrue(VisualElement target) => Property != null && ValueMatches(target.GetValue(Property), Value);
-
-        internal override Action Watch(VisualElement target, Action changed)
-        {
-            System.ComponentModel.PropertyChangedEventHandler h = (s, e) => { if (e.PropertyName == Property?.PropertyName) changed(); };
-            target.PropertyChanged += h;
-            return () => target.PropertyChanged -= h;
-        }
-    }
-
-    public sealed class DataTrigger : TriggerBase
-    {
-        public DataTrigger(Type targetType) : base(targetType) { }
-        public BindingBase Binding { get; set; }
-        public object Value { get; set; }
-
-        static readonly BindableProperty ProbeProperty = BindableProperty.CreateAttached("DataTriggerProbe", typeof(object), typeof(DataTrigger), null);
-
-        sealed class Probe : BindableObject { }
-        readonly Dictionary<VisualElement, Probe> _probes = new Dictionary<VisualElement, Probe>();
-
-        internal override bool IsTrue(VisualElement target)
-            => _probes.TryGetValue(target, out var p) && ValueMatches(p.GetValue(ProbeProperty), Value);
-
-        internal override Action Watch(VisualElement target, Action changed)
-        {
-            var probe = new Probe();
-            _probes[target] = probe;
-            var binding = Binding is Binding b ? b.Clone() : Binding;
-            probe.PropertyChanged += (s, e) => { if (e.PropertyName == ProbeProperty.PropertyName) changed(); };
-            EventHandler ctx = (s, e) => SetInheritedBindingContext(probe, target.BindingContext);
-            target.BindingContextChanged += ctx;
-            SetInheritedBindingContext(probe, target.BindingContext);
-            if (binding != null) probe.SetBinding(ProbeProperty, binding);
-            return () => { target.BindingContextChanged -= ctx; _probes.Remove(target); };
-        }
     }
 
     public interface IAttachedObject

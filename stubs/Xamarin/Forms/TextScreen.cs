@@ -290,10 +290,10 @@ namespace Xamarin.Forms
             switch (e)
             {
                 case ListView lv:
-                    WalkList(lv, lv.Rows, lv.HeaderElement, lv.FooterElement, indent, sb, targets);
+                    WalkList(lv, lv.Rows, indent, sb, targets);
                     return;
                 case ItemsView iv:
-                    WalkList(iv, iv.Rows, null, null, indent, sb, targets);
+                    WalkList(iv, iv.Rows, indent, sb, targets);
                     return;
             }
             var desc = Describe(e, out var label, out bool interactive);
@@ -308,12 +308,11 @@ namespace Xamarin.Forms
             foreach (var c in Children(e)) Walk(c, indent, sb, targets);
         }
 
-        void WalkList(Element list, ItemRows rows, Element header, Element footer, int indent, StringBuilder sb, List<Target> targets)
+        void WalkList(Element list, ItemRows rows, int indent, StringBuilder sb, List<Target> targets)
         {
             var summary = $"list ({rows.Rows.Count} row{(rows.Rows.Count == 1 ? "" : "s")})";
             if (list is CarouselView cv) summary = $"carousel ({rows.Rows.Count} items, showing {cv.Position + 1})";
             Line(sb, indent, targets, new Target { Kind = TargetKind.Element, Element = list, Label = summary }, summary);
-            if (header != null) Walk(header, indent + 1, sb, targets);
             var rowSet = new HashSet<Element>(rows.Rows.Select(r => r.Row));
             for (int i = 0; i < rows.Rows.Count; i++)
             {
@@ -327,8 +326,7 @@ namespace Xamarin.Forms
                 WalkRowInside(row, indent + 2, sb, targets, isRoot: true);
             }
             foreach (var c in list.LogicalChildren)
-                if (c != header && c != footer && !rowSet.Contains(c)) Walk(c, indent + 1, sb, targets);
-            if (footer != null) Walk(footer, indent + 1, sb, targets);
+                if (!rowSet.Contains(c)) Walk(c, indent + 1, sb, targets);
         }
 
         static bool IsSelected(Element list, object item)
@@ -337,7 +335,7 @@ namespace Xamarin.Forms
             {
                 case ListView lv: return item != null && Equals(lv.SelectedItem, item);
                 case CarouselView cv: return item != null && Equals(cv.CurrentItem, item);
-                case SelectableItemsView sv: return item != null && (Equals(sv.SelectedItem, item) || sv.SelectionMode == SelectionMode.Multiple && sv.SelectedItems.Contains(item));
+                case SelectableItemsView sv: return item != null && Equals(sv.SelectedItem, item);
                 default: return false;
             }
         }

@@ -26,48 +26,7 @@ namespace Xamarin.Forms
         public bool IsDefault => _isDefault;
 
         public static Color Default => new Color(true);
-        public static readonly Color Accent = FromUint(0xFF3498DB);
         public static readonly Color Transparent = FromUint(0x00FFFFFF);
-
-        public double Hue { get { ToHsl(out var h, out _, out _); return h; } }
-        public double Saturation { get { ToHsl(out _, out var s, out _); return s; } }
-        public double Luminosity { get { ToHsl(out _, out _, out var l); return l; } }
-
-        void ToHsl(out double h, out double s, out double l)
-        {
-            double max = Math.Max(R, Math.Max(G, B)), min = Math.Min(R, Math.Min(G, B));
-            l = (max + min) / 2; h = 0; s = 0;
-            if (max == min) return;
-            double d = max - min;
-            s = l > 0.5 ? d / (2 - max - min) : d / (max + min);
-            if (max == R) h = (G - B) / d + (G < B ? 6 : 0);
-            else if (max == G) h = (B - R) / d + 2;
-            else h = (R - G) / d + 4;
-            h /= 6;
-        }
-
-        public static Color FromHsla(double h, double s, double l, double a = 1)
-        {
-            if (s == 0) return new Color(l, l, l, a);
-            double q = l < 0.5 ? l * (1 + s) : l + s - l * s, p = 2 * l - q;
-            return new Color(Hue2Rgb(p, q, h + 1.0 / 3), Hue2Rgb(p, q, h), Hue2Rgb(p, q, h - 1.0 / 3), a);
-        }
-
-        static double Hue2Rgb(double p, double q, double t)
-        {
-            if (t < 0) t += 1;
-            if (t > 1) t -= 1;
-            if (t < 1.0 / 6) return p + (q - p) * 6 * t;
-            if (t < 0.5) return q;
-            if (t < 2.0 / 3) return p + (q - p) * (2.0 / 3 - t) * 6;
-            return p;
-        }
-
-        public Color WithLuminosity(double l) { ToHsl(out var h, out var s, out _); return FromHsla(h, s, l, A); }
-        public Color WithHue(double hue) { ToHsl(out _, out var s, out var l); return FromHsla(hue, s, l, A); }
-        public Color WithSaturation(double sat) { ToHsl(out var h, out _, out var l); return FromHsla(h, sat, l, A); }
-        public Color AddLuminosity(double delta) { ToHsl(out var h, out var s, out var l); return FromHsla(h, s, Clamp(l + delta), A); }
-        public Color MultiplyAlpha(double alpha) => new Color(R, G, B, A * alpha);
 
         public static Color FromRgb(double r, double g, double b) => new Color(r, g, b, 1);
         public static Color FromRgb(int r, int g, int b) => new Color(r / 255.0, g / 255.0, b / 255.0, 1);
@@ -261,17 +220,12 @@ namespace Xamarin.Forms
         public double Top { get; set; }
         public double Right { get; set; }
         public double Bottom { get; set; }
-        public double HorizontalThickness => Left + Right;
-        public double VerticalThickness => Top + Bottom;
-        public bool IsEmpty => Left == 0 && Top == 0 && Right == 0 && Bottom == 0;
         public static implicit operator Thickness(double uniformSize) => new Thickness(uniformSize);
-        public static implicit operator Thickness(Size size) => new Thickness(size.Width, size.Height);
         public bool Equals(Thickness o) => Left == o.Left && Top == o.Top && Right == o.Right && Bottom == o.Bottom;
         public override bool Equals(object obj) => obj is Thickness t && Equals(t);
         public override int GetHashCode() => HashCode.Combine(Left, Top, Right, Bottom);
         public static bool operator ==(Thickness a, Thickness b) => a.Equals(b);
         public static bool operator !=(Thickness a, Thickness b) => !a.Equals(b);
-        public void Deconstruct(out double left, out double top, out double right, out double bottom) { left = Left; top = Top; right = Right; bottom = Bottom; }
         internal static Thickness Parse(string s)
         {
             var p = s.Split(',');
@@ -325,7 +279,6 @@ namespace Xamarin.Forms
         public Size(double width, double height) { Width = width; Height = height; }
         public double Width { get; set; }
         public double Height { get; set; }
-        public bool IsZero => Width == 0 && Height == 0;
         public static readonly Size Zero = default;
         public bool Equals(Size o) => Width == o.Width && Height == o.Height;
         public override bool Equals(object obj) => obj is Size s && Equals(s);
@@ -343,7 +296,6 @@ namespace Xamarin.Forms
         public bool Equals(Point o) => X == o.X && Y == o.Y;
         public override bool Equals(object obj) => obj is Point p && Equals(p);
         public override int GetHashCode() => HashCode.Combine(X, Y);
-        public double Distance(Point other) => Math.Sqrt(Math.Pow(X - other.X, 2) + Math.Pow(Y - other.Y, 2));
     }
 
     public struct Rectangle : IEquatable<Rectangle>
@@ -359,9 +311,6 @@ namespace Xamarin.Forms
         public override int GetHashCode() => HashCode.Combine(X, Y, Width, Height);
     }
 
-    [Flags]
-    public enum KeyboardFlags { None = 0, CapitalizeSentence = 1, Spellcheck = 2, Suggestions = 4, CapitalizeWord = 8, CapitalizeCharacter = 16, CapitalizeNone = 32, All = -1 }
-
     public class Keyboard
     {
         readonly string _name;
@@ -375,7 +324,6 @@ namespace Xamarin.Forms
         public static Keyboard Numeric { get; } = new Keyboard("Numeric");
         public static Keyboard Telephone { get; } = new Keyboard("Telephone");
         public static Keyboard Chat { get; } = new Keyboard("Chat");
-        public static Keyboard Create(KeyboardFlags flags) => new Keyboard("Custom");
         public override string ToString() => _name;
     }
 
@@ -383,30 +331,15 @@ namespace Xamarin.Forms
     [Flags] public enum FontAttributes { None = 0, Bold = 1, Italic = 2 }
     public enum TextAlignment { Start, Center, End }
     public enum LineBreakMode { NoWrap, WordWrap, CharacterWrap, HeadTruncation, TailTruncation, MiddleTruncation }
-    [Flags] public enum TextDecorations { None = 0, Underline = 1, Strikethrough = 2 }
-    public enum TextTransform { None, Default, Lowercase, Uppercase }
-    public enum TextType { Text, Html }
     public enum StackOrientation { Vertical, Horizontal }
     public enum ScrollOrientation { Vertical, Horizontal, Both, Neither }
-    public enum ScrollToPosition { MakeVisible, Start, Center, End }
-    public enum ScrollBarVisibility { Default, Always, Never }
     public enum Aspect { AspectFit, AspectFill, Fill }
     public enum FlowDirection { MatchParent, LeftToRight, RightToLeft }
     public enum OSAppTheme { Unspecified, Light, Dark }
-    public enum ReturnType { Default, Done, Go, Next, Search, Send }
-    public enum ClearButtonVisibility { Never, WhileEditing }
     public enum SelectionMode { None, Single, Multiple }
     public enum ListViewCachingStrategy { RetainElement = 0, RecycleElement = 1, RecycleElementAndDataTemplate = 3 }
     public enum SeparatorVisibility { Default, None }
     public enum FlyoutLayoutBehavior { Default, SplitOnLandscape, Split, Popover, SplitOnPortrait }
-    public enum TargetIdiom { Unsupported, Phone, Tablet, Desktop, TV, Watch }
-    public enum ToolbarItemOrder { Default, Primary, Secondary }
-    [Flags] public enum SwipeDirection { Right = 1, Left = 2, Up = 4, Down = 8 }
-    public enum ItemsLayoutOrientation { Vertical, Horizontal }
-    public enum ItemSizingStrategy { MeasureAllItems, MeasureFirstItem }
-    public enum ItemsUpdatingScrollMode { KeepItemsInView, KeepScrollOffset, KeepLastItemInView }
-    public enum SnapPointsType { None, Mandatory, MandatoryTouch }
-    public enum SnapPointsAlignment { Start, Center, End }
 
     public class Easing
     {
@@ -415,30 +348,7 @@ namespace Xamarin.Forms
         public double Ease(double v) => _f(v);
         public static readonly Easing Linear = new Easing(x => x);
         public static readonly Easing SinOut = new Easing(x => Math.Sin(x * Math.PI * 0.5));
-        public static readonly Easing SinIn = new Easing(x => 1.0 - Math.Cos(x * Math.PI * 0.5));
-        public static readonly Easing SinInOut = new Easing(x => -Math.Cos(Math.PI * x) / 2.0 + 0.5);
-        public static readonly Easing CubicIn = new Easing(x => x * x * x);
-        public static readonly Easing CubicOut = new Easing(x => Math.Pow(x - 1.0, 3.0) + 1.0);
-        public static readonly Easing CubicInOut = new Easing(x => x < 0.5 ? Math.Pow(x * 2.0, 3.0) / 2.0 : (Math.Pow((x - 1) * 2.0, 3.0) + 2.0) / 2.0);
-        public static readonly Easing BounceOut = new Easing(x => x);
-        public static readonly Easing BounceIn = new Easing(x => x);
-        public static readonly Easing SpringIn = new Easing(x => x);
-        public static readonly Easing SpringOut = new Easing(x => x);
-        public static implicit operator Easing(Func<double, double> func) => new Easing(func);
     }
 
-    public abstract class Brush : BindableObject
-    {
-        public static Brush Default => new SolidColorBrush(Color.Default);
-        public virtual bool IsEmpty => true;
-        public static implicit operator Brush(Color color) => new SolidColorBrush(color);
-    }
 
-    public class SolidColorBrush : Brush
-    {
-        public SolidColorBrush() { }
-        public SolidColorBrush(Color color) { Color = color; }
-        public Color Color { get; set; }
-        public override bool IsEmpty => Color.IsDefault;
-    }
 }

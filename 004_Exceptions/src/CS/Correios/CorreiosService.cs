@@ -1,8 +1,6 @@
 using JaldaTo.Integrations.Captcha;
 using JaldaTo.Integrations.Correios.Providers;
 using JaldaTo.Utils.LibHttps.Models;
-using System.Net.Http.Headers;
-using System.Security.Cryptography;
 
 namespace JaldaTo.Integrations.Correios
 {

@@ -1,8 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
-using JaldaTo.Valmelor;
-using JaldaTo.Utils.OS;
 
 namespace JaldaTo.Exceptions.RegistraValmelor {
    /// <summary>

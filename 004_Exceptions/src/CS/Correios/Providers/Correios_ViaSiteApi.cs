@@ -2,7 +2,6 @@ using JaldaTo.Integrations.Captcha;
 using JaldaTo.Integrations.Correios.Utils;
 using JaldaTo.Exceptions;
 using JaldaTo.Utils.DI;
-using System.Net.Http.Headers;
 
 namespace JaldaTo.Integrations.Correios.Providers
 {

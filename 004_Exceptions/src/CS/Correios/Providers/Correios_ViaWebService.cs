@@ -1,7 +1,5 @@
 using JaldaTo.Integrations.Captcha;
 using JaldaTo.Exceptions;
-using System.Net.Http.Headers;
-using JaldaTo.Utils.LibHttps.Overrides;
 using System.Xml;
 
 namespace JaldaTo.Integrations.Correios.Providers

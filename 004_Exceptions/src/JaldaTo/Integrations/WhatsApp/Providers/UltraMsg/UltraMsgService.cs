@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using JaldaTo.Exceptions;
 using JaldaTo.Integrations.WhatsApp.Models;
 using JaldaTo.Integrations.WhatsApp.Util;
-using JaldaTo.Utils.LibHttps.Overrides;
 
 namespace JaldaTo.Integrations.WhatsApp.Providers.UltraMsg;
 

@@ -6,7 +6,6 @@ using System.Text.Json;
 using System.Threading.Tasks;
 using JaldaTo.Integrations.WhatsApp.Models;
 using JaldaTo.Integrations.WhatsApp.Util;
-using JaldaTo.Utils.LibHttps.Overrides;
 
 namespace JaldaTo.Integrations.WhatsApp.Providers.WhatsGw;
 
