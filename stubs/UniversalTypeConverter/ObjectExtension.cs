@@ -101,6 +101,8 @@ namespace TB.ComponentModel
                     }
                 }
 
+                if (value is DateTimeOffset dto1 && type == typeof(DateTime)) { result = dto1.DateTime; return true; }
+
                 if (type == typeof(bool) && IsNumeric(sourceType))
                 {
                     result = Convert.ToDecimal(value, culture) != 0m;

@@ -173,6 +173,7 @@ public class ExternalServicesTests : IAsyncLifetime
         Assert.Equal("IGPM", igpm.Indice);
         Assert.Equal(12, igpm.DataValor.Count);
         Assert.Equal(0.21m, igpm.DataValor[0].Valor);
+        Assert.Equal(new DateTime(2023, 1, 1), igpm.DataValor[0].Data);
         var ipca = await new IpeaService().IPCA(new DateTime(2024, 1, 1));
         Assert.Equal(new[] { 0.42m, 0.83m, 0.16m, 0.38m, 0.46m, 0.21m }, ipca.DataValor.Select(v => v.Valor));
     }

@@ -1,5 +1,4 @@
 using System.Net;
-using System.Net.Http.Headers;
 using JaldaTo.Exceptions;
 using JaldaTo.Utils.LibHttps.Models;
 using JaldaTo.Utils.LibHttps.Overrides;
@@ -72,7 +71,7 @@ public class HttpTests
         var item = await client.GetAsync<Item>("item");
         Assert.Equal(("1", 2.5m), (item.Id, item.Valor));
         Assert.Equal(new[] { "in1", "in2", "out2", "out1" }, log);
-        Assert.Equal("1, 2", await client.GetAsync<string>("item").ContinueWith(t => t.Result.Split("Passou\":\"")[1].TrimEnd('"', '}')));
+        Assert.Contains("\"Passou\":\"1, 2\"", await client.GetAsync<string>("item")); // both handlers touched the request, outermost first
 
         var echoed = await client.PostAsync<Item, Item>("echo", new Item { Id = "p", Valor = 1.25m });
         Assert.Equal(("p", 1.25m), (echoed.Id, echoed.Valor));
@@ -209,6 +208,5 @@ public class HttpTests
         var ip = await HttpUtil.GetMyIpAddress();
         Assert.True(ip == "" || IPAddress.TryParse(ip, out _));
         Assert.All(HttpUtil.BuscarMacAddress(), mac => Assert.Matches("^[0-9A-F]+$", mac));
-        Assert.True(new MediaTypeHeaderValue("application/json").MediaType == new StringContent("", null, "application/json").Headers.ContentType!.MediaType);
     }
 }

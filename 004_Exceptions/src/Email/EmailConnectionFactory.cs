@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
-using Microsoft.Extensions.DependencyInjection;
 namespace JaldaTo.Email
 {
     public class EmailConnectionFactory

@@ -2,7 +2,6 @@ using System.Threading.Tasks;
 using System.Net.Http;
 using System.Collections.Generic;
 using System;
-using System.Runtime.CompilerServices;
 using System.Text.Json.Serialization;
 using JaldaTo.Json;
 namespace JaldaTo.Exceptions {

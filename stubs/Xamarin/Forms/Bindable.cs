@@ -152,7 +152,6 @@ namespace Xamarin.Forms
             public object Value;
             public bool IsSet;
             public bool FromInheritance;
-            public bool FromStyle;
             public BindingBase Binding;
             public string DynamicResourceKey;
         }
@@ -229,7 +228,7 @@ namespace Xamarin.Forms
             SetValueInternal(property, value, ValueSource.Core);
         }
 
-        internal enum ValueSource { Local, Binding, Inherited, Style, Trigger, Core, Resource }
+        internal enum ValueSource { Local, Binding, Inherited, Core, Resource }
 
         internal void SetValueInternal(BindableProperty property, object value, ValueSource source)
         {
@@ -244,9 +243,7 @@ namespace Xamarin.Forms
             }
             if (property.CoerceValue != null) value = property.CoerceValue(this, value);
             var s = GetSlot(property, true);
-            bool explicitValue = s.IsSet && !s.FromInheritance && !s.FromStyle;
-            if (source == ValueSource.Inherited && explicitValue) return;
-            if (source == ValueSource.Style && (explicitValue || s.Binding != null || s.DynamicResourceKey != null)) return;
+            if (source == ValueSource.Inherited && s.IsSet && !s.FromInheritance) return;
             if (source == ValueSource.Local && s.DynamicResourceKey != null) s.DynamicResourceKey = null;
             var binding = s.Binding;
             if (source == ValueSource.Local && binding != null)
@@ -256,7 +253,6 @@ namespace Xamarin.Forms
             }
             s.IsSet = true;
             s.FromInheritance = source == ValueSource.Inherited;
-            s.FromStyle = source == ValueSource.Style;
             bool changed = Store(property, s, value);
             if (changed && source != ValueSource.Binding && binding != null) binding.TargetChanged(this, property);
         }
@@ -397,7 +393,6 @@ namespace Xamarin.Forms
         public IValueConverter Converter { get; set; }
         public object ConverterParameter { get; set; }
         public object Source { get; set; }
-        public RelativeBindingSource RelativeSource { get; set; }
 
         // One applied instance per target: a Binding object may be shared by templates, so the state lives in an Applied.
         readonly List<Applied> _applied = new List<Applied>();
@@ -406,9 +401,7 @@ namespace Xamarin.Forms
         {
             var a = _applied.Find(x => x.Target == target && x.Property == property);
             if (a == null) { a = new Applied(this, target, property); _applied.Add(a); }
-            object source = Source;
-            if (source == null && RelativeSource != null) source = RelativeSource.Resolve(target);
-            a.Attach(source ?? context, Source != null || RelativeSource != null);
+            a.Attach(Source ?? context, Source != null);
         }
 
         internal override void Unapply(BindableObject target, BindableProperty property)
@@ -423,7 +416,7 @@ namespace Xamarin.Forms
             => _applied.Find(x => x.Target == target && x.Property == property)?.TargetChanged();
 
         internal Binding Clone() => new Binding(Path, Mode, Converter, ConverterParameter, StringFormat, Source)
-        { TargetNullValue = TargetNullValue, FallbackValue = FallbackValue, RelativeSource = RelativeSource };
+        { TargetNullValue = TargetNullValue, FallbackValue = FallbackValue };
 
         sealed class Applied
         {
@@ -598,44 +591,8 @@ namespace Xamarin.Forms
         }
     }
 
-    public enum RelativeBindingSourceMode { TemplatedParent, Self, FindAncestor, FindAncestorBindingContext }
 
-    public sealed class RelativeBindingSource
-    {
-        public RelativeBindingSource(RelativeBindingSourceMode mode, Type ancestorType = null, int ancestorLevel = 1)
-        {
-            Mode = mode; AncestorType = ancestorType; AncestorLevel = ancestorLevel;
-        }
-        public RelativeBindingSourceMode Mode { get; }
-        public Type AncestorType { get; }
-        public int AncestorLevel { get; }
-        public static RelativeBindingSource Self { get; } = new RelativeBindingSource(RelativeBindingSourceMode.Self);
 
-        internal object Resolve(BindableObject target)
-        {
-            if (Mode == RelativeBindingSourceMode.Self) return target;
-            int level = 0;
-            for (var e = (target as Element)?.Parent; e != null; e = e.Parent)
-            {
-                if (AncestorType == null || !AncestorType.IsInstanceOfType(e)) continue;
-                if (++level < AncestorLevel) continue;
-                return Mode == RelativeBindingSourceMode.FindAncestorBindingContext ? e.BindingContext : e;
-            }
-            return null;
-        }
-    }
-
-    public sealed class TemplateBinding : BindingBase
-    {
-        public TemplateBinding(string path, BindingMode mode = BindingMode.Default, IValueConverter converter = null, object converterParameter = null, string stringFormat = null)
-        {
-            _inner = new Binding(path, mode, converter, converterParameter, stringFormat);
-        }
-        readonly Binding _inner;
-        internal override void Apply(BindableObject target, BindableProperty property, object context) => _inner.Apply(target, property, context);
-        internal override void Unapply(BindableObject target, BindableProperty property) => _inner.Unapply(target, property);
-        internal override void TargetChanged(BindableObject target, BindableProperty property) => _inner.TargetChanged(target, property);
-    }
 
     public static class BindableObjectExtensions
     {

@@ -232,6 +232,9 @@ namespace Xamarin.Forms
         public IVisual Visual { get => (IVisual)GetValue(VisualProperty); set => SetValue(VisualProperty, value); }
         public Geometry Clip { get => (Geometry)GetValue(ClipProperty); set => SetValue(ClipProperty, value); }
         public bool IsFocused => (bool)GetValue(IsFocusedProperty);
+        /// <summary>No layout runs: the size is unknown (-1), as before a first layout pass.</summary>
+        public double Width => -1;
+        public double Height => -1;
 
         public event EventHandler<FocusEventArgs> Focused;
         public event EventHandler<FocusEventArgs> Unfocused;

@@ -314,6 +314,7 @@ namespace Xamarin.Forms
 
         public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
         public DataTemplate ItemTemplate { get => (DataTemplate)GetValue(ItemTemplateProperty); set => SetValue(ItemTemplateProperty, value); }
+        public ItemsUpdatingScrollMode ItemsUpdatingScrollMode { get; set; }
 
         internal virtual void RowsChanged() { }
 

@@ -64,15 +64,6 @@ namespace Xamarin.Forms
 
         public event EventHandler LayoutChanged;
 
-        public void ForceLayout() => LayoutChanged?.Invoke(this, EventArgs.Empty);
-        protected void UpdateChildrenLayout() { }
-        protected virtual void InvalidateLayout() { }
-        protected virtual void OnChildMeasureInvalidated() { }
-        protected virtual bool ShouldInvalidateOnChildAdded(View child) => true;
-        protected virtual bool ShouldInvalidateOnChildRemoved(View child) => true;
-        protected virtual void LayoutChildren(double x, double y, double width, double height) { }
-        public void RaiseChild(View view) { }
-        public void LowerChild(View view) { }
 
         /// <summary>Children in reading order, for the text screen.</summary>
         internal virtual IEnumerable<Element> VisibleOrder => LogicalChildren;
@@ -99,7 +90,7 @@ namespace Xamarin.Forms
         protected virtual void OnRemoved(T view) { }
     }
 
-    public class ContentView : TemplatedView
+    public class ContentView : Layout
     {
         public static readonly BindableProperty ContentProperty = BindableProperty.Create(nameof(Content), typeof(View), typeof(ContentView), null,
             propertyChanged: (b, o, n) => ((ContentView)b).SwapChild((View)o, (View)n));
@@ -113,18 +104,7 @@ namespace Xamarin.Forms
         }
     }
 
-    public class TemplatedView : Layout
-    {
-        public static readonly BindableProperty ControlTemplateProperty = BindableProperty.Create(nameof(ControlTemplate), typeof(ControlTemplate), typeof(TemplatedView), null);
-        public ControlTemplate ControlTemplate { get => (ControlTemplate)GetValue(ControlTemplateProperty); set => SetValue(ControlTemplateProperty, value); }
-    }
 
-    public class ControlTemplate : ElementTemplate
-    {
-        public ControlTemplate() { }
-        public ControlTemplate(Type type) : base(type) { }
-        public ControlTemplate(Func<object> createTemplate) : base(createTemplate) { }
-    }
 
     public class Frame : ContentView
     {
@@ -161,7 +141,6 @@ namespace Xamarin.Forms
         readonly List<T> _list = new List<T>();
         protected DefinitionCollection() { }
         protected DefinitionCollection(params T[] items) { _list.AddRange(items); }
-        public event EventHandler ItemSizeChanged;
         public T this[int index] { get => _list[index]; set { _list[index] = value; Changed(); } }
         public int Count => _list.Count;
         public bool IsReadOnly => false;
@@ -175,10 +154,10 @@ namespace Xamarin.Forms
         public void Insert(int index, T item) { _list.Insert(index, item); Changed(); }
         public bool Remove(T item) { var r = _list.Remove(item); Changed(); return r; }
         public void RemoveAt(int index) { _list.RemoveAt(index); Changed(); }
-        void Changed() => ItemSizeChanged?.Invoke(this, EventArgs.Empty);
+        void Changed() { }
     }
 
-    public interface IDefinition { event EventHandler SizeChanged; }
+    public interface IDefinition { }
 
     public sealed class RowDefinition : BindableObject, IDefinition
     {
@@ -186,7 +165,6 @@ namespace Xamarin.Forms
         public RowDefinition() { }
         public RowDefinition(GridLength height) { Height = height; }
         public GridLength Height { get => (GridLength)GetValue(HeightProperty); set => SetValue(HeightProperty, value); }
-        public event EventHandler SizeChanged;
     }
 
     public sealed class ColumnDefinition : BindableObject, IDefinition
@@ -195,7 +173,6 @@ namespace Xamarin.Forms
         public ColumnDefinition() { }
         public ColumnDefinition(GridLength width) { Width = width; }
         public GridLength Width { get => (GridLength)GetValue(WidthProperty); set => SetValue(WidthProperty, value); }
-        public event EventHandler SizeChanged;
     }
 
     public sealed class RowDefinitionCollection : DefinitionCollection<RowDefinition>
@@ -249,10 +226,6 @@ namespace Xamarin.Forms
         {
             void Add(View view, int left, int top);
             void Add(View view, int left, int right, int top, int bottom);
-            void AddHorizontal(IEnumerable<View> views);
-            void AddHorizontal(View view);
-            void AddVertical(IEnumerable<View> views);
-            void AddVertical(View view);
         }
 
         sealed class GridElementCollection : IGridList<View>
@@ -276,18 +249,6 @@ namespace Xamarin.Forms
                 SetRowSpan(view, Math.Max(1, bottom - top)); SetColumnSpan(view, Math.Max(1, right - left));
                 _inner.Add(view);
             }
-            public void AddHorizontal(IEnumerable<View> views) { foreach (var v in views) AddHorizontal(v); }
-            public void AddHorizontal(View view)
-            {
-                int col = _inner.Count == 0 ? 0 : _inner.Max(v => GetColumn(v) + GetColumnSpan(v));
-                Add(view, col, 0);
-            }
-            public void AddVertical(IEnumerable<View> views) { foreach (var v in views) AddVertical(v); }
-            public void AddVertical(View view)
-            {
-                int row = _inner.Count == 0 ? 0 : _inner.Max(v => GetRow(v) + GetRowSpan(v));
-                Add(view, 0, row);
-            }
             public void Clear() => _inner.Clear();
             public bool Contains(View item) => _inner.Contains(item);
             public void CopyTo(View[] array, int arrayIndex) => _inner.CopyTo(array, arrayIndex);
@@ -302,13 +263,9 @@ namespace Xamarin.Forms
 
     public interface IGridController { }
 
-    public enum FlexDirection { Column, ColumnReverse, Row, RowReverse }
-    public enum FlexWrap { NoWrap, Wrap, Reverse }
     public enum FlexJustify { Start = 1, Center = 2, End = 3, SpaceBetween = 4, SpaceAround = 5, SpaceEvenly = 6 }
-    public enum FlexAlignItems { Stretch, Center, Start, End }
     public enum FlexAlignContent { Stretch, Center, Start, End, SpaceBetween, SpaceAround, SpaceEvenly }
     public enum FlexAlignSelf { Auto, Stretch, Center, Start, End }
-    public enum FlexPosition { Relative, Absolute }
 
     public struct FlexBasis : IEquatable<FlexBasis>
     {
@@ -325,36 +282,18 @@ namespace Xamarin.Forms
 
     public class FlexLayout : Layout<View>
     {
-        public static readonly BindableProperty DirectionProperty = BindableProperty.Create(nameof(Direction), typeof(FlexDirection), typeof(FlexLayout), FlexDirection.Row);
         public static readonly BindableProperty JustifyContentProperty = BindableProperty.Create(nameof(JustifyContent), typeof(FlexJustify), typeof(FlexLayout), FlexJustify.Start);
         public static readonly BindableProperty AlignContentProperty = BindableProperty.Create(nameof(AlignContent), typeof(FlexAlignContent), typeof(FlexLayout), FlexAlignContent.Stretch);
-        public static readonly BindableProperty PositionProperty = BindableProperty.Create(nameof(Position), typeof(FlexPosition), typeof(FlexLayout), FlexPosition.Relative);
-        public static readonly BindableProperty WrapProperty = BindableProperty.Create(nameof(Wrap), typeof(FlexWrap), typeof(FlexLayout), FlexWrap.NoWrap);
-        public static readonly BindableProperty OrderProperty = BindableProperty.CreateAttached("Order", typeof(int), typeof(FlexLayout), 0);
-        public static readonly BindableProperty GrowProperty = BindableProperty.CreateAttached("Grow", typeof(float), typeof(FlexLayout), 0f);
-        public static readonly BindableProperty ShrinkProperty = BindableProperty.CreateAttached("Shrink", typeof(float), typeof(FlexLayout), 1f);
         public static readonly BindableProperty AlignSelfProperty = BindableProperty.CreateAttached("AlignSelf", typeof(FlexAlignSelf), typeof(FlexLayout), FlexAlignSelf.Auto);
         public static readonly BindableProperty BasisProperty = BindableProperty.CreateAttached("Basis", typeof(FlexBasis), typeof(FlexLayout), FlexBasis.Auto);
 
-        public FlexDirection Direction { get => (FlexDirection)GetValue(DirectionProperty); set => SetValue(DirectionProperty, value); }
         public FlexJustify JustifyContent { get => (FlexJustify)GetValue(JustifyContentProperty); set => SetValue(JustifyContentProperty, value); }
         public FlexAlignContent AlignContent { get => (FlexAlignContent)GetValue(AlignContentProperty); set => SetValue(AlignContentProperty, value); }
-        public FlexPosition Position { get => (FlexPosition)GetValue(PositionProperty); set => SetValue(PositionProperty, value); }
-        public FlexWrap Wrap { get => (FlexWrap)GetValue(WrapProperty); set => SetValue(WrapProperty, value); }
 
-        public static int GetOrder(BindableObject bindable) => (int)bindable.GetValue(OrderProperty);
-        public static void SetOrder(BindableObject bindable, int value) => bindable.SetValue(OrderProperty, value);
-        public static float GetGrow(BindableObject bindable) => (float)bindable.GetValue(GrowProperty);
-        public static void SetGrow(BindableObject bindable, float value) => bindable.SetValue(GrowProperty, value);
-        public static float GetShrink(BindableObject bindable) => (float)bindable.GetValue(ShrinkProperty);
-        public static void SetShrink(BindableObject bindable, float value) => bindable.SetValue(ShrinkProperty, value);
         public static FlexAlignSelf GetAlignSelf(BindableObject bindable) => (FlexAlignSelf)bindable.GetValue(AlignSelfProperty);
         public static void SetAlignSelf(BindableObject bindable, FlexAlignSelf value) => bindable.SetValue(AlignSelfProperty, value);
         public static FlexBasis GetBasis(BindableObject bindable) => (FlexBasis)bindable.GetValue(BasisProperty);
         public static void SetBasis(BindableObject bindable, FlexBasis value) => bindable.SetValue(BasisProperty, value);
-
-        internal override IEnumerable<Element> VisibleOrder
-            => LogicalChildren.Select((c, i) => (c, i)).OrderBy(x => GetOrder(x.c)).ThenBy(x => x.i).Select(x => x.c);
     }
 
     public class BoxView : View

@@ -43,23 +43,14 @@ namespace Xamarin.Forms
     {
     }
 
-    public interface IPageController
-    {
-        void SendAppearing();
-        void SendDisappearing();
-    }
 
-    public interface IPageContainer<out T> where T : Page
-    {
-        T CurrentPage { get; }
-    }
 
     public interface ILayout
     {
         event EventHandler LayoutChanged;
     }
 
-    public class Page : VisualElement, IPageController, ILayout
+    public class Page : VisualElement, ILayout
     {
         public static readonly BindableProperty TitleProperty = BindableProperty.Create(nameof(Title), typeof(string), typeof(Page), null);
         public static readonly BindableProperty IconImageSourceProperty = BindableProperty.Create(nameof(IconImageSource), typeof(ImageSource), typeof(Page), null);
@@ -81,8 +72,6 @@ namespace Xamarin.Forms
         public ImageSource IconImageSource { get => (ImageSource)GetValue(IconImageSourceProperty); set => SetValue(IconImageSourceProperty, value); }
         public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
         public IList<ToolbarItem> ToolbarItems => _toolbarItems;
-        public Rectangle ContainerArea { get; set; }
-        public bool IgnoresContainerArea { get; set; }
         internal bool HasAppeared => _hasAppeared;
 
         public event EventHandler Appearing;
@@ -115,7 +104,6 @@ namespace Xamarin.Forms
             OnAppearing();
             Appearing?.Invoke(this, EventArgs.Empty);
             foreach (var child in VisibleChildPages()) child.SendAppearing();
-            Application.Current?.OnPageAppearing(this);
         }
 
         public void SendDisappearing()
@@ -125,16 +113,11 @@ namespace Xamarin.Forms
             foreach (var child in VisibleChildPages()) child.SendDisappearing();
             OnDisappearing();
             Disappearing?.Invoke(this, EventArgs.Empty);
-            Application.Current?.OnPageDisappearing(this);
         }
 
         /// <summary>The pages this page shows inside itself (current page of a stack or tabs, flyout and detail).</summary>
         internal virtual IEnumerable<Page> VisibleChildPages() => Enumerable.Empty<Page>();
 
-        public void ForceLayout() => LayoutChanged?.Invoke(this, EventArgs.Empty);
-        protected virtual void LayoutChildren(double x, double y, double width, double height) { }
-        protected virtual void OnChildMeasureInvalidated(object sender, EventArgs e) { }
-        protected void UpdateChildrenLayout() { }
 
         public Task DisplayAlert(string title, string message, string cancel)
             => ScreenLayers.Show(new ScreenDialog("alert", title, message, new[] { cancel }) { CancelAnswer = cancel });
@@ -172,7 +155,7 @@ namespace Xamarin.Forms
         }
     }
 
-    public class ContentPage : TemplatedPage
+    public class ContentPage : Page
     {
         public static readonly BindableProperty ContentProperty = BindableProperty.Create(nameof(Content), typeof(View), typeof(ContentPage), null,
             propertyChanged: (b, o, n) => { var p = (ContentPage)b; p.RemoveLogical((View)o); p.AddLogical((View)n); });
@@ -180,28 +163,12 @@ namespace Xamarin.Forms
         public View Content { get => (View)GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
     }
 
-    public class TemplatedPage : Page
-    {
-        public static readonly BindableProperty ControlTemplateProperty = BindableProperty.Create(nameof(ControlTemplate), typeof(ControlTemplate), typeof(TemplatedPage), null);
-        public ControlTemplate ControlTemplate { get => (ControlTemplate)GetValue(ControlTemplateProperty); set => SetValue(ControlTemplateProperty, value); }
-    }
 
-    public class NavigationEventArgs : EventArgs
-    {
-        public NavigationEventArgs(Page page) { Page = page; }
-        public Page Page { get; }
-    }
 
-    public class NavigationPage : Page, IPageContainer<Page>
+    public class NavigationPage : Page
     {
-        public static readonly BindableProperty BackButtonTitleProperty = BindableProperty.CreateAttached("BackButtonTitle", typeof(string), typeof(Page), null);
-        public static readonly BindableProperty HasNavigationBarProperty = BindableProperty.CreateAttached("HasNavigationBar", typeof(bool), typeof(Page), true);
-        public static readonly BindableProperty HasBackButtonProperty = BindableProperty.CreateAttached("HasBackButton", typeof(bool), typeof(NavigationPage), true);
-        public static readonly BindableProperty TitleIconImageSourceProperty = BindableProperty.CreateAttached("TitleIconImageSource", typeof(ImageSource), typeof(NavigationPage), default(ImageSource));
-        public static readonly BindableProperty TitleViewProperty = BindableProperty.CreateAttached("TitleView", typeof(View), typeof(NavigationPage), null);
         public static readonly BindableProperty BarBackgroundColorProperty = BindableProperty.Create(nameof(BarBackgroundColor), typeof(Color), typeof(NavigationPage), Color.Default);
         public static readonly BindableProperty BarTextColorProperty = BindableProperty.Create(nameof(BarTextColor), typeof(Color), typeof(NavigationPage), Color.Default);
-        public static readonly BindableProperty IconColorProperty = BindableProperty.CreateAttached("IconColor", typeof(Color), typeof(NavigationPage), Color.Default);
         static readonly BindablePropertyKey CurrentPagePropertyKey = BindableProperty.CreateReadOnly(nameof(CurrentPage), typeof(Page), typeof(NavigationPage), null);
         public static readonly BindableProperty CurrentPageProperty = CurrentPagePropertyKey.BindableProperty;
         static readonly BindablePropertyKey RootPagePropertyKey = BindableProperty.CreateReadOnly(nameof(RootPage), typeof(Page), typeof(NavigationPage), null);
@@ -219,24 +186,7 @@ namespace Xamarin.Forms
         public Page CurrentPage => (Page)GetValue(CurrentPageProperty);
         public Page RootPage => (Page)GetValue(RootPagePropertyKey.BindableProperty);
         internal IReadOnlyList<Page> Stack => _stack;
-        public int StackDepth => _stack.Count;
 
-        public event EventHandler<NavigationEventArgs> Pushed;
-        public event EventHandler<NavigationEventArgs> Popped;
-        public event EventHandler<NavigationEventArgs> PoppedToRoot;
-
-        public static string GetBackButtonTitle(BindableObject page) => (string)page.GetValue(BackButtonTitleProperty);
-        public static void SetBackButtonTitle(BindableObject page, string value) => page.SetValue(BackButtonTitleProperty, value);
-        public static bool GetHasNavigationBar(BindableObject page) => (bool)page.GetValue(HasNavigationBarProperty);
-        public static void SetHasNavigationBar(BindableObject page, bool value) => page.SetValue(HasNavigationBarProperty, value);
-        public static bool GetHasBackButton(Page page) => (bool)page.GetValue(HasBackButtonProperty);
-        public static void SetHasBackButton(Page page, bool value) => page.SetValue(HasBackButtonProperty, value);
-        public static ImageSource GetTitleIconImageSource(BindableObject bindable) => (ImageSource)bindable.GetValue(TitleIconImageSourceProperty);
-        public static void SetTitleIconImageSource(BindableObject bindable, ImageSource value) => bindable.SetValue(TitleIconImageSourceProperty, value);
-        public static View GetTitleView(BindableObject bindable) => (View)bindable.GetValue(TitleViewProperty);
-        public static void SetTitleView(BindableObject bindable, View value) => bindable.SetValue(TitleViewProperty, value);
-        public static Color GetIconColor(BindableObject bindable) => (Color)bindable.GetValue(IconColorProperty);
-        public static void SetIconColor(BindableObject bindable, Color value) => bindable.SetValue(IconColorProperty, value);
 
         internal override IEnumerable<Page> VisibleChildPages() => CurrentPage == null ? Enumerable.Empty<Page>() : new[] { CurrentPage };
 
@@ -271,7 +221,6 @@ namespace Xamarin.Forms
             bool shown = HasAppeared;
             previous?.SendDisappearing();
             PushPage(page);
-            Pushed?.Invoke(this, new NavigationEventArgs(page));
             if (shown) page.SendAppearing();
         }
 
@@ -285,7 +234,6 @@ namespace Xamarin.Forms
             if (r != null && !await r.OnPopViewAsync(page, animated)) return null;
             if (CurrentPage != page) return null;
             RemoveTop();
-            Popped?.Invoke(this, new NavigationEventArgs(page));
             return page;
         }
 
@@ -318,7 +266,6 @@ namespace Xamarin.Forms
             }
             SetValue(CurrentPagePropertyKey, RootPage);
             if (shown) RootPage.SendAppearing();
-            PoppedToRoot?.Invoke(this, new NavigationEventArgs(top));
         }
 
         internal void RemovePageInternal(Page page)
@@ -332,14 +279,6 @@ namespace Xamarin.Forms
             if (_stack.Count > 0) SetValue(RootPagePropertyKey, _stack[0]);
         }
 
-        internal void InsertPageBeforeInternal(Page page, Page before)
-        {
-            int i = _stack.IndexOf(before);
-            if (i < 0) throw new ArgumentException("before must be a child of the NavigationPage", nameof(before));
-            _stack.Insert(i, page);
-            AddLogical(page);
-            if (i == 0) SetValue(RootPagePropertyKey, page);
-        }
 
         protected override bool OnBackButtonPressed()
         {
@@ -355,16 +294,13 @@ namespace Xamarin.Forms
 
     public class FlyoutPage : Page
     {
-        public static readonly BindableProperty IsPresentedProperty = BindableProperty.Create(nameof(IsPresented), typeof(bool), typeof(FlyoutPage), false, BindingMode.TwoWay,
-            propertyChanged: (b, o, n) => ((FlyoutPage)b).IsPresentedChanged?.Invoke(b, EventArgs.Empty));
+        public static readonly BindableProperty IsPresentedProperty = BindableProperty.Create(nameof(IsPresented), typeof(bool), typeof(FlyoutPage), false, BindingMode.TwoWay);
         public static readonly BindableProperty FlyoutLayoutBehaviorProperty = BindableProperty.Create(nameof(FlyoutLayoutBehavior), typeof(FlyoutLayoutBehavior), typeof(FlyoutPage), FlyoutLayoutBehavior.Default);
 
         Page _flyout, _detail;
 
         public bool IsPresented { get => (bool)GetValue(IsPresentedProperty); set => SetValue(IsPresentedProperty, value); }
         public FlyoutLayoutBehavior FlyoutLayoutBehavior { get => (FlyoutLayoutBehavior)GetValue(FlyoutLayoutBehaviorProperty); set => SetValue(FlyoutLayoutBehaviorProperty, value); }
-        public event EventHandler IsPresentedChanged;
-        public event EventHandler<BackButtonPressedEventArgs> BackButtonPressed;
 
         public Page Flyout
         {
@@ -401,28 +337,17 @@ namespace Xamarin.Forms
 
         internal override IEnumerable<Page> VisibleChildPages() => new[] { _flyout, _detail }.Where(p => p != null);
 
-        public virtual bool ShouldShowToolbarButton() => true;
-
         protected override bool OnBackButtonPressed()
         {
-            var args = new BackButtonPressedEventArgs();
-            BackButtonPressed?.Invoke(this, args);
-            if (args.Handled) return true;
             if (IsPresented && FlyoutLayoutBehavior != FlyoutLayoutBehavior.Split) { IsPresented = false; return true; }
             if (_detail != null && _detail.SendBackButtonPressed()) return true;
             return base.OnBackButtonPressed();
         }
     }
 
-    public class BackButtonPressedEventArgs : EventArgs
-    {
-        public bool Handled { get; set; }
-    }
 
-    public abstract class MultiPage<T> : Page, IPageContainer<T> where T : Page
+    public abstract class MultiPage<T> : Page where T : Page
     {
-        public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(MultiPage<Page>), null, BindingMode.TwoWay);
-
         readonly ElementCollection<T> _children;
         T _current;
 
@@ -433,12 +358,10 @@ namespace Xamarin.Forms
             {
                 if (_current == null && _children.Count > 0) CurrentPage = _children[0];
                 else if (_current != null && !_children.Contains(_current)) CurrentPage = _children.FirstOrDefault();
-                PagesChanged?.Invoke(this, e);
             };
         }
 
         public IList<T> Children => _children;
-        public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
 
         public T CurrentPage
         {
@@ -452,16 +375,10 @@ namespace Xamarin.Forms
                 _current = value;
                 if (shown) old?.SendDisappearing();
                 OnPropertyChanged();
-                OnCurrentPageChanged();
                 if (shown) value?.SendAppearing();
             }
         }
 
-        public event EventHandler CurrentPageChanged;
-        public event System.Collections.Specialized.NotifyCollectionChangedEventHandler PagesChanged;
-
-        protected virtual void OnCurrentPageChanged() => CurrentPageChanged?.Invoke(this, EventArgs.Empty);
-        protected abstract T CreateDefault(object item);
 
         internal override IEnumerable<Page> VisibleChildPages() => _current == null ? Enumerable.Empty<Page>() : new Page[] { _current };
     }
@@ -477,13 +394,9 @@ namespace Xamarin.Forms
         public Color BarTextColor { get => (Color)GetValue(BarTextColorProperty); set => SetValue(BarTextColorProperty, value); }
         public Color UnselectedTabColor { get => (Color)GetValue(UnselectedTabColorProperty); set => SetValue(UnselectedTabColorProperty, value); }
         public Color SelectedTabColor { get => (Color)GetValue(SelectedTabColorProperty); set => SetValue(SelectedTabColorProperty, value); }
-
-        protected override Page CreateDefault(object item) => new Page { Title = item?.ToString() };
     }
 
     public class ModalPushingEventArgs : ModalEventArgs { public ModalPushingEventArgs(Page modal) : base(modal) { } }
-    public class ModalPushedEventArgs : ModalEventArgs { public ModalPushedEventArgs(Page modal) : base(modal) { } }
-    public class ModalPoppedEventArgs : ModalEventArgs { public ModalPoppedEventArgs(Page modal) : base(modal) { } }
     public class ModalPoppingEventArgs : ModalEventArgs
     {
         public ModalPoppingEventArgs(Page modal) : base(modal) { }
@@ -496,11 +409,6 @@ namespace Xamarin.Forms
         public Page Modal { get; }
     }
 
-    public class AppThemeChangedEventArgs : EventArgs
-    {
-        public AppThemeChangedEventArgs(OSAppTheme appTheme) { RequestedTheme = appTheme; }
-        public OSAppTheme RequestedTheme { get; }
-    }
 
     public class Application : Element
     {
@@ -535,7 +443,7 @@ namespace Xamarin.Forms
                 _mainPage = value;
                 AddLogical(value);
                 OnPropertyChanged();
-                if (_modalStack.Count == 0) value.SendAppearing();
+                if (_loaded && _modalStack.Count == 0) value.SendAppearing();
             }
         }
 
@@ -562,37 +470,28 @@ namespace Xamarin.Forms
         public OSAppTheme UserAppTheme
         {
             get => _userAppTheme;
-            set { _userAppTheme = value; OnPropertyChanged(); RequestedThemeChanged?.Invoke(this, new AppThemeChangedEventArgs(RequestedTheme)); }
+            set { _userAppTheme = value; OnPropertyChanged(); }
         }
 
-        public OSAppTheme RequestedTheme => _userAppTheme == OSAppTheme.Unspecified ? OSAppTheme.Light : _userAppTheme;
-        public IDictionary<string, object> Properties { get; } = new Dictionary<string, object>();
         public IReadOnlyList<Page> ModalStack => _modalStack;
         internal INavigation NavigationProxy { get; }
 
         public event EventHandler<ModalPushingEventArgs> ModalPushing;
-        public event EventHandler<ModalPushedEventArgs> ModalPushed;
         public event EventHandler<ModalPoppingEventArgs> ModalPopping;
-        public event EventHandler<ModalPoppedEventArgs> ModalPopped;
-        public event EventHandler<Page> PageAppearing;
-        public event EventHandler<Page> PageDisappearing;
-        public event EventHandler<AppThemeChangedEventArgs> RequestedThemeChanged;
         internal event EventHandler PopCanceled;
 
-        internal void OnPageAppearing(Page page) => PageAppearing?.Invoke(this, page);
-        internal void OnPageDisappearing(Page page) => PageDisappearing?.Invoke(this, page);
-
         protected virtual void OnStart() { }
-        protected virtual void OnSleep() { }
-        protected virtual void OnResume() { }
-        protected virtual void OnAppLinkRequestReceived(Uri uri) { }
 
-        internal void SendStart() => OnStart();
-        internal void SendSleep() => OnSleep();
-        internal void SendResume() => OnResume();
+        bool _loaded;
 
-        public Task SavePropertiesAsync() => Task.CompletedTask;
-        public void Quit() => ScreenLayers.RequestQuit();
+        /// <summary>The platform shows the app (its pages appear), then starts it, as the Android activity does.</summary>
+        internal void Load()
+        {
+            _loaded = true;
+            TopVisiblePage()?.SendAppearing();
+            OnStart();
+        }
+
 
         internal async Task PushModal(Page modal, bool animated)
         {
@@ -602,8 +501,7 @@ namespace Xamarin.Forms
             under?.SendDisappearing();
             _modalStack.Add(modal);
             AddLogical(modal);
-            modal.SendAppearing();
-            ModalPushed?.Invoke(this, new ModalPushedEventArgs(modal));
+            if (_loaded) modal.SendAppearing();
             await Task.Yield();
         }
 
@@ -621,8 +519,7 @@ namespace Xamarin.Forms
             modal.SendDisappearing();
             _modalStack.RemoveAt(_modalStack.Count - 1);
             RemoveLogical(modal);
-            TopVisiblePage()?.SendAppearing();
-            ModalPopped?.Invoke(this, new ModalPoppedEventArgs(modal));
+            if (_loaded) TopVisiblePage()?.SendAppearing();
             await Task.Yield();
             return modal;
         }
@@ -635,7 +532,6 @@ namespace Xamarin.Forms
             public ApplicationNavigation(Application app) { _app = app; }
             public IReadOnlyList<Page> ModalStack => _app._modalStack.ToList();
             public IReadOnlyList<Page> NavigationStack => new List<Page>();
-            public void InsertPageBefore(Page page, Page before) => throw NotGlobal();
             public Task<Page> PopAsync() => throw NotGlobal();
             public Task<Page> PopAsync(bool animated) => throw NotGlobal();
             public Task<Page> PopModalAsync() => _app.PopModal(true);
@@ -655,7 +551,6 @@ namespace Xamarin.Forms
     {
         IReadOnlyList<Page> ModalStack { get; }
         IReadOnlyList<Page> NavigationStack { get; }
-        void InsertPageBefore(Page page, Page before);
         Task<Page> PopAsync();
         Task<Page> PopAsync(bool animated);
         Task<Page> PopModalAsync();
@@ -704,7 +599,6 @@ namespace Xamarin.Forms
 
         public IReadOnlyList<Page> ModalStack => App?.ModalStack.ToList() ?? new List<Page>();
         public IReadOnlyList<Page> NavigationStack => Nav?.Stack.ToList() ?? new List<Page>();
-        public void InsertPageBefore(Page page, Page before) => RequireNav().InsertPageBeforeInternal(page, before);
         public Task<Page> PopAsync() => RequireNav().PopAsync(true);
         public Task<Page> PopAsync(bool animated) => RequireNav().PopAsync(animated);
         public Task<Page> PopModalAsync() => App.PopModal(true);

@@ -90,8 +90,6 @@ namespace Xamarin.Forms.Internals
         /// <summary>Raised (on any thread) when something is shown or hidden.</summary>
         public static event Action Changed;
 
-        internal static event Action QuitRequested;
-
         public static Task<string> Show(ScreenDialog dialog)
         {
             lock (Gate) Dialogs.Add(dialog);
@@ -159,8 +157,6 @@ namespace Xamarin.Forms.Internals
             lock (Gate) hs = LongPressHandlers.ToArray();
             return hs.Select(h => h(e)).FirstOrDefault(a => a != null);
         }
-
-        internal static void RequestQuit() => QuitRequested?.Invoke();
 
         /// <summary>Forgets every layer (a new screen starts).</summary>
         internal static void Reset()

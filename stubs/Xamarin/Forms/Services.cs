@@ -119,17 +119,9 @@ namespace Xamarin.Forms
         public const string iOS = "iOS";
         public const string Android = "Android";
         public const string UWP = "UWP";
-        public const string macOS = "macOS";
-        public const string GTK = "GTK";
-        public const string Tizen = "Tizen";
-        public const string WPF = "WPF";
 
         public static string RuntimePlatform => Android;
-        public static FlowDirection FlowDirection => FlowDirection.LeftToRight;
         public static bool IsInvokeRequired => !UiLoop.IsUiThread;
-        public static IReadOnlyList<string> Flags { get; private set; } = new string[0];
-        public static void SetFlags(IReadOnlyList<string> flags) => Flags = flags;
-        public static void SetFlowDirection(FlowDirection flowDirection) { }
 
         public static void BeginInvokeOnMainThread(Action action) => UiLoop.Post(action);
 
@@ -166,18 +158,6 @@ namespace Xamarin.Forms
             return tcs.Task;
         }
 
-        public static Task<SynchronizationContext> GetMainThreadSynchronizationContextAsync() => Task.FromResult<SynchronizationContext>(UiLoop.Context);
-
-        public static void StartTimer(TimeSpan interval, Func<bool> callback)
-        {
-            Timer timer = null;
-            timer = new Timer(_ => UiLoop.Post(() =>
-            {
-                if (callback()) timer.Change(interval, Timeout.InfiniteTimeSpan);
-                else timer.Dispose();
-            }), null, interval, Timeout.InfiniteTimeSpan);
-        }
-
         public static double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => GetNamedSize(size, targetElementType);
         public static double GetNamedSize(NamedSize size, Element targetElement) => GetNamedSize(size, targetElement?.GetType());
         public static double GetNamedSize(NamedSize size, Type targetElementType)
@@ -195,19 +175,6 @@ namespace Xamarin.Forms
                 _ => 14,
             };
 
-        public static Color GetNamedColor(string name) => Color.Default;
-
-        public static void OpenUri(Uri uri) => ScreenLayers.Notice("open", uri?.ToString());
-
-        public static class Styles
-        {
-            public static readonly Style BodyStyle = new Style(typeof(Label));
-            public static readonly Style TitleStyle = new Style(typeof(Label));
-            public static readonly Style SubtitleStyle = new Style(typeof(Label));
-            public static readonly Style CaptionStyle = new Style(typeof(Label));
-            public static readonly Style ListItemTextStyle = new Style(typeof(Label));
-            public static readonly Style ListItemDetailTextStyle = new Style(typeof(Label));
-        }
     }
 
     public interface IGestureRecognizer : System.ComponentModel.INotifyPropertyChanged { }

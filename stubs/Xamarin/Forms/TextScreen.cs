@@ -35,10 +35,9 @@ namespace Xamarin.Forms
                 Console.Error.WriteLine("Unhandled exception on the UI thread: " + e);
                 ScreenLayers.Notice("error", e.GetType().Name + ": " + e.Message);
             };
-            ScreenLayers.QuitRequested += () => Ended = true;
         }
 
-        /// <summary>True after `quit` or when the app asked to close.</summary>
+        /// <summary>True after `quit`.</summary>
         public bool Ended { get; private set; }
 
         /// <summary>Runs the phone: creates the app on the UI thread, prints the screen, then one command a line until quit or end of input.</summary>
@@ -58,8 +57,7 @@ namespace Xamarin.Forms
             if (!Forms.IsInitialized) Forms.Init();
             UiLoop.Invoke(() =>
             {
-                var app = createApp();
-                app.SendStart();
+                createApp().Load();
             });
             UiLoop.WaitIdle(Quiet, Settle);
             return Print();

@@ -337,6 +337,7 @@ namespace Xamarin.Forms
     public enum FlowDirection { MatchParent, LeftToRight, RightToLeft }
     public enum OSAppTheme { Unspecified, Light, Dark }
     public enum SelectionMode { None, Single, Multiple }
+    public enum ItemsUpdatingScrollMode { KeepItemsInView, KeepScrollOffset, KeepLastItemInView }
     public enum ListViewCachingStrategy { RetainElement = 0, RecycleElement = 1, RecycleElementAndDataTemplate = 3 }
     public enum SeparatorVisibility { Default, None }
     public enum FlyoutLayoutBehavior { Default, SplitOnLandscape, Split, Popover, SplitOnPortrait }

@@ -1,5 +1,4 @@
 using System.Net.Http;
-using JaldaTo.Cryptos;
 using JaldaTo.Valmelor;
 
 namespace JaldaTo.Exceptions.RegistraValmelor;

@@ -1,7 +1,5 @@
 using System.Net.Http;
 using System.Threading.Tasks;
-using JaldaTo.Utils.HttpClients;
-using JaldaTo.Utils.LibHttps.Overrides;
 
 namespace JaldaTo.Valmelor
 {

@@ -1,5 +1,4 @@
 using System;
-using System.Net.NetworkInformation;
 using System.Threading.Tasks;
 using JaldaTo.Applications;
 using JaldaTo.Utils;

@@ -57,6 +57,15 @@ namespace CyleRa.Components
             return bindable.Bind(property, propertyName, converterBack != null ? BindingMode.TwoWay : BindingMode.OneWay, multipleConverter, source: pContext);
         }
 
+        /// <summary>Binding (modo padrao) da propriedade do contexto com a propriedade informada do componente.</summary>
+        public static TBindable Bind<TBindable, TContext, TProperty>(this TBindable bindable, TContext pContext,
+            Expression<Func<TContext, TProperty>> keySelector, BindableProperty propertyGet)
+            where TBindable : BindableObject
+            where TContext : INotifyPropertyChanged
+        {
+            return bindable.Bind(pContext, keySelector, BindingMode.Default, propertyGet);
+        }
+
         /// <summary>Binding de mao unica com conversor para a propriedade informada.</summary>
         public static TBindable Bind<TBindable, TContext, TComponentProperty, TContextProperty>(this TBindable bindable, TContext pContext,
             Expression<Func<TContext, TContextProperty>> keySelector,

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Diagnostics;
 
 namespace JaldaTo.Exceptions.RegistraValmelor.Models {
     public class ExceptionModel {

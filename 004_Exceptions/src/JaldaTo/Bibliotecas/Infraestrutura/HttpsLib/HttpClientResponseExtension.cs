@@ -1,7 +1,6 @@
 using JaldaTo.Utils.LibHttps.Extensions;
 using System.Collections.Generic;
 using System.Net.Http;
-using System.Net.Http.Headers;
 using System.Threading.Tasks;
 
 namespace JaldaTo

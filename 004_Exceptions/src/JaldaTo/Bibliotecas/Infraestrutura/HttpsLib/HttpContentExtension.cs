@@ -4,7 +4,6 @@ using JaldaTo.Utils.LibHttps.Overrides;
 using System;
 using System.Linq;
 using System.Net.Http;
-using System.Net.Http.Headers;
 using System.Threading.Tasks;
 
 namespace JaldaTo

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using System.Net.Http.Headers;
 
 using System.Text.Json.Serialization;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
-using System.Text.Json;
 
 namespace JaldaTo.Integrations.OpenStreetMap
 {
