@@ -29,7 +29,7 @@ namespace CyleRa.Applications
     public class ApplicationService
     {
         /// <summary>Endpoint que recebe o backup (multipart, campo "file") dos bancos de dados.</summary>
-        public const string EndpointBackupBanco = "mobile/backup-banco-dados";
+        public const string EndpointBackupBanco = "manutencao/backup";
 
         /// <summary>Container raiz da aplicacao, definido pela BaseApplication.</summary>
         public static IServiceProvider GlobalServiceProvider { get; set; }

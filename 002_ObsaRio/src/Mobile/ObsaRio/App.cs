@@ -16,7 +16,7 @@ namespace ObsaRio
 
         protected override Type ConfigureApplication(IServiceCollection serviceCollection)
         {
-            ConfiguracaoInjecaoDependencia.ConfigurarObsaRio(serviceCollection);
+            ObsaRio.Configuration.ConfiguracaoInjecaoDependencia.ConfigurarObsaRio(serviceCollection);
             return typeof(MainPage);
         }
     }

@@ -110,7 +110,7 @@ namespace ObsaRio.Views.Cliente
                     }
                 case "Mostrar no Mapa":
                     {
-                        var endereco = cliente.Enderecos.FirstOrDefault(e => e.Tipo == TipoEnderecoEnum.BILLING);
+                        var endereco = cliente.Enderecos.FirstOrDefault(e => e.Tipo == TipoEnderecoEnum.Principal);
                         if (endereco == null)
                             break;
 
@@ -119,7 +119,7 @@ namespace ObsaRio.Views.Cliente
                     }
                 case "E-mail":
                     {
-                        var endereco = cliente.Enderecos.FirstOrDefault(e => e.Tipo == TipoEnderecoEnum.BILLING);
+                        var endereco = cliente.Enderecos.FirstOrDefault(e => e.Tipo == TipoEnderecoEnum.Principal);
                         if (endereco == null || string.IsNullOrEmpty(endereco.Emails.FirstOrDefault()?.Email))
                             break;
 
@@ -220,7 +220,7 @@ namespace ObsaRio.Views.Cliente
                                                                                    Content = new InputGroup(() => new Entry { Placeholder = "Localizar por Código, CNPJ/CPF, Razão Social ou Fantasia" }.SetFontSize(14)
                                                                                                                                          .Bind(this, c => c.TextoPesquisa)
                                                                                                                                          .OnCompleted(FiltraCliente), 
-                                                                                                             () => new IconButton(MaterialIconsEnum.mic) { IsVisible = !Device.RuntimePlatform.In(Device.iOS) }.SetTapCommand(Ouvir))
+                                                                                                             () => new IconButton(MaterialIconsEnum.mic) { IsVisible = Device.RuntimePlatform != Device.iOS }.SetTapCommand(Ouvir))
                                                                                  },
                                                                        new ListTyped<ClienteModel>()
                                                                             .BindItemsSource(this, c => c.Clientes)
@@ -247,8 +247,8 @@ namespace ObsaRio.Views.Cliente
                                                                                                                                                 return; 
                                                                                                                                             }
 
-                                                                                                                                            var menu = Device.RuntimePlatform.In(Device.iOS) ? new MenuActionSheet() : new MenuActionSheet { TextColor = Color.Black };
-                                                                                                                                            menu.TitleBack = TemaStyle.TitleBackgroundColor;
+                                                                                                                                            var menu = Device.RuntimePlatform == Device.iOS ? new MenuActionSheet() : new MenuActionSheet { TextColor = Color.Black };
+                                                                                                                                            menu.TitleBack = TemaStyle.NavigationBarColor;
                                                                                                                                             menu.TitleTextColor = TemaStyle.TitleTextColor;
 
                                                                                                                                             if (cliente.Enderecos.Count(e => !string.IsNullOrEmpty(e.Telefone)) > 0)
@@ -261,7 +261,7 @@ namespace ObsaRio.Views.Cliente
                                                                                                                                                 menu.AddOption(new MenuActionSheetOption("Mensagem WhatsApp", () => ClienteService.MensagemWhatsApp(cliente.Enderecos.Where(e => !string.IsNullOrEmpty(e.Celular)).Select(e => e.Celular).FirstOrDefault(), ""), MaterialIconsEnum.whatsapp));
                                                                                                                                             }
                                                                                                                                             
-                                                                                                                                            var endereco = cliente.Enderecos.FirstOrDefault(e => e.Tipo == TipoEnderecoEnum.BILLING) ?? cliente.Enderecos.FirstOrDefault();
+                                                                                                                                            var endereco = cliente.Enderecos.FirstOrDefault(e => e.Tipo == TipoEnderecoEnum.Principal) ?? cliente.Enderecos.FirstOrDefault();
                                                                                                                                             if (endereco.Emails?.Count() > 0)
                                                                                                                                                 menu.AddOption(new MenuActionSheetOption("Email", () => ClienteService.EnviarEmail(endereco.Emails.First().Email?.Trim()), MaterialIconsEnum.mail_outline));
 

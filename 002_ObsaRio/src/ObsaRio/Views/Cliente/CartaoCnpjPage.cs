@@ -5,6 +5,7 @@ using TaldaNo.Enderecos;
 using TaldaNo.Pessoas;
 using CyleRa.Components;
 using CyleRa.Pages;
+using CyleRa.DataBase;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;

@@ -1,15 +1,12 @@
 using ObsaRio.Views.Cliente.Component;
 using JaldaTo;
-using JaldaTo.Collections;
 using JaldaTo.Exceptions;
-using JaldaTo.Expressions;
 using JaldaTo.Integrations.Correios;
 using JaldaTo.Utils.LibHttps.Overrides;
 using JaldaTo.Validations;
 using CyleRa.Pages;
 using CyleRa.Components;
 using CyleRa.Entidades;
-using CyleRa.Utils;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.CommunityToolkit;
@@ -20,9 +17,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using NordaNor;
-using JaldaTo.Entidades;
 using Microsoft.EntityFrameworkCore;
-using NordaNor.Entidades.Enderecos;
 using TaldaNo.Pessoas;
 using Country = TaldaNo.Enderecos.EstadoEnum;
 using TaldaNo.Enderecos;
@@ -545,7 +540,7 @@ namespace ObsaRio.Views.Cliente
 
                         if (CEPCartaoCNPJ.ApenasNumeros().Trim() != enderecoEncontrado.Cep)
                         {
-                            pClienteEndereco.Id_Cidade = Cidades.FirstOrDefault(d => d.Nome.ToUpper().RemoveAcentos() == enderecoEncontrado.Cidade.ToUpper().RemoveAcentos() && d.Estado == enderecoEncontrado.Uf.Trim().Parse<EstadoEnum>())?.Id;
+                            pClienteEndereco.Id_Cidade = Cidades.FirstOrDefault(d => CartaoCnpjModel.Normaliza(d.Nome) == CartaoCnpjModel.Normaliza(enderecoEncontrado.Cidade) && d.Estado == EnumUtil.Parse<EstadoEnum>(enderecoEncontrado.Uf.Trim()))?.Id;
                             pClienteEndereco.Complemento = enderecoEncontrado.Complemento2;
 
                             if (!string.IsNullOrEmpty(enderecoEncontrado.End))
@@ -554,7 +549,7 @@ namespace ObsaRio.Views.Cliente
                             if (!string.IsNullOrEmpty(enderecoEncontrado.Bairro))
                                 pClienteEndereco.Bairro = enderecoEncontrado.Bairro;
 
-                            pClienteEndereco.Estado = enderecoEncontrado.Uf.Trim().Parse<EstadoEnum>();
+                            pClienteEndereco.Estado = EnumUtil.Parse<EstadoEnum>(enderecoEncontrado.Uf.Trim());
                         }
                     }
                 }

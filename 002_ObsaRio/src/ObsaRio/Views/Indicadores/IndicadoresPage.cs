@@ -1,4 +1,3 @@
-using Localization.APP;
 using Microsoft.Extensions.DependencyInjection;
 using Valmelor_Authentication_Interfaces;
 using JaldaTo;
@@ -6,10 +5,7 @@ using JaldaTo.Utils.Http;
 using TaldaNo.Configuracoes;
 using TaldaNo.Pedidos;
 using CyleRa.Components;
-using CyleRa.Modals;
 using CyleRa.Pages;
-using CyleRa.Rest;
-using CyleRa.Utils;
 using System;
 using System.Dynamic;
 using System.Text.Json;

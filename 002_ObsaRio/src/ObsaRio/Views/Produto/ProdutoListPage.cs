@@ -4,6 +4,8 @@ using TaldaNo.Produtos;
 using CyleRa.Components;
 using CyleRa.Entidades;
 using CyleRa.Pages;
+using CyleRa.Util;
+using CyleRa.DataBase;
 using CyleRa.Services;
 using Microsoft.EntityFrameworkCore;
 using System;

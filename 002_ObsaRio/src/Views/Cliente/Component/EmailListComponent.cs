@@ -1,7 +1,6 @@
 using Microsoft.Extensions.DependencyInjection;
 using JaldaTo;
 using TaldaNo.Enderecos;
-using TaldaNo.Telefones;
 using CyleRa.Components;
 using CyleRa.Entidades;
 using CyleRa.Pages;

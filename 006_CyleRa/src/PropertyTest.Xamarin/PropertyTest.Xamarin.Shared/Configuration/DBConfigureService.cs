@@ -69,7 +69,10 @@ namespace CyleRa.Configuration
             var connectionString = new SqliteConnectionStringBuilder()
             {
                 DataSource = databaseFullPath,
-                Cache = SqliteCacheMode.Shared
+                Cache = SqliteCacheMode.Shared,
+                /** Sem pool: o EF abre uma conexao somente leitura para saber se o banco existe (Migrate); no pool ela
+                 *  ficaria aberta e o cache compartilhado do arquivo seguiria somente leitura para todas as conexoes **/
+                Pooling = false
             }.ToString();
 
             pOptionsBuilder

@@ -1,4 +1,4 @@
-using JaldaTo.Utils.Http;
+using JaldaTo;
 using TaldaNo.Configuracoes;
 using CyleRa.Components;
 using CyleRa.Pages;
@@ -72,10 +72,9 @@ namespace ObsaRio.Views.RecursosDiversos
             UrlAPI = urlApi;
             var urlBuilder = new UriBuilder(UrlAPI);
             var path = await ConfigService.Get<string>(Config.FV_URL_RECURSOS_DIVERSOS, false);
-            var uri = urlBuilder
-                .SetPath(path ?? "")
-                .SetParam(UrlAPI, "url-api")
-                .SetParam(Token, "auth");
+            var uri = HttpUtil.SetPath(urlBuilder, path ?? "");
+            uri = HttpUtil.SetParam(uri, UrlAPI, "url-api");
+            uri = HttpUtil.SetParam(uri, Token, "auth");
 
             Url = uri.ToString();
         }

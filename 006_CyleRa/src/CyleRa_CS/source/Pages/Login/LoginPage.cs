@@ -147,7 +147,7 @@ namespace CyleRa.Pages
                 .AddChild(new PickerTyped<AreaApiModel>() { Title = "Área de Trabalho / Filial" }
                     .SetItemsSource(BuscarAreas)
                     .SetItemDysplay((AreaApiModel i) => i.Descricao)
-                    .BindItemKey(i => i.Area, this, c => c.Login.Area)
+                    .BindItemKey(i => i.Area, this, c => c.Login.Area, BindingMode.TwoWay)
                 )
                 .AddChild(new Button() { Text = "Acessar" }.SetTapCommand(Logar))
             };
