@@ -154,6 +154,8 @@ namespace NordaNor.Tests
             var context = await MigratedArea(scope);
             context.Cidade.AddRange(Enumerable.Range(1, 40).Select(i => new CidadeModel { Id = i.ToString(), Nome = "Cidade " + i }));
             await context.SaveChangesAsync();
+            // a list's Contains goes through the provider's method translators
+            Assert.Equal(2, await context.Cidade.CountAsync(c => new[] { "1", "2" }.Contains(c.Id)));
 
             var counts = await Task.WhenAll(Enumerable.Range(0, 16).Select(_ => Task.Run(async () =>
                 (await context.Cidade.Where(c => c.Nome.StartsWith("Cidade")).ToListAsync()).Count)));

@@ -5,6 +5,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Internal;
 using Microsoft.EntityFrameworkCore.Migrations;
+using Microsoft.EntityFrameworkCore.Query;
 using Microsoft.EntityFrameworkCore.Storage;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
@@ -58,6 +59,7 @@ namespace NordaNor.Tests
                 .ReplaceService<IConcurrencyDetector, EntityLockConcurrencyDetector>()
                 .ReplaceService<IRelationalCommandBuilderFactory, CustomRelationalCommandBuilderFactory>()
                 .ReplaceService<IEntityFinderSource, CustomEntityFinderSource>()
+                .ReplaceService<IMethodCallTranslatorProvider, CustomSqliteMethodCallTranslatorProvider>()
                 .UseSqlite(connectionString, x => x.MigrationsAssembly("NordaNor"))
                 .UseLoggerFactory(sp.GetRequiredService<ILoggerFactory>())
                 .EnableSensitiveDataLogging(false)

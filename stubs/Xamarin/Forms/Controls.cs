@@ -339,9 +339,8 @@ namespace Xamarin.Forms
         {
             if (item == null) return "";
             if (ItemDisplayBinding == null) return item.ToString();
-            var probe = new DisplayProbe();
+            var probe = new DisplayProbe { BindingContext = item };
             probe.SetBinding(DisplayProbe.ValueProperty, ItemDisplayBinding is Binding b ? b.Clone() : ItemDisplayBinding);
-            probe.BindingContext = item;
             var s = probe.GetValue(DisplayProbe.ValueProperty)?.ToString() ?? "";
             probe.RemoveBinding(DisplayProbe.ValueProperty);
             return s;

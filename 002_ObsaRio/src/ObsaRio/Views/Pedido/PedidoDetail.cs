@@ -181,6 +181,8 @@ namespace ObsaRio.Views.Pedido
 
             NomeCliente = cliente == null ? "" : (cliente.Fantasia.IsEmpty() ? cliente.Nome : $"{cliente.Fantasia} ({cliente.Nome})");
             Enderecos = await ClienteService.GetEnderecosCliente(Pedido.Id_Cliente);
+            if (PermiteEditar && !Enderecos.Any(e => e.Id == Pedido.Id_EnderecoEntrega))
+                Pedido.Id_EnderecoEntrega = Enderecos.FirstOrDefault()?.Id;
             IdTabelasPrecoLiberadas = await GetTabelasPrecoLiberadas(cliente);
 
             if (HistoricoPage != null)
@@ -561,7 +563,7 @@ namespace ObsaRio.Views.Pedido
                 ToolbarItems.Add(new ToolbarItem { Text = "Salvar" }.Icon(MaterialIconsEnum.save).SetTapCommand(Salvar, true));
                 ToolbarItems.Add(new ToolbarItem { Text = "Produto por Data" }.Icon(MaterialIconsEnum.history).SetTapCommand(AbrirProdutoPorData));
             }
-            ToolbarItems.Add(new ToolbarItem { Text = "Opções" }.Icon(MaterialIconsEnum.more_vert).SetTapCommand(MaisOpcoes, true));
+            ToolbarItems.Add(new ToolbarItem { Text = "Opções" }.Icon(MaterialIconsEnum.more_vert).SetTapCommand(MaisOpcoes));
 
             Children.Add(new ContentPage
             {
@@ -611,7 +613,7 @@ namespace ObsaRio.Views.Pedido
 
                         new InputGroup(() => new Entry { Placeholder = "Cliente", IsReadOnly = true }.SetFontSize(17)
                                                 .Bind(this, c => c.NomeCliente, BindingMode.OneWay),
-                                       () => new IconButton(MaterialIconsEnum.search) { IsVisible = PermiteEditar }.SetTapCommand(SelecionarCliente, true)),
+                                       () => new IconButton(MaterialIconsEnum.search) { IsVisible = PermiteEditar }.SetTapCommand(SelecionarCliente)),
 
                         new PickerTyped<TipoPedidoModel> { Title = "Tipo do Pedido" }.SetFontSize(14)
                             .SetItemsSource(() => NewDBContext().TipoPedido.QueryLista().OrderBy(t => t.Descricao).ToObservableCollectionAsync())
@@ -665,7 +667,7 @@ namespace ObsaRio.Views.Pedido
                     IsVisible = PermiteEditar,
                     Children =
                     {
-                        new Button { Text = "Incluir Produto" }.SetTapCommand(SelecionarProduto, true),
+                        new Button { Text = "Incluir Produto" }.SetTapCommand(SelecionarProduto),
                         new IconButton(MaterialIconsEnum.qr_code_scanner).SetTapCommand(LerCodigoBarras),
                     }
                 },

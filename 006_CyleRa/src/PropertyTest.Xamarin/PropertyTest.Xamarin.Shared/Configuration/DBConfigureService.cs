@@ -5,6 +5,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Internal;
 using Microsoft.EntityFrameworkCore.Migrations;
+using Microsoft.EntityFrameworkCore.Query;
 using Microsoft.EntityFrameworkCore.Storage;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
@@ -82,6 +83,7 @@ namespace CyleRa.Configuration
                 /** Substitui a classe de construcao de comandos do sql, para remover caracteres como "", somente para SqLite **/
                 .ReplaceService<IRelationalCommandBuilderFactory, CustomRelationalCommandBuilderFactory>()
                 .ReplaceService<IEntityFinderSource, CustomEntityFinderSource>()
+                .ReplaceService<IMethodCallTranslatorProvider, CustomSqliteMethodCallTranslatorProvider>()
                 /** Substitui a classe encarregada de fazer consulta de uma determinada Entidade na tabela **/
                 /** Principalmente para lidar com concorrencia e evitar erros de entidades duplicadas **/
                 /** Ela é efetua o rastreio de entidades duplicadas manualmente **/
