@@ -64,9 +64,23 @@ namespace ObsaRio.Configuration
 
                 new SideMenuItem
                 {
+                    Icon = MaterialIconsEnum.web,
+                    Text = "Recursos Diversos",
+                    Page = typeof(ObsaRio.Views.RecursosDiversos.RecursosDiversosPage),
+                },
+
+                new SideMenuItem
+                {
                     Icon = MaterialIconsEnum.settings,
                     Text = "Configurações",
                     Page = typeof(ConfigPage),
+                },
+
+                new SideMenuItem
+                {
+                    Icon = MaterialIconsEnum.add,
+                    Text = "Debug",
+                    Page = typeof(ObsaRio.Views.Debugs.FVDebugPage),
                 },
 
                 new SideMenuItem

@@ -204,10 +204,10 @@ namespace ObsaRio.Views.Debugs
                     Estado = EstadoEnum.PR,
                     Logradouro = $"Rua teste {i}",
                     Id_Cidade = cidade.Id,
-                    Tipo = TipoEnderecoEnum.Outros,
+                    Tipo = TipoEnderecoEnum.Principal,
                 });
 
-                await ClienteService.InsertOrUpdate(cliente);
+                await ClienteService.InsertOrUpdate(cliente, true);
             }
 
             await CyleRa.Components.Alert.DisplayAlert("Concluído", "Concluído!", "OK");
@@ -229,7 +229,7 @@ namespace ObsaRio.Views.Debugs
 
                 await ItemPedidoService.AddItemPedido(novoPedido, item);
 
-                await PedidoService.SavePedido(novoPedido);
+                await PedidoService.SavePedido(novoPedido, null, true);
             }
 
             await CyleRa.Components.Alert.DisplayAlert("Concluído", "Concluído!", "OK");

@@ -33,6 +33,7 @@ namespace ObsaRio.Droid
         public static AndroidSpecificPlatform OnCreate(Settings pSettings)
         {
             Forms.Init(typeof(MainActivity).Assembly);
+            JaldaTo.Utils.ProgramUtil.CustomEntryAssembly = typeof(MainActivity).Assembly;
             Xamarin.Essentials.Platform.Init(pSettings.DataFolder, PackageName);
             return new AndroidSpecificPlatform(pSettings);
         }

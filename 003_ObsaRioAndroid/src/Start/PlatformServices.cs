@@ -6,6 +6,8 @@ using System.IO;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 
+[assembly: JaldaTo.Applications.Versions.CustomVersion("1.0.0", 1)]
+
 namespace ObsaRio.Droid
 {
     /// <summary>

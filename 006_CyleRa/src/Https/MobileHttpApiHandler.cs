@@ -56,7 +56,7 @@ namespace CyleRa.Https
         {
             CancellationTokenSource cancellationToken = pCancellationToken ?? new CancellationTokenSource();
 
-            HttpClient httpClient = LibHttp.NewClient("https://consulta-ip.example");
+            HttpClient httpClient = await JaldaTo.Valmelor.LibHttpPortalCliente.NewClient();
 
             HttpResponseMessage response = await httpClient.GetAsync("fv/consultar_ip.php?identificador=" + idEmpresa.ApenasNumeros(), cancellationToken.Token);
 

@@ -71,10 +71,21 @@ public static class ApiSincronizacao
         !DoRepresentante.TryGetValue(pColecao, out string campo)
         || string.Equals(Jd.Str(pDoc, campo), pSessao.IdRepresentante, StringComparison.OrdinalIgnoreCase);
 
+    /// <summary>The logged user's permissions (usuario "_Permissoes"), sent as the app's setting AUTHENTICACAO_PERMISSOES.</summary>
+    private static JsonObject Permissoes(Armazem a, Sessao pSessao) => new()
+    {
+        ["Id"] = "AUTHENTICACAO_PERMISSOES",
+        ["ValueString"] = new JsonArray(((a.Buscar("usuario", pSessao.IdUsuario)?["_Permissoes"] as JsonArray) ?? new JsonArray())
+            .Select(p => (JsonNode)new JsonObject { ["Id"] = Jd.Texto(p), ["Permitido"] = true }).ToArray()).ToJsonString(),
+        ["Ativo"] = true,
+        ["DateUpdated"] = Jd.Agora(),
+    };
+
     public static IResult Responder(HttpContext ctx, Armazem a, Saida s, string pColecao, Consulta pConsulta)
     {
         var sessao = ctx.Sessao();
         var docs = a.Todos(pColecao).Where(d => Visivel(sessao, pColecao, d));
+        if (pColecao == "configuracao") docs = docs.Append(Permissoes(a, sessao));
         var (pagina, total) = pConsulta.Executar(docs, a.Config, pColecao);
         var resultados = pagina.Select(d => s.Preparar(d, pColecao)).ToList();
         var retorno = pConsulta.Retorno(resultados, total);

@@ -107,7 +107,7 @@ public static class ApiWeb
         }
         sb.Append("<h3>Condições de pagamento</h3><table><tr><th>Condição</th><th>Valor mínimo</th><th>Reajuste</th></tr>");
         foreach (var c in a.Todos("condicao-pagamento").Where(c => Jd.Bool(c, "Ativo", true)))
-            sb.Append($"<tr><td>{H(Jd.Str(c, "Descricao"))}</td><td>{M(Jd.Dec(c, "ValorMinimo"))}</td><td>{Jd.Dec(c, "IndiceReajustePreco").ToString("N2", PtBr)}%</td></tr>");
+            sb.Append($"<tr><td>{H(Jd.Str(c, "Descricao"))}</td><td>{M(Jd.Dec(c, "ValorMinimo"))}</td><td>{((Jd.Dec(c, "IndiceReajustePreco") - 1) * 100).ToString("N2", PtBr)}%</td></tr>");
         sb.Append("</table>");
         return sb.ToString();
     }

@@ -56,7 +56,7 @@ public class Consulta
                         case ".neq": f.Valores.Add(v); f.Condicao = "NEq"; break;
                         case ".gt": f.De = v; f.Condicao = "Gt"; break;
                         case ".lt": f.Ate = v; f.Condicao = "Lt"; break;
-                        default: f.Valores.AddRange(v.Split(',', StringSplitOptions.TrimEntries)); break;
+                        default: f.Valores.AddRange(v.Split(',', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries)); break; // an empty value filters nothing
                     }
                 }
             }

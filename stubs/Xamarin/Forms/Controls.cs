@@ -99,7 +99,7 @@ namespace Xamarin.Forms
         {
             Focus();
             if (MaxLength >= 0 && text != null && text.Length > MaxLength) text = text.Substring(0, MaxLength);
-            Text = text;
+            SetValueCore(TextProperty, text); // as the renderer does (SetValueFromRenderer): the field's bindings stay
             FinishTyping();
         }
 

@@ -232,7 +232,7 @@ namespace Xamarin.Forms
             var page = CurrentPage;
             var r = Renderer;
             if (r != null && !await r.OnPopViewAsync(page, animated)) return null;
-            if (CurrentPage != page) return null;
+            if (CurrentPage != page) { if (!_stack.Contains(page)) return null; RemovePageInternal(page); return page; } // pushed over meanwhile: Forms still removes the page it asked about
             RemoveTop();
             return page;
         }

@@ -699,7 +699,8 @@ namespace Xamarin.Forms
             var top = app?.TopVisiblePage();
             if (top == null) return "no page";
             if (!top.SendBackButtonPressed())
-                return "back left the app (it went to the background)";
+                if (top != app.MainPage) { _ = app.PopModal(true); return null; } // Android: an unhandled back closes the top modal
+                else return "back left the app (it went to the background)";
             return null;
         }
 

@@ -17,7 +17,7 @@ namespace CyleRa.Components
         public static BindableProperty Create<TBindableObject>(Action<BindableObject, object, object> pPropertyChangedFunc)
         {
             BindableProperty reloadProperty = null;
-            reloadProperty = BindableProperty.Create(Guid.NewGuid().ToString(), typeof(object), typeof(TBindableObject), null, BindingMode.TwoWay, null, (bindable, oldValue, newValue) =>
+            reloadProperty = BindableProperty.Create(Guid.NewGuid().ToString(), typeof(object), typeof(TBindableObject), null, BindingMode.OneWay, null, (bindable, oldValue, newValue) =>
                 {
                     if (oldValue != newValue && newValue != null)
                     {

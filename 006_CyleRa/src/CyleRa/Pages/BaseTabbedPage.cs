@@ -111,7 +111,7 @@ namespace CyleRa.Pages
 
         protected override bool OnBackButtonPressed()
         {
-            if (Navigation.NavigationStack.Count == 1)
+            if (Navigation.NavigationStack.Count == 1 && Navigation.ModalStack.Count == 0)
             {
                 DeviceUtil.FinalizarAplicativo();
                 return true;

@@ -241,6 +241,7 @@ namespace ObsaRio.Views.Cliente
                                                                                                                                         using (var dbContext = DBContextFactory.NewDBContext())
                                                                                                                                         {
                                                                                                                                             var cliente = await dbContext.Cliente.GetAsync(pCliente.Id, true, false);
+                                                                                                                                            await dbContext.Entry(cliente).Collection(c => c.Enderecos).LoadAsync();
                                                                                                                                             if (!cliente.Enderecos?.Any() ?? true)
                                                                                                                                             {
                                                                                                                                                 await DialogService.DisplayAlert("Atenção", "Este cliente não possui um endereço cadastrado!");

@@ -6,6 +6,7 @@ using CyleRa.Entidades;
 using CyleRa.Pages;
 using System;
 using System.Text.Json;
+using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
@@ -28,6 +29,12 @@ namespace ObsaRio.Views.Indicadores
         public FlexPage(SaldoFlexService pSaldoFlexService, IServiceProvider pServiceProvider) : base(pServiceProvider)
         {
             SaldoFlexService = pSaldoFlexService;
+        }
+
+        protected override async Task OnInitAsync()
+        {
+            await SaldoFlexService.CarregaFlexRepresentanteAtual();
+            await SaldoFlexService.RecalcularSaldoLocal();
         }
 
         protected override void InitializeComponent()

@@ -623,7 +623,7 @@ namespace ObsaRio.Views.Pedido
                             .Bind(this, c => c.PermiteEditar, BindingMode.OneWay, VisualElement.IsEnabledProperty),
 
                         new PickerTyped<CondicaoPagamentoModel> { Title = "Condição de Pagamento" }.SetFontSize(14)
-                            .SetItemsSource(() => NewDBContext().CondicaoPagamento.QueryLista().OrderBy(c => c.Descricao).ToObservableCollectionAsync())
+                            .SetItemsSource(() => NewDBContext().CondicaoPagamento.QueryLista().OrderBy(c => c.Descricao).ToObservableCollectionAsync(), this, c => c.Pedido.Id_CondicaoPagamento)
                             .SetItemDysplay(c => c.ValorMinimo > 0 ? $"{c.Descricao} (mínimo {c.ValorMinimo:C})" : c.Descricao)
                             .BindItemKey(c => c.Id, this, c => c.Pedido.Id_CondicaoPagamento, BindingMode.OneWay)
                             .SetSelectedItemChangedEvent(TrocaCondicaoPagamento, true)

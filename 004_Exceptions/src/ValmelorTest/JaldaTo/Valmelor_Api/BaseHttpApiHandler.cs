@@ -81,6 +81,9 @@ namespace JaldaTo.Valmelor_Api
 				if (httpException != null && httpException.CustomMessage.IsEmpty())
 					httpException = null;
 				httpException ??= await HttpException.CreateInstance(response);
+				// Mended: the API's exception JSON has no Request: without it a refused login (401) was taken for an expired session.
+				if (httpException.Request.IsEmpty())
+					httpException.Request = request.RequestUri?.ToString() ?? "";
 				if (httpException.StatusCode == 0 || httpException.StatusCode == 400)
 					httpException.StatusCode = (int)response.StatusCode;
 				httpException.Aviso = true;

@@ -139,6 +139,7 @@ namespace CyleRa.Components
         {
             this.ObservableProperty(p => p.ItemsSource, pFunc: async (IList pItemSource) =>
             {
+                await Task.Yield();
                 await ApplicationService.ConfigureThreadEvents();
                 using (await LockConcurrencyDetector.EnterCriticalSectionAsync(default, ""))
                 {

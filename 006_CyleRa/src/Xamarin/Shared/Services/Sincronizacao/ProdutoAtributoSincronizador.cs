@@ -67,7 +67,8 @@ namespace CyleRa.Services.Sincronizacao
 						atributo.ErroDownloadImagem = exception.ToString();
 					}
 
-					var context = DBContextFactory.NewDBContext();
+					// Mended: a scope of its own: the saves run in parallel and one shared state manager saw another's entries ('Unchanged').
+					var context = DBContextFactory.NewDBContext(true);
 					context.ProdutoAtributo.Update(atributo);
 
 					await context.SaveChangesAsync();
