@@ -1,0 +1,171 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using CyleRa.Applications;
+using CyleRa.Entidades;
+using CyleRa.Services;
+using Microsoft.Extensions.DependencyInjection;
+using Servers;
+using TaldaNo.Configuracoes;
+using TaldaNo.Pedidos;
+using TaldaNo.Pessoas;
+using TaldaNo.Produtos;
+using Xamarin.Forms;
+using Xunit;
+
+namespace ObsaRio.Tests
+{
+    /// <summary>Orders (list, entry, sending, PDF) and the flex balance, as the representative uses them; then the discount and tax rules.</summary>
+    [Collection("App")]
+    public class PedidoTests
+    {
+        const string Busca = "type Localizar por Código, Data do Pedido, ou Razão Social do Cliente ";
+
+        /// <summary>Runs the commands, answering the update offer and the toasts that the app raises meanwhile.</summary>
+        static string Fazer(Telefone pTelefone, params string[] pComandos)
+        {
+            string tela = "";
+            foreach (string comando in pComandos)
+            {
+                tela = pTelefone.Executar(comando);
+                while (tela.Contains("nova versão") || tela.Contains("-- toast"))
+                    tela = pTelefone.Executar(tela.Contains("nova versão") ? "answer Recusar" : "answer OK");
+            }
+            return tela;
+        }
+
+        /// <summary>A new order for a client chosen in the client list (the list's search by code).</summary>
+        static string NovoPedido(Telefone pTelefone, string pCodigoCliente, string pNomeCliente)
+            => Fazer(pTelefone, "show", "tap [icon e145]", "wait Novo Pedido", "tap [icon e8b6]", "wait Localizar por Código",
+                "type Localizar por Código " + pCodigoCliente, "tap " + pNomeCliente);
+
+        [Fact]
+        public async Task Historico_localiza_por_cliente_id_codigo_e_data_com_a_cor_do_status()
+        {
+            await using var t = await Telefone.Ligar();
+            t.Entrar();
+
+            string tela = Fazer(t, Busca + "centro");
+            Assert.Contains("5001 (FV5001)", tela);
+            Assert.Contains("5005 (FV5005)", tela);
+            Assert.Contains("Status: Pedido faturado", tela);
+            tela = Fazer(t, Busca + "5003");
+            Assert.Contains("CONFECCOES NORTE PARANA LTDA | Status: Pedido em aberto", tela);
+            Assert.Contains("Pedido cancelado", Fazer(t, Busca + "fv5004"));
+            tela = Fazer(t, Busca + DateTime.Today.AddDays(-20).ToString("dd/MM/yyyy"));
+            Assert.Contains("5002 (FV5002)", tela);
+            Assert.Contains("Pedido parcialmente faturado", tela);
+
+            Color cor = Application.Current.MainPage.Descendants().OfType<Frame>().Select(f => f.BackgroundColor)
+                .First(c => c == Color.FromRgb(250, 255, 148) || c == Color.FromRgb(135, 250, 148) || c == Color.FromRgb(255, 148, 148));
+            Assert.Equal(Color.FromRgb(250, 255, 148), cor);
+        }
+
+        [Fact]
+        public async Task Sem_sincronizar_alem_do_limite_a_lista_avisa_e_bloqueia_a_inclusao()
+        {
+            await using var t = await Telefone.Ligar();
+            t.Entrar();
+            var config = ApplicationService.GlobalServiceProvider.GetRequiredService<ConfigService>();
+            await config.Set<DateTime?>(Config.FV_DATA_ULTIMA_SINCRONIZACAO, DateTime.Now.AddHours(-73));
+
+            string tela = t.Executar("show", "menu", "tap Pedidos", "wait sem ter sincronizado");
+            Assert.Contains("Não é permitido incluir e alterar pedidos sem ter sincronizado por 72 horas.", tela);
+            Assert.Contains("[icon e145] (disabled)", Fazer(t, "answer OK"));
+        }
+
+        [Fact]
+        public async Task Envio_dos_marcados_troca_pelo_pedido_do_servidor_e_recalcula_o_flex()
+        {
+            await using var t = await Telefone.Ligar();
+            t.Entrar();
+            Assert.Contains("Saldo atual: 250,0", Fazer(t, "show", "menu", "tap Saldo Flex", "wait Saldo atual"));
+
+            Fazer(t, "menu", "tap Pedidos", "wait Localizar por Código");
+            NovoPedido(t, "103", "Norte Paraná");
+            // From the client's past orders ("Produto por Data"): Jaqueta Puffer, 3 units.
+            Fazer(t, "tap 6", "wait Jaqueta Puffer Leve |", "tap 14", "tap Itens", "type % Desconto 5");
+            string tela = Fazer(t, "tap Salvar", "wait Não Enviados");
+            string codigo = tela.Split('|').Select(s => s.Trim()).First(s => System.Text.RegularExpressions.Regex.IsMatch(s, @"^\d{5}\.\d{5}$"));
+
+            tela = Fazer(t, "hold CONFECCOES NORTE PARANA", "tap [icon e92d]", "tap [icon e836]", "tap [icon e92d]", "tap [icon e2c3]");
+            Assert.Contains("Deseja enviar o(s) pedido(s) selecionado(s)?", tela);
+            Assert.Contains("enviado(s) com sucesso", Fazer(t, "answer Sim", "wait com sucesso"));
+
+            var recebido = t.Servidores.Armazem().Todos("pedido-fv").Single(p => p["CodigoInterno"]?.ToString() == codigo);
+            string id = recebido["Id"].ToString();
+            tela = Fazer(t, "answer OK", Busca + codigo);
+            Assert.Contains($"{id} ({codigo})", tela);
+            Assert.Contains("Pedido em aberto", tela);
+
+            // Open: order 5003's -40,00 and this order's 5 % of 3 × 253,6485.
+            tela = Fazer(t, "menu", "tap Saldo Flex", "wait Saldo atual");
+            Assert.Contains("+ Saldo em aberto: -78,05", tela);
+            Assert.Contains("[1] label: 171,95", tela);
+        }
+
+        // Rules: discount and taxes (PedidoFVItemModel totals and the order total are covered in TaldaNo.Tests).
+
+        static PedidoFVItemModel Item(decimal pQuantidade, decimal pUnitario, decimal pDesconto = 0m)
+            => new PedidoFVItemModel { Quantidade = pQuantidade, ValorUnitario = pUnitario, DescontoAcrescimo = pDesconto };
+
+        [Fact]
+        public void Desconto_percentual_e_o_valor_sobre_o_bruto_sem_impostos()
+        {
+            var desconto = new DescontoPedidoFVService(null, new ImpostoPedidoFVService(null), null);
+            var item = Item(3, 50m);
+            Assert.Equal(-15m, desconto.ApuraDescontoPorPercentual(item, -10m));
+            item.DescontoAcrescimo = -15m;
+            Assert.Equal(-10m, desconto.ApuraPercentualDesconto(item));
+            Assert.Equal(0m, desconto.ApuraPercentualDesconto(Item(1, 0m, -5m)));
+            Assert.Equal(4m, desconto.ApuraPercentualDesconto(Item(0, 25m, 1m)));
+        }
+
+        [Fact]
+        public async Task Desconto_por_total_ou_unitario_liquido_desconta_os_impostos()
+        {
+            var desconto = new DescontoPedidoFVService(null, new ImpostoPedidoFVService(null), null);
+            var item = Item(2, 100m);
+            item.Ipi = new IpiImposto { Aliquota = 10m };
+            item.ST = new StImposto { Aliquota = 10m };
+            // Índice (1,10 × 1,10): a total of 217,80 with taxes is 180,00 before them.
+            Assert.Equal(-20m, await desconto.ApuraDescontoPorTotal(item, 217.80m));
+            Assert.Equal(-20m, await desconto.ApuraDescontoPorUnitarioLiquido(item, 90m));
+            Assert.Equal(10m, await desconto.ApuraDescontoPorUnitarioLiquido(Item(0, 40m), 50m));
+        }
+
+        [Theory]
+        [InlineData(TipoEnquadramentoFiscalEnum.SIMPLES_NACIONAL, TipoContribuinteEnum.Revendedor, 10.0, 20.0)]
+        [InlineData(TipoEnquadramentoFiscalEnum.Normal, TipoContribuinteEnum.Revendedor, 12.5, 25.0)]
+        [InlineData(TipoEnquadramentoFiscalEnum.SIMPLES_NACIONAL, TipoContribuinteEnum.NÃO_CONTRIBUINTE, 0.0, 0.0)]
+        public async Task St_segue_o_enquadramento_do_cliente_sobre_o_liquido(TipoEnquadramentoFiscalEnum pEnquadramento,
+            TipoContribuinteEnum pContribuinte, double pAliquota, double pValor)
+        {
+            var imposto = new ImpostoPedidoFVService(null);
+            var preco = new TabelaPrecoProdutoModel { AliquotaST = 12.5m, AliquotaSTSimples = 10m };
+            var cliente = new ClienteModel { TipoEnquadramentoFiscal = pEnquadramento, TipoContribuinte = pContribuinte };
+
+            StImposto st = await imposto.ApuraST(Item(2, 110m, -20m), preco, cliente);
+            Assert.Equal((decimal)pAliquota, st?.Aliquota ?? 0m);
+            Assert.Equal((decimal)pValor, st?.Valor ?? 0m);
+        }
+
+        [Fact]
+        public void Total_do_item_soma_impostos_ou_as_variacoes_arredondado()
+        {
+            var imposto = new ImpostoPedidoFVService(null);
+            var servico = new ItemPedidoFVService(null, null, imposto, null, null, null);
+            var item = Item(3, 33.333m);
+            item.Ipi = new IpiImposto { Aliquota = 5m, Valor = 5.00m };
+            item.ST = new StImposto { Aliquota = 6.4m, Valor = 6.40m };
+            Assert.Equal(11.40m, imposto.GetTotalImpostos(item));
+            Assert.Equal(1.05m * 1.064m, imposto.GetIndiceImpostos(item));
+            Assert.Equal(111.40m, servico.ApuraValorTotalItem(item));
+
+            item.Variacoes.Add(new PedidoFVItemVariacaoModel { Quantidade = 2, ValorUnitario = 32.894m });
+            item.Variacoes.Add(new PedidoFVItemVariacaoModel { Quantidade = 1, ValorUnitario = 10m });
+            Assert.Equal(75.79m, servico.ApuraValorTotalItem(item));
+        }
+    }
+}
