@@ -55,11 +55,12 @@ namespace Xamarin.Forms
         public string Start(Func<Application> createApp)
         {
             if (!Forms.IsInitialized) Forms.Init();
+            ScreenLayers.Reset();
             UiLoop.Invoke(() =>
             {
                 createApp().Load();
             });
-            UiLoop.WaitIdle(Quiet, Settle);
+            SettleScreen();
             return Print();
         }
 
@@ -100,8 +101,26 @@ namespace Xamarin.Forms
                 note = "error: " + e.Message;
             }
             if (note != null) _out.WriteLine("(" + note + ")");
-            UiLoop.WaitIdle(Quiet, Settle);
+            SettleScreen();
             return Print();
+        }
+
+        /// <summary>Waits for the UI thread to go quiet and, as a person does, for a spinning popup (a loading screen) to close.</summary>
+        static void SettleScreen()
+        {
+            var end = DateTime.UtcNow + Settle;
+            UiLoop.WaitIdle(Quiet, Settle);
+            while (DateTime.UtcNow < end && Spinning())
+            {
+                Thread.Sleep(100);
+                UiLoop.WaitIdle(Quiet, Settle);
+            }
+        }
+
+        static bool Spinning()
+        {
+            try { return ScreenLayers.OpenDialogs.Count == 0 && ScreenLayers.OpenPopups.Any(p => p.Page.Descendants().OfType<ActivityIndicator>().Any(a => a.IsRunning)); }
+            catch (InvalidOperationException) { return true; } // the tree changed while it was read
         }
 
         string OnUi(Func<string> action)
@@ -132,7 +151,7 @@ namespace Xamarin.Forms
                 var screen = Render(takeNotices: false);
                 if (screen.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0)
                 {
-                    UiLoop.WaitIdle(Quiet, Settle);
+                    SettleScreen();
                     return Print();
                 }
                 Thread.Sleep(200);
