@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using CyleRa.Applications;
+using CyleRa.DataBase;
 using CyleRa.Entidades;
 using CyleRa.Services;
 using Microsoft.Extensions.DependencyInjection;
@@ -60,6 +61,62 @@ namespace ObsaRio.Tests
             Color cor = Application.Current.MainPage.Descendants().OfType<Frame>().Select(f => f.BackgroundColor)
                 .First(c => c == Color.FromRgb(250, 255, 148) || c == Color.FromRgb(135, 250, 148) || c == Color.FromRgb(255, 148, 148));
             Assert.Equal(Color.FromRgb(250, 255, 148), cor);
+        }
+
+        [Fact]
+        public async Task Novo_pedido_credito_produtos_desconto_impostos_variacoes_e_gravacao_pendente()
+        {
+            await using var t = await Telefone.Ligar();
+            t.Entrar();
+
+            // Veste Bem: credit blocked, with the server's notice.
+            string tela = Fazer(t, "show", "tap [icon e145]", "wait Novo Pedido", "tap [icon e8b6]", "wait Localizar por Código",
+                "tap Veste Bem", "wait Observações de crédito");
+            Assert.Contains("Este cliente está com o crédito bloqueado!", tela);
+            Assert.Contains("Crédito bloqueado pelo financeiro", Fazer(t, "answer Ok", "wait == Aviso"));
+            Assert.Contains("possui restrições de crédito", Fazer(t, "back", "wait restrições de crédito"));
+            Assert.Contains("\"Cliente\":  (read-only)", Fazer(t, "answer Ok"));
+
+            Fazer(t, "tap [icon e8b6]", "wait Localizar por Código", "tap Magazine Maringá", "wait (MAGAZINE MARINGA EIRELI)");
+            Assert.Contains("Nenhum item informado.", Fazer(t, "tap Salvar"));
+
+            // Variations (Tabela Sul prices only the GG ones), then a product by its barcode, with IPI and ST.
+            Fazer(t, "answer Ok", "tap Itens", "tap Incluir Produto", "wait Selecionar Produto", "tap Camiseta Básica Algodão",
+                "wait == Variações", "type 11 2", "type 15 1", "tap [icon e161]", "wait Branco - GG");
+            tela = Fazer(t, "tap [icon f206]", "answer 7890001000111", "wait TEN-001");
+            Assert.Contains("Camiseta Básica Algodão Caixa com 12 - Azul - GG | Unitário bruto: R$ 32,89", tela);
+            Assert.Contains("IPI: 15,00%   ST: 12,50%   Impostos: R$ 63,22 | Total: R$ 293,12", tela);
+
+            Assert.Contains("ultrapassou o desconto máximo de 10,0%", Fazer(t, "type 28 30"));
+            tela = Fazer(t, "answer Ok", "type 28 10");
+            Assert.Contains("Impostos: R$ 56,90 | Total: R$ 263,81", tela);
+            Assert.Contains("Total do pedido: R$ 362,48", tela);
+
+            Assert.Contains("R$ 362,48", Fazer(t, "tap Salvar", "wait Não Enviados"));
+            var banco = ApplicationService.GlobalServiceProvider.GetRequiredService<DBContextFactory>().NewDBContext(true);
+            string id = banco.PedidoFV.Single(p => p.Id_Cliente == "104" && p.PedidoPendente).Id;
+            PedidoFVModel pedido = await banco.PedidoFV.GetPedidoForCadastro(id);
+            Assert.True(pedido.PedidoPendente);
+            Assert.Equal(3, pedido.Itens.Count);
+            Assert.Equal(362.48m, pedido.ValorTotal);
+            Assert.Equal(pedido.CalculaValorTotal(), pedido.ValorTotal);
+        }
+
+        [Fact]
+        public async Task Pedido_enviado_abre_somente_leitura_e_gera_o_pdf()
+        {
+            await using var t = await Telefone.Ligar();
+            t.Entrar();
+            string tela = Fazer(t, Busca + "5002", "tap 5002 (FV5002)", "wait == Pedido 5002");
+            Assert.Contains("toolbar: [1] Opções", tela);
+            Assert.Contains("picker \"Tipo do Pedido\": Venda (disabled)", tela);
+            Assert.Contains("\"Quantidade\": 15 (disabled)", Fazer(t, "tap Itens"));
+
+            tela = Fazer(t, "tap Opções", "answer Gerar PDF");
+            if (!tela.Contains("share:"))
+                tela = t.Executar("wait share:");
+            string pdf = System.Text.RegularExpressions.Regex.Match(tela, @"share: ""[^""]*"": (\S+\.pdf)").Groups[1].Value;
+            Assert.StartsWith("%PDF", File.ReadAllText(pdf).Substring(0, 4));
         }
 
         [Fact]

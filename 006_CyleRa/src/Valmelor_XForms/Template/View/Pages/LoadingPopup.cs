@@ -46,8 +46,9 @@ namespace CyleRa.Pages {
 
             if (Solicitacoes.Count == 0 && LoadingPage is not null) {
 
-               await LoadingPage.Close(false);
+                BasePopupPage loadingPage = LoadingPage;
                 LoadingPage = null;
+               await loadingPage.Close(false);
 
             }
         }
@@ -79,6 +80,7 @@ namespace CyleRa.Pages {
 
     }
 
+    [Injectable(ServiceLifetime.Transient)]
     public class LoadingPopupPage : BasePopupPage {
 
         public LoadingPopupPage(IServiceProvider pServiceProvider) : base(pServiceProvider) {
