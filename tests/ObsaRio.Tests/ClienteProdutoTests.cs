@@ -15,18 +15,7 @@ namespace ObsaRio.Tests
     [Collection("App")]
     public class ClienteProdutoTests
     {
-        /// <summary>Runs the commands, answering the update offer and stray toasts that the app may raise meanwhile.</summary>
-        static string Fazer(Telefone pTelefone, params string[] pComandos)
-        {
-            string tela = "";
-            foreach (string comando in pComandos)
-            {
-                tela = pTelefone.Executar(comando);
-                while (tela.Contains("nova versão") || tela.Contains("Falha inesperada"))
-                    tela = pTelefone.Executar(tela.Contains("nova versão") ? "answer Recusar" : "answer OK");
-            }
-            return tela;
-        }
+        static string Fazer(Telefone pTelefone, params string[] pComandos) => pTelefone.Fazer(false, pComandos);
 
         const string BuscaCliente = "type Localizar por Código, CNPJ/CPF, Razão Social ou Fantasia ";
         const string BuscaProduto = "type Localizar por Descrição, Código Interno ou Código de Barras ";

@@ -23,18 +23,7 @@ namespace ObsaRio.Tests
     {
         const string Busca = "type Localizar por Código, Data do Pedido, ou Razão Social do Cliente ";
 
-        /// <summary>Runs the commands, answering the update offer and the toasts that the app raises meanwhile.</summary>
-        static string Fazer(Telefone pTelefone, params string[] pComandos)
-        {
-            string tela = "";
-            foreach (string comando in pComandos)
-            {
-                tela = pTelefone.Executar(comando);
-                while (tela.Contains("nova versão") || tela.Contains("-- toast"))
-                    tela = pTelefone.Executar(tela.Contains("nova versão") ? "answer Recusar" : "answer OK");
-            }
-            return tela;
-        }
+        static string Fazer(Telefone pTelefone, params string[] pComandos) => pTelefone.Fazer(true, pComandos);
 
         /// <summary>A new order for a client chosen in the client list (the list's search by code).</summary>
         static string NovoPedido(Telefone pTelefone, string pCodigoCliente, string pNomeCliente)
@@ -100,6 +89,10 @@ namespace ObsaRio.Tests
             Assert.Equal(3, pedido.Itens.Count);
             Assert.Equal(362.48m, pedido.ValorTotal);
             Assert.Equal(pedido.CalculaValorTotal(), pedido.ValorTotal);
+
+            tela = Fazer(t, "tap MAGAZINE MARINGA EIRELI", "wait Total do pedido");
+            Assert.Contains($"== Pedido {pedido.CodigoInterno} / Pedido (modal)", tela);
+            Assert.Contains("Itens: 3", tela);
         }
 
         [Fact]

@@ -33,6 +33,19 @@ namespace ObsaRio.Tests
             return tela;
         }
 
+        /// <summary>Runs the commands, declining the update offer (and, with <paramref name="pFecharToasts"/>, closing the toasts) that the app raises meanwhile.</summary>
+        public string Fazer(bool pFecharToasts, params string[] pComandos)
+        {
+            string tela = "";
+            foreach (string comando in pComandos)
+            {
+                tela = Executar(comando);
+                while (tela.Contains("nova versão") || (pFecharToasts && tela.Contains("-- toast")))
+                    tela = Executar(tela.Contains("nova versão") ? "answer Recusar" : "answer OK");
+            }
+            return tela;
+        }
+
         /// <summary>API address, device, login and the first synchronization, as a new user does them.</summary>
         public string Entrar(string pUsuario = "JOAO", string pSenha = "joao123", string pArea = "Matriz - Curitiba/PR")
         {
