@@ -79,8 +79,8 @@ namespace Xamarin.Forms
                 switch (cmd)
                 {
                     case "show": note = null; break;
-                    case "tap": note = OnUi(() => Tap(arg)); break;
-                    case "hold": note = OnUi(() => Hold(arg)); break;
+                    case "tap": note = LookAgain(OnUi(() => Tap(arg)), arg, () => OnUi(() => Tap(arg))); break;
+                    case "hold": note = LookAgain(OnUi(() => Hold(arg)), arg, () => OnUi(() => Hold(arg))); break;
                     case "type": note = OnUi(() => TypeText(arg)); break;
                     case "pick": note = OnUi(() => Pick(arg)); break;
                     case "toggle": note = OnUi(() => Toggle(arg)); break;
@@ -115,6 +115,22 @@ namespace Xamarin.Forms
                 Thread.Sleep(100);
                 UiLoop.WaitIdle(Quiet, Settle);
             }
+        }
+
+        /// <summary>What is not on the screen yet, a person looks for a moment (10 s at most): when the text shows, the screen is printed and the command tried again.</summary>
+        string LookAgain(string note, string text, Func<string> retry)
+        {
+            if (note == null || !note.StartsWith("nothing matches") || int.TryParse(text, out _)) return note;
+            var end = DateTime.UtcNow + Settle;
+            while (DateTime.UtcNow < end)
+            {
+                Thread.Sleep(200);
+                if (Render(takeNotices: false).IndexOf(text, StringComparison.OrdinalIgnoreCase) < 0) continue;
+                SettleScreen();
+                Print();
+                return retry();
+            }
+            return note;
         }
 
         static bool Spinning()
