@@ -79,8 +79,8 @@ namespace Xamarin.Forms
                 switch (cmd)
                 {
                     case "show": note = null; break;
-                    case "tap": note = LookAgain(OnUi(() => Tap(arg)), arg, () => OnUi(() => Tap(arg))); break;
-                    case "hold": note = LookAgain(OnUi(() => Hold(arg)), arg, () => OnUi(() => Hold(arg))); break;
+                    case "tap": note = LookAgain(() => OnUi(() => Tap(arg)), arg); break;
+                    case "hold": note = LookAgain(() => OnUi(() => Hold(arg)), arg); break;
                     case "type": note = OnUi(() => TypeText(arg)); break;
                     case "pick": note = OnUi(() => Pick(arg)); break;
                     case "toggle": note = OnUi(() => Toggle(arg)); break;
@@ -118,19 +118,13 @@ namespace Xamarin.Forms
         }
 
         /// <summary>What is not on the screen yet, a person looks for a moment (10 s at most): when the text shows, the screen is printed and the command tried again.</summary>
-        string LookAgain(string note, string text, Func<string> retry)
+        string LookAgain(Func<string> command, string text)
         {
-            if (note == null || !note.StartsWith("nothing matches") || int.TryParse(text, out _)) return note;
-            var end = DateTime.UtcNow + Settle;
-            while (DateTime.UtcNow < end)
-            {
-                Thread.Sleep(200);
-                if (Render(takeNotices: false).IndexOf(text, StringComparison.OrdinalIgnoreCase) < 0) continue;
-                SettleScreen();
-                Print();
-                return retry();
-            }
-            return note;
+            string note = command();
+            if (note == null || !note.StartsWith("nothing matches") || int.TryParse(text, out _) || !Shows(text, Settle)) return note;
+            SettleScreen();
+            Print();
+            return command();
         }
 
         static bool Spinning()
@@ -161,19 +155,25 @@ namespace Xamarin.Forms
         string Wait(string text)
         {
             if (string.IsNullOrWhiteSpace(text)) return Print();
-            var end = DateTime.UtcNow + WaitLimit;
-            while (DateTime.UtcNow < end && !Ended)
+            if (Shows(text, WaitLimit))
             {
-                var screen = Render(takeNotices: false);
-                if (screen.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0)
-                {
-                    SettleScreen();
-                    return Print();
-                }
-                Thread.Sleep(200);
+                SettleScreen();
+                return Print();
             }
             _out.WriteLine($"(not on the screen after {WaitLimit.TotalSeconds:0} s: {text})");
             return Print();
+        }
+
+        /// <summary>True as soon as the screen shows the text; false when it has not within the limit (or the screen ended).</summary>
+        bool Shows(string text, TimeSpan limit)
+        {
+            var end = DateTime.UtcNow + limit;
+            while (DateTime.UtcNow < end && !Ended)
+            {
+                if (Render(takeNotices: false).IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0) return true;
+                Thread.Sleep(200);
+            }
+            return false;
         }
 
         // ---------------------------------------------------------------- rendering
