@@ -157,10 +157,12 @@ public class ExternalServicesTests : IAsyncLifetime
     [Fact]
     public async Task Dollar_rate_and_price_indices_come_from_BCB_and_IPEA()
     {
-        var fim = DateTime.Today;
+        var fim = DateTime.Today.AddDays(-1);
+        while (fim.DayOfWeek is DayOfWeek.Saturday or DayOfWeek.Sunday) fim = fim.AddDays(-1);
         var inicio = fim.AddDays(-14);
-        var dolar = await new BcbService().DolarComercial(inicio, fim.AddDays(1));
+        var dolar = await new BcbService().DolarComercial(inicio, fim);
         Assert.Equal("US$", dolar.Indice);
+        Assert.Equal(fim, dolar.DataValor.Max(v => v.Data).Date); // the last day's quote (13:xx) is in
         Assert.InRange(dolar.DataValor.Count, 8, 11);
         Assert.All(dolar.DataValor, v =>
         {

@@ -127,6 +127,8 @@ namespace ObsaRio.Tests
 
             string tela = t.Executar("menu", "tap JOÃO CARLOS DA SILVA");
             Assert.Contains("-- prompt: Seu nome", tela);
+            Assert.Contains("tappable label: JOÃO CARLOS DA SILVA", t.Executar("answer Cancelar"));
+            t.Executar("tap JOÃO CARLOS DA SILVA");
             Assert.Contains("Joãozinho", t.Executar("answer Joãozinho"));
             string nome = null;
             for (int i = 0; i < 50 && nome != "Joãozinho"; i++, await Task.Delay(100))

@@ -56,7 +56,7 @@ namespace Xamarin.Forms.Internals
             if (AcceptsText)
             {
                 if (button != null && button == AcceptButton) { Close(Text ?? ""); return true; }
-                if (button != null) { Close(button == CancelAnswer ? null : button); return true; }
+                if (button != null) { Close(CancelAnswer); return true; }
                 if (MaxLength >= 0 && input.Length > MaxLength) input = input.Substring(0, MaxLength);
                 Close(input);
                 return true;

@@ -23,7 +23,7 @@ namespace JaldaTo.Integrations.Gov_BR
                     var data = DateTime.Parse(valor.dataHoraCotacao);
                     if (pDataInicial.HasValue && data < pDataInicial)
                         continue;
-                    if (pDataFinal.HasValue && data > pDataFinal)
+                    if (pDataFinal.HasValue && data.Date > pDataFinal.Value.Date)
                         continue;
                     result.DataValor.Add(new BcbIndiceDataValor
                     {
