@@ -22,10 +22,4 @@ namespace CyleRa.Pages
         /// <summary>Empilha na navegacao da pagina atual. Fecha com PopAsync.</summary>
         InNavigationPush,
     }
-
-    public enum PageStateEnum
-    {
-        Fechada = 0,
-        Aberta,
-    }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
@@ -155,21 +154,6 @@ namespace CyleRa.Components
         public IEnumerator GetEnumerator()
         {
             return Itens.ToList().GetEnumerator();
-        }
-    }
-
-    public static class ObservableCollectionExtension
-    {
-        /// <summary>True quando a lista e uma ObservableCollection (de qualquer tipo de item).</summary>
-        public static bool IsObservableCollection(this IList pList)
-        {
-            for (Type tipo = pList?.GetType(); tipo != null; tipo = tipo.BaseType)
-            {
-                if (tipo.IsGenericType && tipo.GetGenericTypeDefinition() == typeof(ObservableCollection<>))
-                    return true;
-            }
-
-            return false;
         }
     }
 }

@@ -1,0 +1,18 @@
+using System.Threading.Tasks;
+
+namespace CyleRa.Components
+{
+    /// <summary>Dialogos simples sobre a pagina atual.</summary>
+    public static class DialogService
+    {
+        public static Task DisplayAlert(string pTitle, string pMessage, string pCancel = "Ok")
+        {
+            return Alert.DisplayAlert(pTitle, pMessage, pCancel);
+        }
+
+        public static Task<bool> DisplayAlert(string pTitle, string pMessage, string pAccept, string pCancel)
+        {
+            return Alert.DisplayAlert(pTitle, pMessage, pAccept, pCancel);
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace CyleRa.Pages
+{
+    public enum PageStateEnum
+    {
+        Fechada = 0,
+        Aberta,
+    }
+}

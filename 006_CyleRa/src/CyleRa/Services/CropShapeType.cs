@@ -1,0 +1,8 @@
+namespace CyleRa.Services
+{
+    public enum CropShapeType
+    {
+        Rectangle = 0,
+        Oval,
+    }
+}
