@@ -39,7 +39,7 @@ namespace ObsaRio.Droid
     }
 
     /// <summary>
-    /// The image cropper: crops the picture to the asked aspect ratio around its centre and resizes it (SkiaSharp, JPEG).
+    /// The image cropper: crops the picture to the asked aspect ratio around its centre (SkiaSharp, JPEG).
     /// </summary>
     public class AndroidImageCropperService : IImageCropperService
     {
@@ -64,21 +64,6 @@ namespace ObsaRio.Droid
                 return Codifica(original, 90);
 
             return Codifica(recorte, 90);
-        }
-
-        public async Task<Stream> ResizeImage(Stream imageData, double width, double height, int compressQuality = 90)
-        {
-            using SKBitmap original = await Decodifica(imageData);
-            if (original == null)
-                return null;
-
-            double escala = Math.Min(width / original.Width, height / original.Height);
-            if (escala <= 0 || escala >= 1)
-                return Codifica(original, compressQuality);
-
-            var info = new SKImageInfo(Math.Max(1, (int)(original.Width * escala)), Math.Max(1, (int)(original.Height * escala)));
-            using SKBitmap reduzida = original.Resize(info, SKFilterQuality.High);
-            return Codifica(reduzida ?? original, compressQuality);
         }
 
         private static async Task<SKBitmap> Decodifica(Stream pStream)

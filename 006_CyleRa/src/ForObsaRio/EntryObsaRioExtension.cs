@@ -16,11 +16,6 @@ namespace CyleRa.Components
     /// </summary>
     public static class EntryObsaRioExtension
     {
-        public static TEntry SetFontSize<TEntry>(this TEntry pEntry, NamedSize pFontSizeEnum) where TEntry : Entry
-        {
-            return pEntry.SetFontSize(Device.GetNamedSize(pFontSizeEnum, pEntry));
-        }
-
         public static TEntry SetFontSize<TEntry>(this TEntry pEntry, double pFontSize) where TEntry : Entry
         {
             pEntry.FontSize = pFontSize;

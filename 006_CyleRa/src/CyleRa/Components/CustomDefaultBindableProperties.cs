@@ -32,15 +32,6 @@ namespace CyleRa.Components
             { typeof(WebView), WebView.SourceProperty },
         };
 
-        /// <summary>Define a propriedade padrao de um tipo de componente (e dos derivados dele).</summary>
-        public static void Register(Type pType, BindableProperty pProperty)
-        {
-            lock (Propriedades)
-            {
-                Propriedades[pType] = pProperty;
-            }
-        }
-
         public static BindableProperty GetFor(BindableObject pBindableObject)
         {
             if (pBindableObject == null) throw new ArgumentNullException(nameof(pBindableObject));

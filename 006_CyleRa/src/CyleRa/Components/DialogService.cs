@@ -9,10 +9,5 @@ namespace CyleRa.Components
         {
             return Alert.DisplayAlert(pTitle, pMessage, pCancel);
         }
-
-        public static Task<bool> DisplayAlert(string pTitle, string pMessage, string pAccept, string pCancel)
-        {
-            return Alert.DisplayAlert(pTitle, pMessage, pAccept, pCancel);
-        }
     }
 }

@@ -10,17 +10,12 @@ namespace CyleRa.Components
 
         public const string add = "\ue145";
         public const string arrow_back = "\ue5c4";
-        public const string arrow_forward = "\ue5c8";
         public const string badge = "\uea67";
         public const string bar_chart = "\ue26b";
-        public const string check = "\ue5ca";
         public const string check_circle_outline = "\ue92d";
         public const string cleaning_services = "\uf0ff";
-        public const string close = "\ue5cd";
         public const string cloud_upload = "\ue2c3";
         public const string contact_page = "\uf22e";
-        public const string delete = "\ue872";
-        public const string edit = "\ue3c9";
         public const string email = "\ue0be";
         public const string file_upload_off = "\uf886";
         public const string highlight_off = "\ue888";
@@ -49,17 +44,5 @@ namespace CyleRa.Components
         public const string visibility_off = "\ue8f5";
         public const string web = "\ue051";
         public const string whatsapp = "\uea9c";
-
-        /// <summary>Nome do icone de um glifo (o proprio texto quando nao e um glifo conhecido).</summary>
-        public static string GetName(string pGlyph)
-        {
-            if (string.IsNullOrEmpty(pGlyph)) return pGlyph;
-            foreach (var field in typeof(MaterialIconsEnum).GetFields())
-            {
-                if (field.IsLiteral && field.Name != nameof(FontFamily) && Equals(field.GetRawConstantValue(), pGlyph))
-                    return field.Name;
-            }
-            return pGlyph;
-        }
     }
 }

@@ -19,8 +19,6 @@ namespace CyleRa.Components
         public Color TitleBack { get; set; } = Color.Default;
         public Color TitleTextColor { get; set; } = Color.Default;
 
-        public IReadOnlyList<MenuActionSheetOption> Options => Opcoes;
-
         public MenuActionSheet AddOption(MenuActionSheetOption pOption)
         {
             Opcoes.Add(pOption);

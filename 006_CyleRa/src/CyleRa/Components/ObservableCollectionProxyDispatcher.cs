@@ -31,9 +31,6 @@ namespace CyleRa.Components
                 observavel.CollectionChanged += OrigemAlterada;
         }
 
-        /// <summary>A lista de origem, onde as alteracoes sao feitas.</summary>
-        public IList Source => Origem;
-
         private List<object> CopiaOrigem()
         {
             lock (Origem.SyncRoot ?? Origem)

@@ -29,9 +29,5 @@ namespace CyleRa.Components
             pButton.SetValue(TintColorProperty, pColor);
             return pButton;
         }
-
-        public static Color? GetTintColor(BindableObject pView) => (Color?)pView.GetValue(TintColorProperty);
-
-        public static Color GetShadowColor(BindableObject pView) => (Color)pView.GetValue(ShadowColorProperty);
     }
 }

@@ -3,6 +3,5 @@ namespace CyleRa.Services
     public enum CropShapeType
     {
         Rectangle = 0,
-        Oval,
     }
 }
