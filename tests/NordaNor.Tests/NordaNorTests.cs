@@ -180,19 +180,16 @@ namespace NordaNor.Tests
             var second = gate.EnterCriticalSectionAsync(default, "segundo");
             await Task.Delay(100);
             Assert.False(second.IsCompleted);
-            Assert.Null(gate.TryEnterCriticalSection());
 
             first.Dispose();
             var held = await second;
             Assert.Equal("segundo", held.Name);
             first.Dispose(); // a second Dispose does not release the lock again
-            Assert.True(gate.IsLocked);
 
             using var cancel = new System.Threading.CancellationTokenSource(50);
             await Assert.ThrowsAnyAsync<OperationCanceledException>(() => gate.EnterCriticalSectionAsync(cancel.Token));
             held.Dispose();
-            using (gate.EnterCriticalSection()) Assert.True(gate.IsLocked);
-            Assert.False(gate.IsLocked);
+            using (gate.EnterCriticalSection()) { }
         }
 
         [Fact]

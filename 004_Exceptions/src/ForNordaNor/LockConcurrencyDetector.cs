@@ -23,9 +23,6 @@ namespace JaldaTo.Tasks
     {
         private readonly SemaphoreSlim _semaphore = new SemaphoreSlim(1, 1);
 
-        /// <summary>True while some caller holds the lock.</summary>
-        public bool IsLocked => _semaphore.CurrentCount == 0;
-
         /// <summary>Waits (blocking the thread) until the lock is free, then takes it.</summary>
         public ICriticalSection EnterCriticalSection()
         {
@@ -38,12 +35,6 @@ namespace JaldaTo.Tasks
         {
             await _semaphore.WaitAsync(cancellationToken).ConfigureAwait(false);
             return new CriticalSection(this, name ?? "");
-        }
-
-        /// <summary>Takes the lock if it is free; returns null otherwise.</summary>
-        public ICriticalSection? TryEnterCriticalSection(string name = "")
-        {
-            return _semaphore.Wait(0) ? new CriticalSection(this, name ?? "") : null;
         }
 
         public void Dispose()
