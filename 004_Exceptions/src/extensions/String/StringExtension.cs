@@ -1,6 +1,4 @@
-// Gap filled: StringExtension and the string helpers that JaldaTo and its callers use but the first commit lacks.
 using System.Drawing;
-using System.Globalization;
 using System.Net;
 using System.Text;
 using JaldaTo.Converter.Colors;
@@ -11,19 +9,6 @@ namespace JaldaTo
     {
         esquerda,
         direita
-    }
-
-    /// <summary>A StringWriter that reports the given encoding (used for the XML declaration).</summary>
-    public class StringWriterWithEncoding : StringWriter
-    {
-        private readonly Encoding _encoding;
-
-        public StringWriterWithEncoding(Encoding encoding) : base(CultureInfo.InvariantCulture)
-        {
-            _encoding = encoding;
-        }
-
-        public override Encoding Encoding => _encoding;
     }
 
     public static class StringExtension

@@ -1,0 +1,9 @@
+using JaldaTo.Integrations.Captcha;
+
+namespace JaldaTo.Integrations.Correios.Providers
+{
+    public interface ICorreiosProvider
+    {
+        Task<EnderecoCepModel> ConsultaCEP(string pCep, CaptchaModel? pCaptchaModel);
+    }
+}

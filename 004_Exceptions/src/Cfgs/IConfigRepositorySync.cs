@@ -1,0 +1,7 @@
+namespace JaldaTo.Cfgs
+{
+    public interface IConfigRepositorySync
+    {
+        LibCfgRetorno? GetSync<T>(LibCfg<T> pCfg);
+    }
+}

@@ -1,0 +1,8 @@
+namespace JaldaTo.Cryptos
+{
+    public enum SymetricCryptoType
+    {
+        AES,
+        DES
+    }
+}

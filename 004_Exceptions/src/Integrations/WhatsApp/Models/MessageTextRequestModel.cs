@@ -1,0 +1,8 @@
+namespace JaldaTo.Integrations.WhatsApp.Models
+{
+    public class MessageTextRequestModel : WhatsAppBaseRequest
+    {
+        public string PhoneNumber { get; set; } = "";
+        public string Message { get; set; } = "";
+    }
+}

@@ -1,0 +1,9 @@
+namespace JaldaTo.Integrations.WhatsApp.Providers
+{
+    public enum ProviderWhatsAppEnum
+    {
+        UltraMsg,
+        WhatsGW,
+        BaileysApi
+    }
+}

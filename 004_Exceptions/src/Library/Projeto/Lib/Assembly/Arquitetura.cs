@@ -1,0 +1,8 @@
+namespace JaldaTo
+{
+    public enum Arquitetura
+    {
+        x86,
+        x64
+    }
+}
