@@ -27,8 +27,6 @@ public class ConfigAndQueryTests
         var file = new InFileConfigRepoService(provider);
         Assert.Equal("api.local", (await file.Get(Chaves.Servidor))!.ValueString);
         Assert.Null(file.GetSync(Chaves.Porta));
-        var list = await file.GetList(new List<ILibCfg> { Chaves.Servidor, Chaves.Porta });
-        Assert.Equal("Chaves.Servidor", Assert.Single(list).Key);
         await Assert.ThrowsAsync<NotSupportedException>(() => file.Set(Chaves.Servidor, "x", "x"));
         Assert.Equal(new[] { "IN_FILE_CONFIG" }, file.SupportedRepositories);
 

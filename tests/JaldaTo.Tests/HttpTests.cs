@@ -121,7 +121,6 @@ public class HttpTests
         var deadUrl = closedPort.Url;
         closedPort.Dispose();
         var refused = await Assert.ThrowsAsync<ValmelorException>(() => LibHttp.NewClient(deadUrl).GetAsync("x"));
-        Assert.True(refused.Data.LibGetValueOrDefault("HTTP_IS_CONNECTION_ERROR", false));
 
         var global = new List<string>();
         Func<IHttpNestedClientHandler> factory = () => new Recorder { Order = 5, Log = global };

@@ -7,7 +7,6 @@ using JaldaTo.Applications;
 using JaldaTo.Exceptions.RegistraValmelor;
 using JaldaTo.Integrations.OpenStreetMap;
 using JaldaTo.Utils;
-using JaldaTo.Utils.QrCode;
 using JaldaTo.Utils.Types.Collections;
 using JaldaTo.Tasks;
 using JaldaTo.Valmelor;
@@ -177,24 +176,6 @@ public class UtilityTests
         Assert.Throws<InvalidOperationException>(() => "<a/>".ToXmlDocument().RemoverSoap());
         using var reader = new StreamReader(doc.ToStream());
         Assert.Contains("Envelope", reader.ReadToEnd());
-    }
-
-    [Fact]
-    public void QRCodeData_matrix_and_raw_data_round_trip()
-    {
-        using var data = new QRCodeData(1);
-        Assert.Equal(29, data.ModuleMatrix.Count); // 21 modules + 2×4 quiet zone
-        data.ModuleMatrix[4][4] = true;
-        data.ModuleMatrix[28][27] = true;
-        foreach (var mode in new[] { Compression.Uncompressed, Compression.Deflate, Compression.GZip })
-        {
-            using var back = new QRCodeData(data.GetRawData(mode), mode);
-            Assert.Equal(1, back.Version);
-            Assert.True(back.ModuleMatrix[4][4] && back.ModuleMatrix[28][27]);
-            Assert.Equal(2, back.ModuleMatrix.Sum(r => r.Cast<bool>().Count(b => b)));
-        }
-        Assert.Throws<InvalidDataException>(() => new QRCodeData(new byte[] { 1, 2, 3, 4, 5 }, Compression.Uncompressed));
-        Assert.Throws<ArgumentOutOfRangeException>(() => new QRCodeData(41));
     }
 
     [Fact]

@@ -9,8 +9,6 @@ namespace JaldaTo.Files
 
         public static Task<string> ReadAllTextAsync(string path) => File.ReadAllTextAsync(path);
 
-        public static Task WriteAllTextAsync(string path, string text) => File.WriteAllTextAsync(path, text);
-
         public static Task DeleteAsync(this string path)
         {
             if (File.Exists(path))

@@ -37,7 +37,5 @@ namespace JaldaTo.Tasks
 
         /// <summary>Runs async work to its end from synchronous code (on the thread pool, so no UI deadlock).</summary>
         public static T RunSync<T>(Func<Task<T>> pFunc) => Task.Run(pFunc).GetAwaiter().GetResult();
-
-        public static void RunSync(Func<Task> pFunc) => Task.Run(pFunc).GetAwaiter().GetResult();
     }
 }

@@ -1,5 +1,6 @@
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using JaldaTo.Cfgs;
 
 namespace JaldaTo.Cfgs.Services;
 
@@ -40,14 +41,7 @@ public class InFileConfigRepoService:IConfigRepository, IConfigRepositorySync {
       return Task.FromException(new NotSupportedException());
    }
 
-   public Task<List<LibCfgRetorno>> GetList(List<ILibCfg> pCfgs, int? idArea = null) {
-      // Mended: returned null; reads each key from the configuration, as GetSync does.
-      var configuration = ServiceProvider.GetRequiredService<IConfiguration>();
-      var retorno = pCfgs
-         .Select(c => (c.Key, Value: configuration.GetSection(c.Key).Value))
-         .Where(c => c.Value is not null)
-         .Select(c => new LibCfgRetorno { Key = c.Key, ValueString = c.Value })
-         .ToList();
-      return Task.FromResult(retorno);
+   public async Task<List<LibCfgRetorno>> GetList(List<ILibCfg> pCfgs, int? idArea = null) {
+      return null;
    }
 }

@@ -4,10 +4,5 @@ namespace JaldaTo.Fox.Interface
     public interface IVfpBridge : IDisposable
     {
         void setApp(string app);
-        void setDefault(string pCaminho);
-        object createInstance(string pClasse);
-        object createInstance(string pClasse, params object[] pParametros);
-        object execScript(string psScript);
-        T invokeProgram<T>(string programa, params object[] pParametros);
     }
 }

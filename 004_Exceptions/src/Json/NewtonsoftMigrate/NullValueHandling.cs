@@ -2,7 +2,6 @@ namespace JaldaTo.Json.NewtonsoftMigrate
 {
     public enum NullValueHandling
     {
-        Include = 0,
         Ignore = 1
     }
 }

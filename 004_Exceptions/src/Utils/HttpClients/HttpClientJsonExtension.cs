@@ -21,27 +21,15 @@ namespace JaldaTo.Utils.HttpClients
             return await ReadBody<T>(client, response);
         }
 
-        public static Task<HttpResponseMessage> PostAsync<TIn>(this HttpClient client, string requestUri, TIn body, CancellationToken cancellationToken = default)
-            => client.PostAsync(requestUri, ToJsonContent(body, Options(client)), cancellationToken);
-
         public static async Task<TOut> PostAsync<TIn, TOut>(this HttpClient client, string requestUri, TIn body, CancellationToken cancellationToken = default)
         {
             using var response = await client.PostAsync(requestUri, ToJsonContent(body, Options(client)), cancellationToken);
             return await ReadBody<TOut>(client, response);
         }
 
-        public static Task<HttpResponseMessage> PutAsync<TIn>(this HttpClient client, string requestUri, TIn body, CancellationToken cancellationToken = default)
-            => client.PutAsync(requestUri, ToJsonContent(body, Options(client)), cancellationToken);
-
         public static async Task<TOut> PutAsync<TIn, TOut>(this HttpClient client, string requestUri, TIn body, CancellationToken cancellationToken = default)
         {
             using var response = await client.PutAsync(requestUri, ToJsonContent(body, Options(client)), cancellationToken);
-            return await ReadBody<TOut>(client, response);
-        }
-
-        public static async Task<TOut> DeleteAsync<TOut>(this HttpClient client, string requestUri, CancellationToken cancellationToken = default)
-        {
-            using var response = await client.DeleteAsync(requestUri, cancellationToken);
             return await ReadBody<TOut>(client, response);
         }
 

@@ -33,13 +33,6 @@ namespace JaldaTo
                 await pAction(item);
         }
 
-        public static Task ForEachAsync<T>(this IEnumerable<T> pItens, Action<T> pAction)
-        {
-            foreach (var item in pItens.ToList())
-                pAction(item);
-            return Task.CompletedTask;
-        }
-
         /// <summary>Runs <paramref name="pAction"/> for all items at once and waits for all (every failure is reported).</summary>
         public static async Task ForEachParallelAsync<T>(this IEnumerable<T> pItens, Func<T, Task> pAction, int pMaxParallel = 8)
         {

@@ -25,15 +25,8 @@ namespace JaldaTo.Utils.LibHttps.Overrides
         public Task<TOut> PostAsync<TIn, TOut>(string requestUri, TIn body, CancellationToken cancellationToken = default)
             => JaldaTo.Utils.HttpClients.HttpClientJsonExtension.PostAsync<TIn, TOut>(this, requestUri, body, cancellationToken);
 
-        /// <summary>PUTs <paramref name="body"/> as JSON (an HttpContent as it is) and returns the answer as it is.</summary>
-        public Task<HttpResponseMessage> PutAsync<TIn>(string requestUri, TIn body, CancellationToken cancellationToken = default)
-            => base.PutAsync(requestUri, ToJsonContent(body), cancellationToken);
-
         public Task<TOut> PutAsync<TIn, TOut>(string requestUri, TIn body, CancellationToken cancellationToken = default)
             => JaldaTo.Utils.HttpClients.HttpClientJsonExtension.PutAsync<TIn, TOut>(this, requestUri, body, cancellationToken);
-
-        public Task<TOut> DeleteAsync<TOut>(string requestUri, CancellationToken cancellationToken = default)
-            => JaldaTo.Utils.HttpClients.HttpClientJsonExtension.DeleteAsync<TOut>(this, requestUri, cancellationToken);
 
         /// <summary>The body as JSON content; a body that is already an HttpContent is returned as it is.</summary>
         public HttpContent ToJsonContent<TIn>(TIn body) => JaldaTo.Utils.HttpClients.HttpClientJsonExtension.ToJsonContent(body, JsonOptions);

@@ -8,8 +8,6 @@ namespace JaldaTo.Utils.LibHttps.Overrides
     {
         public LogRequestResponse LogRequestResponse { get; set; } = new();
 
-        public LibHttpResponseMessage() { }
-
         public LibHttpResponseMessage(HttpStatusCode statusCode) : base(statusCode) { }
     }
 }

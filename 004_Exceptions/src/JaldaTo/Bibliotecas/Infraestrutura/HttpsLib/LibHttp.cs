@@ -11,7 +11,6 @@ namespace JaldaTo
         /// <summary>Keys put in an exception's Data by the client.</summary>
         public const string HTTP_IS_TIMEOUT = "HTTP_IS_TIMEOUT";
         public const string HTTP_RETRY_REQUESTED = "HTTP_RETRY_REQUESTED";
-        public const string HTTP_IS_CONNECTION_ERROR = "HTTP_IS_CONNECTION_ERROR";
 
         /// <summary>Handlers added to every client made from now on (one new handler per client).</summary>
         public static List<Func<IHttpNestedClientHandler>> NestedHandlers { get; set; } = new();
@@ -121,7 +120,7 @@ namespace JaldaTo
                     throw new ValmelorException($"Não foi possível conectar ao servidor!\n{request.Method} {request.RequestUri}\n{ex.Message}")
                     {
                         OriginalException = ex,
-                        Data = { { HTTP_IS_CONNECTION_ERROR, true }, { "HTTP_LOG_REQUEST", new LogRequestResponse { Request = logRequest } } }
+                        Data = { { "HTTP_LOG_REQUEST", new LogRequestResponse { Request = logRequest } } }
                     };
                 }
 
