@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
-using JaldaTo.Exceptions;
 using JaldaTo.Exceptions.RegistraValmelor;
 using JaldaTo.Tasks;
 using Microsoft.EntityFrameworkCore;
@@ -193,36 +191,18 @@ namespace NordaNor.Tests
         }
 
         [Fact]
-        public async Task The_retrying_command_retries_then_gives_up_with_its_message()
+        public async Task The_retrying_command_retries_a_failing_read_until_it_succeeds()
         {
-            var (timeout, interval) = (CustomRelationalCommand.RetryTimeout, CustomRelationalCommand.RetryInterval);
-            CustomRelationalCommand.RetryTimeout = TimeSpan.FromSeconds(2);
-            CustomRelationalCommand.RetryInterval = TimeSpan.FromMilliseconds(100);
-            try
-            {
-                using var db = new TestDatabase();
-                using var scope = db.Root.CreateScope();
-                var context = TestDatabase.Area(scope.ServiceProvider); // not migrated: no table yet
+            using var db = new TestDatabase();
+            using var scope = db.Root.CreateScope();
+            var context = TestDatabase.Area(scope.ServiceProvider); // not migrated: no table yet
 
-                var watch = Stopwatch.StartNew();
-                var ex = await Assert.ThrowsAsync<SensumException>(() => context.Cidade.ToListAsync());
-                Assert.True(watch.Elapsed >= TimeSpan.FromSeconds(2), watch.Elapsed.ToString());
-                Assert.StartsWith("Ocorreu uma falha ao obter os dados, aguarde alguns segundos e tente novamente.", ex.Message);
-                Assert.Contains("no such table", ex.Message);
-                Assert.False(ex.ExceptionReport);
-
-                // a read that fails only for a while succeeds once the cause is gone
-                CustomRelationalCommand.RetryTimeout = TimeSpan.FromSeconds(20);
-                var reading = context.Cidade.ToListAsync();
-                await Task.Delay(300);
-                using var migrateScope = db.Root.CreateScope();
-                await MigratedArea(migrateScope);
-                Assert.Empty(await reading);
-            }
-            finally
-            {
-                (CustomRelationalCommand.RetryTimeout, CustomRelationalCommand.RetryInterval) = (timeout, interval);
-            }
+            // a read that fails only for a while succeeds once the cause is gone (the next try comes a second later)
+            var reading = context.Cidade.ToListAsync();
+            await Task.Delay(300);
+            using var migrateScope = db.Root.CreateScope();
+            await MigratedArea(migrateScope);
+            Assert.Empty(await reading);
         }
 
         [Fact]

@@ -45,12 +45,6 @@ namespace NordaNor.Internal
 
     public class CustomRelationalCommand : RelationalCommand
     {
-        /// <summary>How long a failing read keeps being retried before giving up (60 s).</summary>
-        public static TimeSpan RetryTimeout { get; set; } = TimeSpan.FromSeconds(60);
-
-        /// <summary>The pause between two tries of a failing read (1 s).</summary>
-        public static TimeSpan RetryInterval { get; set; } = TimeSpan.FromSeconds(1);
-
         public CustomRelationalCommand(RelationalCommandBuilderDependencies dependencies, string commandText, IReadOnlyList<IRelationalParameter> parameters)
             : base(dependencies, commandText, parameters)
         {
@@ -73,7 +67,7 @@ namespace NordaNor.Internal
             Exception exception = null;
 
             DateTime start = DateTime.Now;
-            while((DateTime.Now - start) < RetryTimeout)
+            while((DateTime.Now - start).TotalSeconds < 60)
             {
                 try
                 {
@@ -84,7 +78,7 @@ namespace NordaNor.Internal
                     exception = ex;
                 }
 
-                await Task.Delay(RetryInterval, cancellationToken);
+                await Task.Delay(1000, cancellationToken);
             }
 
             throw SensumException.CreateInstance(exception, "Ocorreu uma falha ao obter os dados, aguarde alguns segundos e tente novamente. \n\nSe o problema persistir feche e reabra o aplicativo!", exceptionReport: false);
