@@ -95,9 +95,6 @@ public static class ApiArquivos
             }
             return Results.Text(Jd.Serializar(recebidos), "application/json; charset=utf-8");
         });
-
-        g.MapGet("/manutencao/backup", (HttpContext ctx, Armazem a, Saida s) =>
-            ApiSincronizacao.Responder(ctx, a, s, "backup", Consulta.DaQuery(ctx.Request.Query, a.Config)));
     }
 
     private static IResult Excecao(HttpContext ctx, Armazem a, Saida s, Sessoes sessoes, string pJson, byte[] pImagem)

@@ -103,8 +103,5 @@ public class BaileysApi : ServicoExterno
                 ["status"] = 1,
             });
         });
-
-        g.MapGet("/{sessao}/messages", (string sessao, HttpContext ctx, Armazem a) =>
-            Chave(ctx, a) ?? Json(WhatsAppComum.Mensagens(a, "Baileys", sessao)));
     }
 }

@@ -2,8 +2,7 @@
 //   https://www.fornecedor-sistemas.example/servidor.ip  → the vendor portal's address (IpValmelor)
 //   http://{ip}:81/portalcliente/webcontrole.asmx/RegistraFalhaPrograma  (multipart: pImagem, pChaveValidacao, pExcecao)
 //   http://{ip}:81/portalcliente/webcontrole.asmx/RegistraPcInfo         (JSON {"listaPcInformations": [...]})
-// Route prefix: /fornecedor. What is received is stored (collections portal-falha, portal-pc) and can be listed at
-// GET /fornecedor/portalcliente/falhas and /fornecedor/portalcliente/pcs.
+// Route prefix: /fornecedor. What is received is stored (collections portal-falha, portal-pc).
 using System.Text;
 using System.Text.Json.Nodes;
 using Servers.Infra;
@@ -84,9 +83,6 @@ public class PortalFornecedor : ServicoExterno
             }
             return AsmxJson(n, null);
         });
-
-        g.MapGet("/portalcliente/falhas", (Armazem a) => Texto(Jd.Serializar(new JsonArray(a.Todos("portal-falha").Select(d => (JsonNode)d.DeepClone()).ToArray())), 200, "application/json"));
-        g.MapGet("/portalcliente/pcs", (Armazem a) => Texto(Jd.Serializar(new JsonArray(a.Todos("portal-pc").Select(d => (JsonNode)d.DeepClone()).ToArray())), 200, "application/json"));
     }
 
     /// <summary>An ASMX answer (XML string), or the plain-text error an ASMX service gives with status 500.</summary>

@@ -13,7 +13,7 @@ public class UltraMsg : ServicoExterno
 {
     public override string Prefixo => "ultramsg";
     public override string[] Hosts => new[] { "api.ultramsg.com" };
-    public override Regex RaizRegex => new(@"^/[^/]+/messages(/(chat|image|document))?$", RegexOptions.IgnoreCase);
+    public override Regex RaizRegex => new(@"^/[^/]+/messages/(chat|image|document)$", RegexOptions.IgnoreCase);
 
     public override void Mapear(WebApplication app)
     {
@@ -54,15 +54,6 @@ public class UltraMsg : ServicoExterno
                 default:
                     return Resposta(new JsonObject { ["error"] = $"message type {tipo} not supported" }, 404);
             }
-        });
-
-        g.MapGet("/{instancia}/messages", (string instancia, string token, Armazem a) =>
-        {
-            var conta = WhatsAppComum.Conta(a, "UltraMsg", "Instancia", instancia);
-            if (conta == null || Jd.Str(conta, "Token") != token)
-                return Resposta(new JsonObject { ["error"] = "Wrong token. Please provide token as a GET parameter." }, 401);
-            var lista = WhatsAppComum.Mensagens(a, "UltraMsg", instancia);
-            return Resposta(new JsonObject { ["total"] = lista.Count, ["messages"] = lista });
         });
     }
 

@@ -1,6 +1,5 @@
 // Stand-in for WhatsApp sending: what the three providers have in common — accounts from
-// Dados/externos/whatsapp.json and the sent messages, stored in the collection "whatsapp-mensagem"
-// (listed at GET /ultramsg/{instance}/messages?token=, /whatsgw/api/WhatsGw/Mensagens?apikey=, /baileys/{session}/messages).
+// Dados/externos/whatsapp.json and the sent messages, stored in the collection "whatsapp-mensagem".
 using System.Text.Json.Nodes;
 using Servers.Infra;
 
@@ -47,8 +46,4 @@ public static class WhatsAppComum
         if (pConteudo != null) a.GravarArquivo($"whatsapp/{Jd.Str(gravado, "Id")}_{pArquivo ?? "arquivo"}", pConteudo);
         return gravado;
     }
-
-    public static JsonArray Mensagens(Armazem a, string pProvedor, string pConta) =>
-        new(a.Todos("whatsapp-mensagem").Where(m => Jd.Str(m, "Provedor") == pProvedor && Jd.Str(m, "Conta") == pConta)
-            .Select(m => (JsonNode)m.DeepClone()).ToArray());
 }

@@ -54,11 +54,6 @@ public class WhatsGw : ServicoExterno
             };
             return Texto(Jd.Serializar(r), 200, "application/json");
         });
-
-        g.MapGet("/api/WhatsGw/Mensagens", (string apikey, Armazem a) =>
-            WhatsAppComum.Conta(a, "WhatsGW", "ApiKey", apikey ?? "") == null
-                ? Falha("invalid apikey", 401)
-                : Texto(Jd.Serializar(WhatsAppComum.Mensagens(a, "WhatsGW", apikey)), 200, "application/json"));
     }
 
     private static IResult Falha(string pMensagem, int pStatus = 200) =>
