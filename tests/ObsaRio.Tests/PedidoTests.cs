@@ -76,8 +76,8 @@ namespace ObsaRio.Tests
             Assert.Contains("Camiseta Básica Algodão Caixa com 12 - Azul - GG | Unitário bruto: R$ 32,89", tela);
             Assert.Contains("IPI: 15,00%   ST: 12,50%   Impostos: R$ 63,22 | Total: R$ 293,12", tela);
 
-            Assert.Contains("ultrapassou o desconto máximo de 10,0%", Fazer(t, "type 28 30"));
-            tela = Fazer(t, "answer Ok", "type 28 10");
+            Assert.Contains("ultrapassou o desconto máximo de 10,0%", Fazer(t, "type 29 30"));
+            tela = Fazer(t, "answer Ok", "type 29 10");
             Assert.Contains("Impostos: R$ 56,90 | Total: R$ 263,81", tela);
             Assert.Contains("Total do pedido: R$ 362,48", tela);
 
@@ -90,9 +90,22 @@ namespace ObsaRio.Tests
             Assert.Equal(362.48m, pedido.ValorTotal);
             Assert.Equal(pedido.CalculaValorTotal(), pedido.ValorTotal);
 
-            tela = Fazer(t, "tap MAGAZINE MARINGA EIRELI", "wait Total do pedido");
+            // Atacado Paulista (SP): items priced from Tabela Sudeste, the only table allowed; a bonus order has no payment condition.
+            NovoPedido(t, "107", "Atacado Paulista");
+            Assert.DoesNotContain("Condição de Pagamento", Fazer(t, "pick Tipo do Pedido Bonificação"));
+            tela = Fazer(t, "tap Itens", "tap Incluir Produto", "wait Selecionar Produto", "tap Meia Cano Médio",
+                "tap Incluir Produto", "wait Selecionar Produto", "tap Jaqueta Puffer Leve");
+            Assert.Contains("picker \"Tabela de Preço\": R$ 9,18 - Tabela Sudeste", tela);
+            Assert.Contains("picker \"Tabela de Preço\": R$ 269,89 - Tabela Sudeste", tela);
+            Assert.Contains("enviado(s) com sucesso", Fazer(t, "tap Salvar", "wait Não Enviados", "hold ATACADO PAULISTA", "tap [icon e2c3]", "answer Sim", "wait com sucesso"));
+            var bonificacao = t.Servidores.Armazem().Todos("pedido-fv").Single(p => p["Id_Cliente"]?.ToString() == "107" && p["Id_TipoPedido"]?.ToString() == "3");
+            Assert.True(string.IsNullOrEmpty(bonificacao["Id_CondicaoPagamento"]?.ToString()));
+
+            tela = Fazer(t, "answer OK", "tap MAGAZINE MARINGA EIRELI", "wait Total do pedido");
             Assert.Contains($"== Pedido {pedido.CodigoInterno} / Pedido (modal)", tela);
             Assert.Contains("Itens: 3", tela);
+            // The server's sales history of an item without variations.
+            Assert.Contains("Nenhuma venda do produto TEN-001 para MAGAZINE MARINGA EIRELI", Fazer(t, "tap Itens", "tap [icon e889]", "wait Histórico"));
         }
 
         [Fact]

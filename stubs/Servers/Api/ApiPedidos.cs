@@ -91,7 +91,8 @@ public static class ApiPedidos
         else if (Jd.Bool(tipo, "Orcamento") && Jd.Bool(a.Todos("configuracao").FirstOrDefault(c => Jd.Str(c, "Id") == "FV_BLOQUEIA_ENVIO_ORCAMENTO"), "ValueString"))
             Add("Id_TipoPedido", "Não é permitido enviar orçamentos para o servidor, altere o tipo de pedido deste registro!");
         var condicao = a.Buscar("condicao-pagamento", Jd.Str(p, "Id_CondicaoPagamento"));
-        if (condicao == null) Add("Id_CondicaoPagamento", $"Condição de pagamento {Jd.Str(p, "Id_CondicaoPagamento")} não cadastrada.");
+        if (condicao == null && !(string.IsNullOrEmpty(Jd.Str(p, "Id_CondicaoPagamento")) && Jd.Bool(tipo, "Bonificacao")))
+            Add("Id_CondicaoPagamento", $"Condição de pagamento {Jd.Str(p, "Id_CondicaoPagamento")} não cadastrada.");
         string endereco = Jd.Str(p, "Id_EnderecoEntrega");
         if (cliente != null && !string.IsNullOrEmpty(endereco)
             && !((Jd.Get(cliente, "Enderecos") as JsonArray)?.Any(e => Jd.Str(e, "Id") == endereco) ?? false))

@@ -214,7 +214,7 @@ namespace ObsaRio.Views.Pedido
                 tabelas = tabelas.Where(t => t.EstadoDestino.IsEmpty() || string.Equals(t.EstadoDestino.Trim(), estado, StringComparison.OrdinalIgnoreCase)).ToList();
             }
 
-            return tabelas.Select(t => t.Id).ToObservableCollection();
+            return tabelas.OrderBy(t => t.Id != pCliente?.Id_TabelaPrecoPadrao).Select(t => t.Id).ToObservableCollection();
         }
 
         #endregion
@@ -244,7 +244,7 @@ namespace ObsaRio.Views.Pedido
 
         private async Task TrocaCondicaoPagamento(CondicaoPagamentoModel pCondicao)
         {
-            if (pCondicao != null && PermiteEditar)
+            if (pCondicao != null && PermiteEditar && !Pedido.Bonificacao)
                 await PedidoService.TrocaCondicaoPagamento(Pedido, pCondicao.Id);
         }
 
@@ -287,8 +287,10 @@ namespace ObsaRio.Views.Pedido
 
             bool possuiVariacoes = await dbContext.ProdutoVariacao.AnyAsync(v => v.Id_Produto == produto.Id);
 
-            PedidoFVItemModel item = await ItemPedidoService.NewItem(Pedido, produto.Id, pIdTabelaPreco, 0m, 0m, IdTabelasPrecoLiberadas);
-            if (item.TabelaPreco.Id_PrecoProduto.IsEmpty() && !possuiVariacoes)
+            ObservableCollection<TabelaPrecoProdutoModel> precos = await ItemPedidoService.GetPrecosProduto(produto.Id, IdTabelasPrecoLiberadas, null);
+            string idTabelaPreco = IdTabelasPrecoLiberadas.Prepend(pIdTabelaPreco).FirstOrDefault(t => precos.Any(p => p.Id_TabelaPreco == t));
+            PedidoFVItemModel item = await ItemPedidoService.NewItem(Pedido, produto.Id, idTabelaPreco, 0m, 0m, IdTabelasPrecoLiberadas);
+            if (idTabelaPreco.IsEmpty() && !possuiVariacoes)
                 throw new ValmelorException($"O produto {produto.Descricao} não possui preço nas tabelas liberadas para este pedido!");
 
             if (possuiVariacoes)
@@ -627,6 +629,7 @@ namespace ObsaRio.Views.Pedido
                             .SetItemDysplay(c => c.ValorMinimo > 0 ? $"{c.Descricao} (mínimo {c.ValorMinimo:C})" : c.Descricao)
                             .BindItemKey(c => c.Id, this, c => c.Pedido.Id_CondicaoPagamento, BindingMode.OneWay)
                             .SetSelectedItemChangedEvent(TrocaCondicaoPagamento, true)
+                            .Bind(this, c => c.Pedido.Bonificacao, (bool b) => !b, VisualElement.IsVisibleProperty)
                             .Bind(this, c => c.PermiteEditar, BindingMode.OneWay, VisualElement.IsEnabledProperty),
 
                         new PickerTyped<ClienteEnderecoModel> { Title = "Endereço de Entrega" }.SetFontSize(14)
@@ -704,6 +707,9 @@ namespace ObsaRio.Views.Pedido
                                     .SetValueAsync(() => GetDescricaoProduto(pItem)).SetFontSize(15).Row(0).Column(0),
                                 new IconButton(MaterialIconsEnum.more_vert) { IsVisible = possuiVariacoes, TextColor = TemaStyle.PlaceholderColor }
                                     .SetTapCommand(() => AbrirVariacoes(pItem)).Row(0).Column(1),
+                                new IconButton(MaterialIconsEnum.history) { IsVisible = !possuiVariacoes, TextColor = TemaStyle.PlaceholderColor }
+                                    .SetTapCommand(async () => await ((ProdutoService)ServiceProvider.GetService(typeof(ProdutoService)))
+                                        .ShowHistoricoProdutoCliente(pItem.Id_Produto, await GetDescricaoProduto(pItem), Pedido.Id_Cliente)).Row(0).Column(1),
                                 new IconButton(MaterialIconsEnum.highlight_off) { IsVisible = PermiteEditar, TextColor = TemaStyle.PlaceholderColor }
                                     .SetTapCommand(() => RemoverItem(pItem)).Row(0).Column(2),
                             }
