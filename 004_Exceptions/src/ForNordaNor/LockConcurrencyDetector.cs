@@ -5,16 +5,6 @@ using System.Threading.Tasks;
 namespace JaldaTo.Tasks
 {
     /// <summary>
-    /// A held critical section of a <see cref="LockConcurrencyDetector"/>: disposing it releases the lock
-    /// (only the first Dispose counts).
-    /// </summary>
-    public interface ICriticalSection : IDisposable
-    {
-        /// <summary>The name given when the section was entered ("" when none).</summary>
-        string Name { get; }
-    }
-
-    /// <summary>
     /// An asynchronous, non-reentrant mutual-exclusion lock: one holder at a time, the others wait
     /// (synchronously in <see cref="EnterCriticalSection"/>, asynchronously in <see cref="EnterCriticalSectionAsync"/>)
     /// in arrival order until the holder disposes its <see cref="ICriticalSection"/>.

@@ -17,11 +17,4 @@ namespace TaldaNo.ConferenciaEntrega.Models
         public int? QuantidadeVolume { get => _QuantidadeVolume; set => SetProperty(ref _QuantidadeVolume, value); }
         [JsonIgnore] public virtual CargaEntregaModel Id_CargaEntregaNavigation { get => _Id_CargaEntregaNavigation; protected set => SetProperty(ref _Id_CargaEntregaNavigation, value); }
     }
-
-    /// <summary>An item of a delivery invoice.</summary>
-    public class ItemNotaFiscalEntregaModel : NotifyPropertyChanged<ItemNotaFiscalEntregaModel>
-    {
-        private string _Id = "";
-        public string Id { get => _Id; set => SetProperty(ref _Id, value); }
-    }
 }

@@ -5,6 +5,4 @@ namespace TaldaNo.Enderecos
     {
         AC = 1, AL, AP, AM, BA, CE, DF, ES, GO, MA, MT, MS, MG, PA, PB, PR, PE, PI, RJ, RN, RS, RO, RR, SC, SP, SE, TO
     }
-
-    public enum TipoEnderecoEnum { Principal, Entrega, Comercial, Outros }
 }

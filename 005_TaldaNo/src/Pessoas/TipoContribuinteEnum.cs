@@ -1,0 +1,4 @@
+namespace TaldaNo.Pessoas
+{
+    public enum TipoContribuinteEnum { Revendedor, Consumidor, NÃO_CONTRIBUINTE }
+}

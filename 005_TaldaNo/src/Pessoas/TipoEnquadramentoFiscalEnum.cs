@@ -1,0 +1,4 @@
+namespace TaldaNo.Pessoas
+{
+    public enum TipoEnquadramentoFiscalEnum { Normal, SIMPLES_NACIONAL, MEI }
+}

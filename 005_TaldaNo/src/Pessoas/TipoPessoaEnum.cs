@@ -1,0 +1,4 @@
+namespace TaldaNo.Pessoas
+{
+    public enum TipoPessoaEnum { Fisica, Juridica }
+}

@@ -1,0 +1,4 @@
+namespace TaldaNo.Pessoas
+{
+    public enum TipoPorteEnum { NaoInformado, MEI, ME, EPP, Medio, Grande }
+}

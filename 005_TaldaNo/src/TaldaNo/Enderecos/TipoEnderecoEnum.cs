@@ -1,0 +1,4 @@
+namespace TaldaNo.Enderecos
+{
+    public enum TipoEnderecoEnum { Principal, Entrega, Comercial, Outros }
+}
