@@ -87,7 +87,9 @@ namespace ObsaRio.Tests
             Assert.Contains("É obrigatório ter um endereço definido como principal no cliente!", tela);
             tela = Fazer(t, "answer Ok", "pick Endereço Principal", "tap 2");
             Assert.Contains("Inscrição Estadual não é válido", tela);
-            Fazer(t, "answer Ok", "tap Dados", "type Inscrição Estadual 1234567850", "tap 1", "tap 2", "wait Localizar por Código");
+            Fazer(t, "answer Ok", "tap Dados", "type Inscrição Estadual ISENTO", "tap 1", "tap Contatos", "tap Adicionar novo contato",
+                "type 8 Carla Lima", "type 10 4733221100", "tap Adicionar novo contato", "type 17 Paulo Reis", "type 19 4733225500",
+                "tap Adicionar novo contato", "type 26 Contato Removido", "tap 33", "answer Sim", "tap 2", "wait Localizar por Código");
 
             tela = Fazer(t, BuscaCliente + "33445566000186");
             Assert.Contains("NOVA LOJA", tela);
@@ -95,7 +97,8 @@ namespace ObsaRio.Tests
 
             Fazer(t, "menu", "tap Sincronização", "wait Sincronizar com o Sistema", "tap Sincronizar com o Sistema", "answer Sim", "wait Sincronização concluída", "answer Ok");
             JsonObject enviado = t.Servidores.Armazem().Todos("cliente").Single(c => (string)c["Documento"] == "33445566000186");
-            Assert.Equal("1234567850", (string)enviado["Documento2"]);
+            Assert.Equal("ISENTO", (string)enviado["Documento2"]);
+            Assert.Equal(new[] { "Carla Lima", "Paulo Reis" }, enviado["Contatos"].AsArray().Select(c => (string)c["Nome"]).OrderBy(n => n));
             Assert.Contains("NOVA LOJA", Fazer(t, "menu", "tap Clientes", "wait Favoritos"));
             tela = Fazer(t, "tap Pesquisar", BuscaCliente + "33445566000186");
             Assert.Contains("Código: " + (string)enviado["Id"], tela);

@@ -9,7 +9,7 @@ namespace TaldaNo.Pessoas
     {
         string IModelo.Id { get => Id ?? ""; set => Id = value; }
 
-        private string _id = "";
+        private string _id;
         public string Id
         {
             get => _id;

@@ -204,7 +204,8 @@ namespace CyleRa.Components
 
             public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
             {
-                return Digitos(value?.ToString());
+                string texto = value?.ToString() ?? "";
+                return string.IsNullOrEmpty(GetMask(Entry)) ? texto : Digitos(texto);
             }
         }
 

@@ -9,7 +9,7 @@ namespace TaldaNo.Enderecos
 {
     public class EnderecoModel : NotifyPropertyChanged<EnderecoModel>, IModelo
     {
-        private string _id = "";
+        private string _id;
 
         public new string Id
         {

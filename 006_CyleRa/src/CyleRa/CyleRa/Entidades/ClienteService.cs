@@ -101,16 +101,11 @@ namespace CyleRa.Entidades
             }
 
             await ClienteValidator.ValidateAndThrowAsync(pCliente);
-            //Registros novos (Id vazio) saem do rastreio e ganham um Id gerado, senão o EF os trata como alterados (UPDATE de 0 linhas)
-            List<IModelo> novos = pCliente.Enderecos.Cast<IModelo>().Concat(pCliente.Contatos).Append(pCliente).Where(r => r.Id.IsEmpty()).ToList();
-            dbContext.ChangeTracker.Entries().Where(e => e.Entity is IModelo m && m.Id.IsEmpty()).ToList().ForEach(e => e.State = EntityState.Detached);
-            novos.ForEach(r => r.Id = null);
             pCliente.RegistroPendente = true;
             if (inclusao)
                 dbContext.Cliente.Add(pCliente);
             else
                 dbContext.Cliente.Update(pCliente);
-            novos.ForEach(r => dbContext.Entry(r).State = EntityState.Added);
             await dbContext.SaveChangesAsync();
         }
 
