@@ -32,13 +32,5 @@ namespace ObsaRio.Droid
 
             return await base.OnPopViewAsync(page, animated);
         }
-
-        protected override async Task<bool> OnPopToRootAsync(Page page, bool animated)
-        {
-            if (Shared != null && !await Shared.PopToRootRequestedAsync(page))
-                return false;
-
-            return await base.OnPopToRootAsync(page, animated);
-        }
     }
 }

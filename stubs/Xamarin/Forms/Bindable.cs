@@ -80,13 +80,6 @@ namespace Xamarin.Forms
             => new BindablePropertyKey(new BindableProperty(propertyName, returnType, declaringType, defaultValue, defaultBindingMode,
                 validateValue, propertyChanged, propertyChanging, coerceValue, defaultValueCreator, true, false));
 
-        public static BindablePropertyKey CreateAttachedReadOnly(string propertyName, Type returnType, Type declaringType, object defaultValue,
-            BindingMode defaultBindingMode = BindingMode.OneWayToSource, ValidateValueDelegate validateValue = null,
-            BindingPropertyChangedDelegate propertyChanged = null, BindingPropertyChangingDelegate propertyChanging = null,
-            CoerceValueDelegate coerceValue = null, CreateDefaultValueDelegate defaultValueCreator = null)
-            => new BindablePropertyKey(new BindableProperty(propertyName, returnType, declaringType, defaultValue, defaultBindingMode,
-                validateValue, propertyChanged, propertyChanging, coerceValue, defaultValueCreator, true, true));
-
         internal object ConvertIn(object value)
         {
             if (value == null || ReturnType.IsInstanceOfType(value)) return value;
@@ -169,8 +162,6 @@ namespace Xamarin.Forms
             set => SetValue(BindingContextProperty, value);
         }
 
-        public Xamarin.Forms.IDispatcher Dispatcher => Xamarin.Forms.Internals.UiLoop.Dispatcher;
-
         Slot GetSlot(BindableProperty p, bool create)
         {
             if (_slots.TryGetValue(p, out var s) || !create) return s;
@@ -186,12 +177,6 @@ namespace Xamarin.Forms
             return s != null ? s.Value : property.DefaultValue;
         }
 
-        public bool IsSet(BindableProperty property)
-        {
-            var s = GetSlot(property, false);
-            return s != null && s.IsSet && !s.FromInheritance;
-        }
-
         public void SetValue(BindableProperty property, object value)
         {
             if (property.IsReadOnly) throw new InvalidOperationException($"The BindableProperty \"{property.PropertyName}\" is readonly.");
@@ -199,17 +184,6 @@ namespace Xamarin.Forms
         }
 
         public void SetValue(BindablePropertyKey propertyKey, object value) => SetValueInternal(propertyKey.BindableProperty, value, ValueSource.Local);
-
-        public void ClearValue(BindableProperty property)
-        {
-            var s = GetSlot(property, false);
-            if (s == null) return;
-            var def = property.DefaultValueCreator != null ? property.DefaultValueCreator(this) : property.DefaultValue;
-            s.IsSet = false;
-            Store(property, s, def);
-        }
-
-        public void ClearValue(BindablePropertyKey propertyKey) => ClearValue(propertyKey.BindableProperty);
 
         /// <summary>Sets the value as the platform does: the bindings on the property stay unless the flags clear them.</summary>
         public void SetValueCore(BindableProperty property, object value, Xamarin.Forms.Internals.SetValueFlags attributes = Xamarin.Forms.Internals.SetValueFlags.None)
@@ -288,8 +262,6 @@ namespace Xamarin.Forms
             s.Binding = null;
         }
 
-        internal BindingBase GetBinding(BindableProperty property) => GetSlot(property, false)?.Binding;
-
         object BindingSourceFor(BindableProperty property) => property == BindingContextProperty ? _inheritedContext : BindingContext;
 
         public static void SetInheritedBindingContext(BindableObject bindable, object value)
@@ -315,22 +287,11 @@ namespace Xamarin.Forms
             BindingContextChanged?.Invoke(this, EventArgs.Empty);
         }
 
-        protected void ApplyBindings()
-        {
-            foreach (var kv in new List<KeyValuePair<BindableProperty, Slot>>(_slots))
-                kv.Value.Binding?.Apply(this, kv.Key, BindingSourceFor(kv.Key));
-        }
-
         protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
             => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
 
         protected virtual void OnPropertyChanging([CallerMemberName] string propertyName = null)
             => PropertyChanging?.Invoke(this, new PropertyChangingEventArgs(propertyName));
-
-        protected void UnapplyBindings()
-        {
-            foreach (var kv in _slots) kv.Value.Binding?.Unapply(this, kv.Key);
-        }
 
         internal void SetDynamicResourceKey(BindableProperty property, string key)
         {
@@ -345,8 +306,6 @@ namespace Xamarin.Forms
             foreach (var kv in _slots)
                 if (kv.Value.DynamicResourceKey != null) yield return new KeyValuePair<BindableProperty, string>(kv.Key, kv.Value.DynamicResourceKey);
         }
-
-        internal string GetDynamicResourceKey(BindableProperty property) => GetSlot(property, false)?.DynamicResourceKey;
     }
 
     public abstract class BindingBase
@@ -375,8 +334,6 @@ namespace Xamarin.Forms
     public sealed class Binding : BindingBase
     {
         public const string SelfPath = ".";
-
-        public Binding() { }
 
         public Binding(string path, BindingMode mode = BindingMode.Default, IValueConverter converter = null,
             object converterParameter = null, string stringFormat = null, object source = null)
@@ -590,20 +547,10 @@ namespace Xamarin.Forms
             }
         }
     }
-
-
-
-
-    public static class BindableObjectExtensions
-    {
-        public static void SetBinding(this BindableObject self, BindableProperty targetProperty, string path, BindingMode mode = BindingMode.Default,
-            IValueConverter converter = null, string stringFormat = null)
-            => self.SetBinding(targetProperty, new Binding(path, mode, converter, stringFormat: stringFormat));
-    }
 }
 
 namespace Xamarin.Forms.Internals
 {
     [Flags]
-    public enum SetValueFlags { None = 0, ClearOneWayBindings = 1 << 0, ClearTwoWayBindings = 1 << 1, ClearDynamicResource = 1 << 2, RaiseOnEqual = 1 << 3 }
+    public enum SetValueFlags { None = 0, ClearOneWayBindings = 1 << 0, ClearTwoWayBindings = 1 << 1, ClearDynamicResource = 1 << 2 }
 }

@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Forms on this machine: the element tree (Element, VisualElement, View) with
-// BindingContext inheritance, resources, styles, behaviours, effects and gesture recognizers.
+// BindingContext inheritance, resources, styles, behaviours and effects.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -8,7 +8,6 @@ using System.Collections.Specialized;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms.Internals;
-using Xamarin.Forms.Shapes;
 
 namespace Xamarin.Forms
 {
@@ -18,9 +17,6 @@ namespace Xamarin.Forms
         Element _parent;
         readonly List<Element> _logicalChildren = new List<Element>();
         ObservableCollection<Effect> _effects;
-
-        public Guid Id { get; } = Guid.NewGuid();
-        public string StyleId { get; set; }
 
 
         public Element Parent
@@ -56,8 +52,6 @@ namespace Xamarin.Forms
                 return _effects;
             }
         }
-
-        internal IEnumerable<Effect> EffectsOrEmpty => (IEnumerable<Effect>)_effects ?? Array.Empty<Effect>();
 
         /// <summary>The children this element holds, in order; the text screen walks them.</summary>
         public IReadOnlyList<Element> LogicalChildren => _logicalChildren;
@@ -103,7 +97,7 @@ namespace Xamarin.Forms
             base.OnBindingContextChanged();
         }
 
-        /// <summary>Objects that are not children but take the element's binding context (gesture recognizers, toolbar items, context actions).</summary>
+        /// <summary>Objects that are not children but take the element's binding context (toolbar items, context actions).</summary>
         internal virtual IEnumerable<BindableObject> InheritingObjects() => Array.Empty<BindableObject>();
 
         public IEnumerable<Element> Descendants()
@@ -121,8 +115,6 @@ namespace Xamarin.Forms
             DynamicResourceRegistry.Track(this);
             if (TryFindResource(key, out var v)) SetValueInternal(property, v, ValueSource.Resource);
         }
-
-        public void RemoveDynamicResource(BindableProperty property) => SetDynamicResourceKey(property, null);
 
         internal void RefreshDynamicResources()
         {
@@ -144,8 +136,6 @@ namespace Xamarin.Forms
             value = null;
             return false;
         }
-
-        public Element FindByName(string name) => Descendants().FirstOrDefault(d => d.StyleId == name);
 
         public override string ToString() => GetType().Name;
     }
@@ -221,7 +211,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty IsFocusedProperty = IsFocusedPropertyKey.BindableProperty;
 
         ObservableCollection<Behavior> _behaviors;
-        ResourceDictionary _resources;
 
         public bool IsVisible { get => (bool)GetValue(IsVisibleProperty); set => SetValue(IsVisibleProperty, value); }
         public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty); set => SetValue(IsEnabledProperty, value); }
@@ -233,7 +222,6 @@ namespace Xamarin.Forms
         public Geometry Clip { get => (Geometry)GetValue(ClipProperty); set => SetValue(ClipProperty, value); }
         public bool IsFocused => (bool)GetValue(IsFocusedProperty);
         /// <summary>No layout runs: the size is unknown (-1), as before a first layout pass.</summary>
-        public double Width => -1;
         public double Height => -1;
 
         public event EventHandler<FocusEventArgs> Focused;
@@ -256,14 +244,6 @@ namespace Xamarin.Forms
             }
         }
 
-        public ResourceDictionary Resources
-        {
-            get => _resources ??= new ResourceDictionary();
-            set { _resources = value; RefreshDynamicResources(); }
-        }
-
-        internal override ResourceDictionary OwnResources => _resources;
-
         public bool Focus()
         {
             if (!IsEnabled || !IsVisible) return false;
@@ -283,14 +263,6 @@ namespace Xamarin.Forms
             SetValue(IsFocusedPropertyKey, false);
             Unfocused?.Invoke(this, new FocusEventArgs(this, false));
         }
-
-        /// <summary>True when this element and every ancestor are visible.</summary>
-        internal bool IsShown()
-        {
-            for (Element e = this; e != null; e = e.Parent)
-                if (e is VisualElement v && !v.IsVisible) return false;
-            return true;
-        }
     }
 
     static class FocusTracker
@@ -305,35 +277,9 @@ namespace Xamarin.Forms
         public static readonly BindableProperty HorizontalOptionsProperty = BindableProperty.Create(nameof(HorizontalOptions), typeof(LayoutOptions), typeof(View), LayoutOptions.Fill);
         public static readonly BindableProperty VerticalOptionsProperty = BindableProperty.Create(nameof(VerticalOptions), typeof(LayoutOptions), typeof(View), LayoutOptions.Fill);
 
-        ObservableCollection<IGestureRecognizer> _gestures;
-
         public Thickness Margin { get => (Thickness)GetValue(MarginProperty); set => SetValue(MarginProperty, value); }
         public LayoutOptions HorizontalOptions { get => (LayoutOptions)GetValue(HorizontalOptionsProperty); set => SetValue(HorizontalOptionsProperty, value); }
         public LayoutOptions VerticalOptions { get => (LayoutOptions)GetValue(VerticalOptionsProperty); set => SetValue(VerticalOptionsProperty, value); }
-
-        public IList<IGestureRecognizer> GestureRecognizers
-        {
-            get
-            {
-                if (_gestures == null)
-                {
-                    _gestures = new ObservableCollection<IGestureRecognizer>();
-                    _gestures.CollectionChanged += (s, e) =>
-                    {
-                        if (e.NewItems != null) foreach (var g in e.NewItems.OfType<GestureRecognizer>()) { g.Parent = this; }
-                    };
-                }
-                return _gestures;
-            }
-        }
-
-        internal IEnumerable<IGestureRecognizer> GesturesOrEmpty => (IEnumerable<IGestureRecognizer>)_gestures ?? Array.Empty<IGestureRecognizer>();
-
-        internal override IEnumerable<BindableObject> InheritingObjects()
-        {
-            foreach (var o in base.InheritingObjects()) yield return o;
-            if (_gestures != null) foreach (var g in _gestures.OfType<BindableObject>()) yield return g;
-        }
 
         protected override void OnBindingContextChanged()
         {

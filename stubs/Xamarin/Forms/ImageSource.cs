@@ -9,12 +9,9 @@ namespace Xamarin.Forms
 {
     public abstract class ImageSource : Element
     {
-        public virtual bool IsEmpty => false;
-
         public static ImageSource FromFile(string file) => new FileImageSource { File = file };
         public static ImageSource FromUri(Uri uri) => uri == null ? null : new UriImageSource { Uri = uri };
         public static ImageSource FromStream(Func<Stream> stream) => new StreamImageSource { Stream = t => Task.Run(stream, t) };
-        public static ImageSource FromStream(Func<CancellationToken, Task<Stream>> stream) => new StreamImageSource { Stream = stream };
 
         public static ImageSource FromResource(string resource, Assembly sourceAssembly = null)
         {
@@ -22,13 +19,9 @@ namespace Xamarin.Forms
             return new StreamImageSource { Stream = t => Task.FromResult(sourceAssembly.GetManifestResourceStream(resource)), Description = resource };
         }
 
-        public static ImageSource FromResource(string resource, Type resolvingType) => FromResource(resource, resolvingType.Assembly);
-
         public static implicit operator ImageSource(string source)
             => Uri.TryCreate(source, UriKind.Absolute, out var uri) && uri.Scheme != "file" ? FromUri(uri) : FromFile(source);
         public static implicit operator ImageSource(Uri uri) => FromUri(uri);
-
-        public virtual Task<bool> Cancel() => Task.FromResult(false);
 
         /// <summary>What the text screen prints for this image.</summary>
         public virtual string Describe() => GetType().Name;
@@ -38,7 +31,6 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty FileProperty = BindableProperty.Create(nameof(File), typeof(string), typeof(FileImageSource), default(string));
         public string File { get => (string)GetValue(FileProperty); set => SetValue(FileProperty, value); }
-        public override bool IsEmpty => string.IsNullOrEmpty(File);
         public static implicit operator FileImageSource(string file) => (FileImageSource)FromFile(file);
         public static implicit operator string(FileImageSource file) => file?.File;
         public override string Describe() => Path.GetFileName(File ?? "");
@@ -48,9 +40,6 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty UriProperty = BindableProperty.Create(nameof(Uri), typeof(Uri), typeof(UriImageSource), default(Uri));
         public Uri Uri { get => (Uri)GetValue(UriProperty); set => SetValue(UriProperty, value); }
-        public bool CachingEnabled { get; set; } = true;
-        public TimeSpan CacheValidity { get; set; } = TimeSpan.FromDays(1);
-        public override bool IsEmpty => Uri == null;
         public override string Describe() => Uri?.ToString();
     }
 
@@ -62,7 +51,6 @@ namespace Xamarin.Forms
             get => (Func<CancellationToken, Task<Stream>>)GetValue(StreamProperty);
             set => SetValue(StreamProperty, value);
         }
-        public override bool IsEmpty => Stream == null;
         internal string Description { get; set; }
         public override string Describe() => Description ?? "image";
     }
@@ -78,7 +66,6 @@ namespace Xamarin.Forms
         public string FontFamily { get => (string)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }
         public string Glyph { get => (string)GetValue(GlyphProperty); set => SetValue(GlyphProperty, value); }
         public double Size { get => (double)GetValue(SizeProperty); set => SetValue(SizeProperty, value); }
-        public override bool IsEmpty => string.IsNullOrEmpty(Glyph);
         public override string Describe() => Xamarin.Forms.Internals.ScreenText.Readable(Glyph);
     }
 }

@@ -54,19 +54,12 @@ namespace Xamarin.Forms
 
     public abstract class Cell : Element
     {
-        public static readonly BindableProperty IsEnabledProperty = BindableProperty.Create(nameof(IsEnabled), typeof(bool), typeof(Cell), true);
-
-        public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty); set => SetValue(IsEnabledProperty, value); }
-
         public event EventHandler Appearing;
-        public event EventHandler Disappearing;
         public event EventHandler Tapped;
         public void ForceUpdateSize() { }
         protected internal virtual void OnTapped() => Tapped?.Invoke(this, EventArgs.Empty);
         protected virtual void OnAppearing() => Appearing?.Invoke(this, EventArgs.Empty);
-        protected virtual void OnDisappearing() => Disappearing?.Invoke(this, EventArgs.Empty);
         internal void SendAppearing() => OnAppearing();
-        internal void SendDisappearing() => OnDisappearing();
     }
 
     public class ViewCell : Cell
@@ -255,8 +248,6 @@ namespace Xamarin.Forms
         public event EventHandler<ItemTappedEventArgs> ItemTapped;
         public event EventHandler<SelectedItemChangedEventArgs> ItemSelected;
 
-        internal Element FooterElement => _footer;
-
         void SwapFooter(object now)
         {
             RemoveLogical(_footer);
@@ -438,8 +429,6 @@ namespace Xamarin.Forms
             propertyChanged: (b, o, n) => GetController(b).Reset());
         static readonly BindableProperty ControllerProperty = BindableProperty.CreateAttached("BindableLayoutController", typeof(ItemRows), typeof(Layout<View>), null);
 
-        public static IEnumerable GetItemsSource(BindableObject b) => (IEnumerable)b.GetValue(ItemsSourceProperty);
-        public static void SetItemsSource(BindableObject b, IEnumerable value) => b.SetValue(ItemsSourceProperty, value);
         public static DataTemplate GetItemTemplate(BindableObject b) => (DataTemplate)b.GetValue(ItemTemplateProperty);
         public static void SetItemTemplate(BindableObject b, DataTemplate value) => b.SetValue(ItemTemplateProperty, value);
 

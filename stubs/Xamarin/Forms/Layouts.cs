@@ -51,25 +51,18 @@ namespace Xamarin.Forms
         }
     }
 
-    public interface IViewContainer<T> where T : VisualElement
-    {
-        IList<T> Children { get; }
-    }
-
     public abstract class Layout : View, ILayout
     {
         public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Layout), default(Thickness));
 
         public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
 
-        public event EventHandler LayoutChanged;
-
 
         /// <summary>Children in reading order, for the text screen.</summary>
         internal virtual IEnumerable<Element> VisibleOrder => LogicalChildren;
     }
 
-    public abstract class Layout<T> : Layout, IViewContainer<T> where T : View
+    public abstract class Layout<T> : Layout where T : View
     {
         readonly ElementCollection<T> _children;
 
@@ -84,7 +77,6 @@ namespace Xamarin.Forms
         }
 
         public IList<T> Children => _children;
-        IList<T> IViewContainer<T>.Children => _children;
 
         protected virtual void OnAdded(T view) { }
         protected virtual void OnRemoved(T view) { }
@@ -108,13 +100,7 @@ namespace Xamarin.Forms
 
     public class Frame : ContentView
     {
-        public static readonly BindableProperty BorderColorProperty = BindableProperty.Create(nameof(BorderColor), typeof(Color), typeof(Frame), Color.Default);
-        public static readonly BindableProperty CornerRadiusProperty = BindableProperty.Create(nameof(CornerRadius), typeof(float), typeof(Frame), -1.0f);
-
         public Frame() { Padding = new Thickness(20); }
-
-        public Color BorderColor { get => (Color)GetValue(BorderColorProperty); set => SetValue(BorderColorProperty, value); }
-        public float CornerRadius { get => (float)GetValue(CornerRadiusProperty); set => SetValue(CornerRadiusProperty, value); }
     }
 
     public class ScrollView : Layout
@@ -140,7 +126,6 @@ namespace Xamarin.Forms
     {
         readonly List<T> _list = new List<T>();
         protected DefinitionCollection() { }
-        protected DefinitionCollection(params T[] items) { _list.AddRange(items); }
         public T this[int index] { get => _list[index]; set { _list[index] = value; Changed(); } }
         public int Count => _list.Count;
         public bool IsReadOnly => false;
@@ -163,7 +148,6 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty HeightProperty = BindableProperty.Create(nameof(Height), typeof(GridLength), typeof(RowDefinition), GridLength.Star);
         public RowDefinition() { }
-        public RowDefinition(GridLength height) { Height = height; }
         public GridLength Height { get => (GridLength)GetValue(HeightProperty); set => SetValue(HeightProperty, value); }
     }
 
@@ -171,20 +155,17 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty WidthProperty = BindableProperty.Create(nameof(Width), typeof(GridLength), typeof(ColumnDefinition), GridLength.Star);
         public ColumnDefinition() { }
-        public ColumnDefinition(GridLength width) { Width = width; }
         public GridLength Width { get => (GridLength)GetValue(WidthProperty); set => SetValue(WidthProperty, value); }
     }
 
     public sealed class RowDefinitionCollection : DefinitionCollection<RowDefinition>
     {
         public RowDefinitionCollection() { }
-        public RowDefinitionCollection(params RowDefinition[] definitions) : base(definitions) { }
     }
 
     public sealed class ColumnDefinitionCollection : DefinitionCollection<ColumnDefinition>
     {
         public ColumnDefinitionCollection() { }
-        public ColumnDefinitionCollection(params ColumnDefinition[] definitions) : base(definitions) { }
     }
 
     public partial class Grid : Layout<View>, IGridController
@@ -211,9 +192,7 @@ namespace Xamarin.Forms
         public double ColumnSpacing { get => (double)GetValue(ColumnSpacingProperty); set => SetValue(ColumnSpacingProperty, value); }
 
         public static int GetRow(BindableObject bindable) => (int)bindable.GetValue(RowProperty);
-        public static int GetRowSpan(BindableObject bindable) => (int)bindable.GetValue(RowSpanProperty);
         public static int GetColumn(BindableObject bindable) => (int)bindable.GetValue(ColumnProperty);
-        public static int GetColumnSpan(BindableObject bindable) => (int)bindable.GetValue(ColumnSpanProperty);
         public static void SetRow(BindableObject bindable, int value) => bindable.SetValue(RowProperty, value);
         public static void SetRowSpan(BindableObject bindable, int value) => bindable.SetValue(RowSpanProperty, value);
         public static void SetColumn(BindableObject bindable, int value) => bindable.SetValue(ColumnProperty, value);
@@ -225,7 +204,6 @@ namespace Xamarin.Forms
         public interface IGridList<T> : IList<T> where T : View
         {
             void Add(View view, int left, int top);
-            void Add(View view, int left, int right, int top, int bottom);
         }
 
         sealed class GridElementCollection : IGridList<View>
@@ -241,12 +219,6 @@ namespace Xamarin.Forms
             public void Add(View view, int left, int top)
             {
                 SetRow(view, top); SetColumn(view, left);
-                _inner.Add(view);
-            }
-            public void Add(View view, int left, int right, int top, int bottom)
-            {
-                SetRow(view, top); SetColumn(view, left);
-                SetRowSpan(view, Math.Max(1, bottom - top)); SetColumnSpan(view, Math.Max(1, right - left));
                 _inner.Add(view);
             }
             public void Clear() => _inner.Clear();
@@ -274,7 +246,6 @@ namespace Xamarin.Forms
         public float Length { get; private set; }
         public bool IsRelative { get; private set; }
         internal bool IsAuto { get; private set; }
-        public static implicit operator FlexBasis(float length) => new FlexBasis(length);
         public bool Equals(FlexBasis o) => Length == o.Length && IsRelative == o.IsRelative && IsAuto == o.IsAuto;
         public override bool Equals(object obj) => obj is FlexBasis b && Equals(b);
         public override int GetHashCode() => HashCode.Combine(Length, IsRelative, IsAuto);
@@ -290,28 +261,13 @@ namespace Xamarin.Forms
         public FlexJustify JustifyContent { get => (FlexJustify)GetValue(JustifyContentProperty); set => SetValue(JustifyContentProperty, value); }
         public FlexAlignContent AlignContent { get => (FlexAlignContent)GetValue(AlignContentProperty); set => SetValue(AlignContentProperty, value); }
 
-        public static FlexAlignSelf GetAlignSelf(BindableObject bindable) => (FlexAlignSelf)bindable.GetValue(AlignSelfProperty);
         public static void SetAlignSelf(BindableObject bindable, FlexAlignSelf value) => bindable.SetValue(AlignSelfProperty, value);
-        public static FlexBasis GetBasis(BindableObject bindable) => (FlexBasis)bindable.GetValue(BasisProperty);
         public static void SetBasis(BindableObject bindable, FlexBasis value) => bindable.SetValue(BasisProperty, value);
     }
 
     public class BoxView : View
     {
         public static readonly BindableProperty ColorProperty = BindableProperty.Create(nameof(Color), typeof(Color), typeof(BoxView), Color.Default);
-        public static readonly BindableProperty CornerRadiusProperty = BindableProperty.Create(nameof(CornerRadius), typeof(CornerRadius), typeof(BoxView), default(CornerRadius));
         public Color Color { get => (Color)GetValue(ColorProperty); set => SetValue(ColorProperty, value); }
-        public CornerRadius CornerRadius { get => (CornerRadius)GetValue(CornerRadiusProperty); set => SetValue(CornerRadiusProperty, value); }
-    }
-
-    public struct CornerRadius
-    {
-        public CornerRadius(double uniformRadius) : this(uniformRadius, uniformRadius, uniformRadius, uniformRadius) { }
-        public CornerRadius(double topLeft, double topRight, double bottomLeft, double bottomRight) { TopLeft = topLeft; TopRight = topRight; BottomLeft = bottomLeft; BottomRight = bottomRight; }
-        public double TopLeft { get; }
-        public double TopRight { get; }
-        public double BottomLeft { get; }
-        public double BottomRight { get; }
-        public static implicit operator CornerRadius(double uniformRadius) => new CornerRadius(uniformRadius);
     }
 }

@@ -45,16 +45,12 @@ namespace Xamarin.Forms
 
 
 
-    public interface ILayout
-    {
-        event EventHandler LayoutChanged;
-    }
+    public interface ILayout { }
 
     public class Page : VisualElement, ILayout
     {
         public static readonly BindableProperty TitleProperty = BindableProperty.Create(nameof(Title), typeof(string), typeof(Page), null);
         public static readonly BindableProperty IconImageSourceProperty = BindableProperty.Create(nameof(IconImageSource), typeof(ImageSource), typeof(Page), null);
-        public static readonly BindableProperty PaddingProperty = BindableProperty.Create(nameof(Padding), typeof(Thickness), typeof(Page), default(Thickness));
 
         readonly ObservableCollection<ToolbarItem> _toolbarItems = new ObservableCollection<ToolbarItem>();
         bool _hasAppeared;
@@ -70,13 +66,11 @@ namespace Xamarin.Forms
 
         public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
         public ImageSource IconImageSource { get => (ImageSource)GetValue(IconImageSourceProperty); set => SetValue(IconImageSourceProperty, value); }
-        public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
         public IList<ToolbarItem> ToolbarItems => _toolbarItems;
         internal bool HasAppeared => _hasAppeared;
 
         public event EventHandler Appearing;
         public event EventHandler Disappearing;
-        public event EventHandler LayoutChanged;
 
         internal override IEnumerable<BindableObject> InheritingObjects() => base.InheritingObjects().Concat(_toolbarItems);
 
@@ -172,7 +166,6 @@ namespace Xamarin.Forms
         static readonly BindablePropertyKey CurrentPagePropertyKey = BindableProperty.CreateReadOnly(nameof(CurrentPage), typeof(Page), typeof(NavigationPage), null);
         public static readonly BindableProperty CurrentPageProperty = CurrentPagePropertyKey.BindableProperty;
         static readonly BindablePropertyKey RootPagePropertyKey = BindableProperty.CreateReadOnly(nameof(RootPage), typeof(Page), typeof(NavigationPage), null);
-        public static readonly BindableProperty RootPageProperty = RootPagePropertyKey.BindableProperty;
 
         readonly List<Page> _stack = new List<Page>();
         NavigationPageRenderer _renderer;
@@ -209,8 +202,6 @@ namespace Xamarin.Forms
             SetValue(CurrentPagePropertyKey, page);
         }
 
-        public Task PushAsync(Page page) => PushAsync(page, true);
-
         public async Task PushAsync(Page page, bool animated)
         {
             if (page == null) throw new ArgumentNullException(nameof(page));
@@ -223,8 +214,6 @@ namespace Xamarin.Forms
             PushPage(page);
             if (shown) page.SendAppearing();
         }
-
-        public Task<Page> PopAsync() => PopAsync(true);
 
         public async Task<Page> PopAsync(bool animated)
         {
@@ -246,26 +235,6 @@ namespace Xamarin.Forms
             RemoveLogical(page);
             SetValue(CurrentPagePropertyKey, _stack.LastOrDefault());
             if (shown) CurrentPage?.SendAppearing();
-        }
-
-        public Task PopToRootAsync() => PopToRootAsync(true);
-
-        public async Task PopToRootAsync(bool animated)
-        {
-            if (_stack.Count <= 1) return;
-            var r = Renderer;
-            if (r != null && !await r.OnPopToRootAsync(RootPage, animated)) return;
-            var top = CurrentPage;
-            bool shown = HasAppeared;
-            top.SendDisappearing();
-            while (_stack.Count > 1)
-            {
-                var p = _stack[_stack.Count - 1];
-                _stack.RemoveAt(_stack.Count - 1);
-                RemoveLogical(p);
-            }
-            SetValue(CurrentPagePropertyKey, RootPage);
-            if (shown) RootPage.SendAppearing();
         }
 
         internal void RemovePageInternal(Page page)
@@ -533,15 +502,10 @@ namespace Xamarin.Forms
             public IReadOnlyList<Page> ModalStack => _app._modalStack.ToList();
             public IReadOnlyList<Page> NavigationStack => new List<Page>();
             public Task<Page> PopAsync() => throw NotGlobal();
-            public Task<Page> PopAsync(bool animated) => throw NotGlobal();
             public Task<Page> PopModalAsync() => _app.PopModal(true);
             public Task<Page> PopModalAsync(bool animated) => _app.PopModal(animated);
-            public Task PopToRootAsync() => throw NotGlobal();
-            public Task PopToRootAsync(bool animated) => throw NotGlobal();
             public Task PushAsync(Page page) => throw NotGlobal();
-            public Task PushAsync(Page page, bool animated) => throw NotGlobal();
             public Task PushModalAsync(Page page) => _app.PushModal(page, true);
-            public Task PushModalAsync(Page page, bool animated) => _app.PushModal(page, animated);
             public void RemovePage(Page page) => throw NotGlobal();
             static Exception NotGlobal() => new InvalidOperationException("PushAsync is not supported globally on Android, please use a NavigationPage.");
         }
@@ -552,15 +516,10 @@ namespace Xamarin.Forms
         IReadOnlyList<Page> ModalStack { get; }
         IReadOnlyList<Page> NavigationStack { get; }
         Task<Page> PopAsync();
-        Task<Page> PopAsync(bool animated);
         Task<Page> PopModalAsync();
         Task<Page> PopModalAsync(bool animated);
-        Task PopToRootAsync();
-        Task PopToRootAsync(bool animated);
         Task PushAsync(Page page);
-        Task PushAsync(Page page, bool animated);
         Task PushModalAsync(Page page);
-        Task PushModalAsync(Page page, bool animated);
         void RemovePage(Page page);
     }
 
@@ -600,15 +559,10 @@ namespace Xamarin.Forms
         public IReadOnlyList<Page> ModalStack => App?.ModalStack.ToList() ?? new List<Page>();
         public IReadOnlyList<Page> NavigationStack => Nav?.Stack.ToList() ?? new List<Page>();
         public Task<Page> PopAsync() => RequireNav().PopAsync(true);
-        public Task<Page> PopAsync(bool animated) => RequireNav().PopAsync(animated);
         public Task<Page> PopModalAsync() => App.PopModal(true);
         public Task<Page> PopModalAsync(bool animated) => App.PopModal(animated);
-        public Task PopToRootAsync() => RequireNav().PopToRootAsync(true);
-        public Task PopToRootAsync(bool animated) => RequireNav().PopToRootAsync(animated);
         public Task PushAsync(Page page) => RequireNav().PushAsync(page, true);
-        public Task PushAsync(Page page, bool animated) => RequireNav().PushAsync(page, animated);
         public Task PushModalAsync(Page page) => App.PushModal(page, true);
-        public Task PushModalAsync(Page page, bool animated) => App.PushModal(page, animated);
         public void RemovePage(Page page) => RequireNav().RemovePageInternal(page);
     }
 }

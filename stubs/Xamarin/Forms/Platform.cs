@@ -45,11 +45,6 @@ namespace Xamarin.Forms
             IsInitialized = true;
         }
 
-        public static void RegisterRenderer(Type elementType, Type rendererType)
-        {
-            lock (Renderers) Renderers[elementType] = rendererType;
-        }
-
         internal static NavigationPageRenderer CreateNavigationRenderer(NavigationPage page)
         {
             Type rendererType = null;
@@ -77,7 +72,7 @@ namespace Xamarin.Forms.Platform.Android
 namespace Xamarin.Forms.Platform.Android.AppCompat
 {
     /// <summary>
-    /// The native NavigationPage renderer as the app sees it: every push, pop and pop-to-root of its NavigationPage
+    /// The native NavigationPage renderer as the app sees it: every push and pop of its NavigationPage
     /// is offered here first; an answer of false leaves the stack as it was. The base accepts.
     /// </summary>
     public class NavigationPageRenderer
@@ -95,7 +90,6 @@ namespace Xamarin.Forms.Platform.Android.AppCompat
 
         protected internal virtual Task<bool> OnPushAsync(Page view, bool animated) => Task.FromResult(true);
         protected internal virtual Task<bool> OnPopViewAsync(Page page, bool animated) => Task.FromResult(true);
-        protected internal virtual Task<bool> OnPopToRootAsync(Page page, bool animated) => Task.FromResult(true);
     }
 }
 
@@ -111,38 +105,13 @@ namespace Xamarin.Forms
     public class EllipseGeometry : Geometry
     {
         public EllipseGeometry() { }
-        public EllipseGeometry(Point center, double radiusX, double radiusY) { Center = center; RadiusX = radiusX; RadiusY = radiusY; }
         public Point Center { get; set; }
         public double RadiusX { get; set; }
         public double RadiusY { get; set; }
-    }
-
-    public class RectangleGeometry : Geometry
-    {
-        public RectangleGeometry() { }
-        public RectangleGeometry(Rectangle rect) { Rect = rect; }
-        public Rectangle Rect { get; set; }
     }
 }
 
 namespace Xamarin.Forms.Xaml
 {
     public enum XamlCompilationOptions { Skip = 1, Compile = 2 }
-
-    [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Module | AttributeTargets.Class, Inherited = false)]
-    public sealed class XamlCompilationAttribute : Attribute
-    {
-        public XamlCompilationAttribute(XamlCompilationOptions xamlCompilationOptions) { XamlCompilationOptions = xamlCompilationOptions; }
-        public XamlCompilationOptions XamlCompilationOptions { get; set; }
-    }
-
-    public interface IMarkupExtension
-    {
-        object ProvideValue(IServiceProvider serviceProvider);
-    }
-
-    public interface IMarkupExtension<out T> : IMarkupExtension
-    {
-        new T ProvideValue(IServiceProvider serviceProvider);
-    }
 }

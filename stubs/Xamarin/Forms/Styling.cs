@@ -27,8 +27,6 @@ namespace Xamarin.Forms
         void OnChanged(object s, EventArgs e) => ValuesChanged?.Invoke(this, EventArgs.Empty);
 
         public ICollection<ResourceDictionary> MergedDictionaries => _merged;
-        public Type MergedWith { get; set; }
-        public Uri Source { get; set; }
 
         public object this[string key]
         {
@@ -53,7 +51,6 @@ namespace Xamarin.Forms
         }
 
         public void Add(Style style) => this[style.Class ?? style.TargetType.FullName] = style;
-        public void Add(ResourceDictionary mergedResourceDictionary) => _merged.Add(mergedResourceDictionary);
         public void Add(KeyValuePair<string, object> item) => Add(item.Key, item.Value);
         public void Clear() { _inner.Clear(); OnChanged(this, EventArgs.Empty); }
         public bool Contains(KeyValuePair<string, object> item) => ((ICollection<KeyValuePair<string, object>>)_inner).Contains(item);
@@ -92,20 +89,11 @@ namespace Xamarin.Forms
         public IList<Setter> Setters { get; } = new List<Setter>();
     }
 
-    public interface IAttachedObject
-    {
-        void AttachTo(BindableObject bindable);
-        void DetachFrom(BindableObject bindable);
-    }
-
-    public abstract class Behavior : BindableObject, IAttachedObject
+    public abstract class Behavior : BindableObject
     {
         internal Behavior(Type associatedType) { AssociatedType = associatedType; }
         protected Behavior() : this(typeof(BindableObject)) { }
         protected Type AssociatedType { get; }
-
-        void IAttachedObject.AttachTo(BindableObject bindable) => AttachTo(bindable);
-        void IAttachedObject.DetachFrom(BindableObject bindable) => DetachFrom(bindable);
 
         internal void AttachTo(BindableObject bindable)
         {
@@ -152,27 +140,11 @@ namespace Xamarin.Forms
 
         protected virtual void OnAttached() { }
         protected virtual void OnDetached() { }
-
-        public static Effect Resolve(string name) => new RoutingEffect(name);
     }
 
     public class RoutingEffect : Effect
     {
         protected internal RoutingEffect(string effectId) { ResolveId = effectId; }
-    }
-
-    public class ExportEffectAttribute : Attribute
-    {
-        public ExportEffectAttribute(Type effectType, string uniqueName) { Type = effectType; Id = uniqueName; }
-        internal Type Type { get; }
-        internal string Id { get; }
-    }
-
-    [AttributeUsage(AttributeTargets.Assembly)]
-    public class ResolutionGroupNameAttribute : Attribute
-    {
-        public ResolutionGroupNameAttribute(string name) { ShortName = name; }
-        internal string ShortName { get; }
     }
 }
 

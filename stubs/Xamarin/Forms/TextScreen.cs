@@ -394,7 +394,7 @@ namespace Xamarin.Forms
             => e is Button || e is InputView || e is Switch || e is CheckBox || e is Picker || e is DatePicker || HasTap(e);
 
         static bool HasTap(Element e)
-            => e is View v && v.GesturesOrEmpty.OfType<TapGestureRecognizer>().Any() || ScreenLayers.FindTap(e) != null;
+            => ScreenLayers.FindTap(e) != null;
 
         static IEnumerable<string> Texts(Element e)
         {
@@ -625,11 +625,6 @@ namespace Xamarin.Forms
                 case InputView iv: return () => iv.Focus();
                 case Picker p: return () => p.Focus();
                 case DatePicker d: return () => d.Focus();
-            }
-            if (e is View v)
-            {
-                var taps = v.GesturesOrEmpty.OfType<TapGestureRecognizer>().ToList();
-                if (taps.Count > 0) return () => { foreach (var g in taps) g.SendTapped(v); };
             }
             return ScreenLayers.FindTap(e);
         }
