@@ -36,16 +36,13 @@ namespace CyleRa.Components
         {
             if (pBindableObject == null) throw new ArgumentNullException(nameof(pBindableObject));
 
-            lock (Propriedades)
+            for (Type tipo = pBindableObject.GetType(); tipo != null; tipo = tipo.BaseType)
             {
-                for (Type tipo = pBindableObject.GetType(); tipo != null; tipo = tipo.BaseType)
-                {
-                    if (Propriedades.TryGetValue(tipo, out BindableProperty propriedade))
-                        return propriedade;
+                if (Propriedades.TryGetValue(tipo, out BindableProperty propriedade))
+                    return propriedade;
 
-                    if (tipo.IsGenericType && Propriedades.TryGetValue(tipo.GetGenericTypeDefinition(), out propriedade))
-                        return propriedade;
-                }
+                if (tipo.IsGenericType && Propriedades.TryGetValue(tipo.GetGenericTypeDefinition(), out propriedade))
+                    return propriedade;
             }
 
             throw new ArgumentException(
