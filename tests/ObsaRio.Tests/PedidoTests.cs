@@ -90,9 +90,9 @@ namespace ObsaRio.Tests
             Assert.Equal(362.48m, pedido.ValorTotal);
             Assert.Equal(pedido.CalculaValorTotal(), pedido.ValorTotal);
 
-            // Atacado Paulista (SP): items priced from Tabela Sudeste, the only table allowed; a bonus order has no payment condition.
-            NovoPedido(t, "107", "Atacado Paulista");
-            Assert.DoesNotContain("Condição de Pagamento", Fazer(t, "pick Tipo do Pedido Bonificação"));
+            // Atacado Paulista (SP): items priced from Tabela Sudeste, the only table allowed; a bonus order, its type picked before its client, has no payment condition.
+            Assert.DoesNotContain("Condição de Pagamento", Fazer(t, "show", "tap [icon e145]", "wait Novo Pedido", "pick Tipo do Pedido Bonificação"));
+            Fazer(t, "tap [icon e8b6]", "wait Localizar por Código", "type Localizar por Código 107", "tap Atacado Paulista");
             tela = Fazer(t, "tap Itens", "tap Incluir Produto", "wait Selecionar Produto", "tap Meia Cano Médio",
                 "tap Incluir Produto", "wait Selecionar Produto", "tap Jaqueta Puffer Leve");
             Assert.Contains("picker \"Tabela de Preço\": R$ 9,18 - Tabela Sudeste", tela);

@@ -220,7 +220,7 @@ namespace CyleRa.Entidades
 
             var endereco = cliente.Enderecos.FirstOrDefault(e => e.Tipo == TipoEnderecoEnum.Entrega);
             pPedido.Id_EnderecoEntrega = endereco?.Id;
-            if (!string.IsNullOrEmpty(cliente.Id_CondicaoPagamentoPadrao))
+            if (!pPedido.Bonificacao && !string.IsNullOrEmpty(cliente.Id_CondicaoPagamentoPadrao))
             {
                 await TrocaCondicaoPagamento(pPedido, cliente.Id_CondicaoPagamentoPadrao);
             }
