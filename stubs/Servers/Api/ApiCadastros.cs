@@ -36,7 +36,7 @@ public static class ApiCadastros
             if (duplicado != null)
                 return Erro.Http(400, $"Cliente com documento {documento} já está cadastrado! (código {Jd.Str(duplicado, "Id")} - {Jd.Str(duplicado, "Nome")})");
 
-            if (existente == null) Jd.Set(cliente, "Id", a.NovoId("cliente"));
+            if (existente == null) Jd.Remove(cliente, "Id");
             else
             {
                 foreach (var campo in new[] { "_LimiteCredito", "_Id_RepresentanteCadastro" })

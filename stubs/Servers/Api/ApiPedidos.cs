@@ -36,7 +36,7 @@ public static class ApiPedidos
                 return Erro.Validacao(string.Join("\n", erros.SelectMany(e => e.Value)), erros);
 
             pedido["_IdOrigem"] = Jd.Str(pedido, "Id");
-            Jd.Set(pedido, "Id", a.NovoId("pedido-fv"));
+            Jd.Remove(pedido, "Id");
             Jd.Set(pedido, "Id_Usuario", usuario);
             if (string.IsNullOrEmpty(Jd.Str(pedido, "Id_Representante"))) Jd.Set(pedido, "Id_Representante", sessao.IdRepresentante);
             Jd.Set(pedido, "PedidoPendente", false);

@@ -139,14 +139,6 @@ public class Armazem
         }
     }
 
-    public string NovoId(string pColecao)
-    {
-        lock (Trava)
-        {
-            return NovoIdSemTrava(Colecoes.TryGetValue(pColecao, out var l) ? l : new List<JsonObject>());
-        }
-    }
-
     private static string NovoIdSemTrava(List<JsonObject> l)
     {
         long max = 0;
