@@ -78,6 +78,22 @@ namespace NordaNor.Tests
             var appTables = Query(app, "SELECT name FROM sqlite_master WHERE type = 'table'");
             Assert.Contains("Propriedade", appTables);
             Assert.Contains("Excecoes", appTables);
+
+            // rolling the area migration back drops what it made, and it applies again
+            var migrator = context.GetService<Microsoft.EntityFrameworkCore.Migrations.IMigrator>();
+            await migrator.MigrateAsync("0");
+            Assert.Equal(new[] { "__EFMigrationsHistory" }, Query(context, "SELECT name FROM sqlite_master WHERE type = 'table'"));
+            await context.MigrateAsync();
+            Assert.Equal(tables.Count, Query(context, "SELECT name FROM sqlite_master WHERE type = 'table'").Count);
+        }
+
+        [Fact]
+        public void The_active_row_filter_is_typed_for_each_entity()
+        {
+            System.Linq.Expressions.Expression<Func<IModelo, bool>> filter = (e => e.Ativo);
+            var converted = filter.Convert(typeof(IModelo), typeof(CidadeModel));
+            Assert.Equal(typeof(CidadeModel), converted.Parameters.Single().Type);
+            Assert.False((bool)converted.Compile().DynamicInvoke(new CidadeModel { Ativo = false }));
         }
 
         [Fact]
@@ -121,6 +137,14 @@ namespace NordaNor.Tests
             Assert.Empty(await context.PedidoFV.Where(p => p.DateCreated.DbToLocalString().Contains("06/03/2024")).ToListAsync());
             var second = await context.PedidoFV.SingleAsync(p => p.Id == "p2");
             Assert.Null(second.DateUpdated);
+
+            // the model's converter is shared: parsing on many threads gives each its own date
+            var fromText = DBContextUtil.ConverterDateTime().ConvertFromProvider;
+            Parallel.For(0, 200000, i =>
+            {
+                var day = new DateTime(2024, 1, 1).AddDays(i % 300);
+                Assert.Equal(day, fromText(day.ToString("yyyy-MM-dd HH:mm:ss")));
+            });
         }
 
         [Fact]

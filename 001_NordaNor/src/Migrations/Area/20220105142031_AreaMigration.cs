@@ -625,7 +625,7 @@ namespace NordaNor.Area
         protected override void Down(MigrationBuilder migrationBuilder)
         {
             migrationBuilder.DropTable(
-                name: "Categoria");
+                name: "CargaEntrega");
 
             migrationBuilder.DropTable(
                 name: "Cidade");
@@ -646,9 +646,6 @@ namespace NordaNor.Area
                 name: "CondicaoPagamento");
 
             migrationBuilder.DropTable(
-                name: "CondicaoPagamentoParcelamento");
-
-            migrationBuilder.DropTable(
                 name: "Empresa");
 
             migrationBuilder.DropTable(
@@ -658,7 +655,7 @@ namespace NordaNor.Area
                 name: "EstoqueProduto");
 
             migrationBuilder.DropTable(
-                name: "FormaPagamento");
+                name: "EstoqueProdutoVariacao");
 
             migrationBuilder.DropTable(
                 name: "Inventario");
@@ -667,16 +664,22 @@ namespace NordaNor.Area
                 name: "InventarioItem");
 
             migrationBuilder.DropTable(
-                name: "Marca");
+                name: "ItemNotaFiscalEntrega");
 
             migrationBuilder.DropTable(
                 name: "Ncm");
+
+            migrationBuilder.DropTable(
+                name: "NotaFiscalEntrega");
 
             migrationBuilder.DropTable(
                 name: "PedidoFV");
 
             migrationBuilder.DropTable(
                 name: "PedidoFVItem");
+
+            migrationBuilder.DropTable(
+                name: "PedidoFVItemVariacaoModel");
 
             migrationBuilder.DropTable(
                 name: "Produto");

@@ -192,11 +192,15 @@ namespace NordaNor.Internal
 
         public static ValueConverter<DateTime?, string> ConverterDateTime()
         {
-            DateTime parsedDateTime;
             return new ValueConverter<DateTime?, string>(
                 v => v != default(DateTime?) ? string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:yyyy\\-MM\\-dd HH\\:mm\\:ss.FFFFFFF}", v) : string.Empty,
-                v => !string.IsNullOrWhiteSpace(v) ? (DateTime.TryParse(v, out parsedDateTime) ? parsedDateTime : default(DateTime?)) : default(DateTime?)
+                v => !string.IsNullOrWhiteSpace(v) ? ParseDateTime(v) : default(DateTime?)
             );
+        }
+
+        private static DateTime? ParseDateTime(string pValor)
+        {
+            return DateTime.TryParse(pValor, out DateTime parsedDateTime) ? parsedDateTime : default(DateTime?);
         }
 
         /// <summary>

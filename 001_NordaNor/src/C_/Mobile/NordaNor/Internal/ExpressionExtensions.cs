@@ -11,13 +11,13 @@ namespace NordaNor.Internal
 {
     public static class ExpressionExtensions
     {
-        public static TExpression Convert<TExpression>(
+        public static LambdaExpression Convert<TExpression>(
             this TExpression root,
             Type typeSource,
             Type typeTarget)
             where TExpression : Expression
         {
-            return (TExpression)new ParameterTypeVisitor(typeSource, typeTarget)
+            return (LambdaExpression)new ParameterTypeVisitor(typeSource, typeTarget)
                 .Visit(root);
         }
         private class ParameterTypeVisitor : ExpressionVisitor
