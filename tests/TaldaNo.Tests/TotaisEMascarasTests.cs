@@ -35,6 +35,17 @@ public class TotaisEMascarasTests
             "ValorTotalLiquidoSemImpostos", "ValorUnitarioLiquidoSemImpostos", "DescontoAcrescimo" }, nomes);
     }
 
+    [Fact]
+    public void Adding_an_invoice_to_a_delivery_run_notifies_its_totals()
+    {
+        var carga = new TaldaNo.ConferenciaEntrega.Models.CargaEntregaModel();
+        var nomes = new List<string>();
+        carga.PropertyChanged += (_, e) => nomes.Add(e.PropertyName);
+        carga.Notas.Add(new TaldaNo.ConferenciaEntrega.Models.NotaFiscalEntregaModel { PesoTotal = 2.5, QuantidadeVolume = 3 });
+        Assert.Equal(new[] { "PesoTotal", "VolumeTotal", "QuantidadeNota" }, nomes);
+        Assert.Equal((2.5, 3, 1), (carga.PesoTotal, carga.VolumeTotal, carga.QuantidadeNota));
+    }
+
     [Theory]
     [InlineData(1.0, 3.0, 33.33)]
     [InlineData(5.0, 40.0, 12.5)]

@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.Linq;
 using JaldaTo.Reflection;
 
@@ -6,6 +7,11 @@ namespace TaldaNo.ConferenciaEntrega.Models
 {
     public class CargaEntregaModel : NotifyPropertyChanged<CargaEntregaModel>
     {
+        public CargaEntregaModel()
+        {
+            _notas.CollectionChanged += Notas_CollectionChanged;
+        }
+
         private string _id = "";
         public new string Id
         {
@@ -29,12 +35,21 @@ namespace TaldaNo.ConferenciaEntrega.Models
             set
             {
                 if (Equals(_notas, value)) return;
+                if (_notas != null) _notas.CollectionChanged -= Notas_CollectionChanged;
                 _notas = value;
+                if (_notas != null) _notas.CollectionChanged += Notas_CollectionChanged;
                 OnPropertyChanged(nameof(PesoTotal));
                 OnPropertyChanged(nameof(VolumeTotal));
                 OnPropertyChanged(nameof(QuantidadeNota));
                 OnPropertyChanged(nameof(Notas));
             }
+        }
+
+        private void Notas_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            OnPropertyChanged(nameof(PesoTotal));
+            OnPropertyChanged(nameof(VolumeTotal));
+            OnPropertyChanged(nameof(QuantidadeNota));
         }
     }
 }
