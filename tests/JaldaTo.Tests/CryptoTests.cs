@@ -46,6 +46,8 @@ public class CryptoTests
         var withKey = await Crypto.Codifica(texto, key);
         Assert.Equal(texto, await Crypto.Decodifica(withKey, key));
         await Assert.ThrowsAsync<ValmelorException>(() => Crypto.Decodifica(withKey));
+        var falha = await Assert.ThrowsAsync<ValmelorException>(() => Crypto.Decodifica("xyz", key));
+        Assert.DoesNotContain(Convert.ToBase64String(key), string.Join("|", falha.Data.Values.Cast<object>()));
 
         var legacy1 = await Crypto.Codifica(texto, null, legacy: true);
         var legacy2 = await Crypto.Codifica(texto, null, legacy: true);

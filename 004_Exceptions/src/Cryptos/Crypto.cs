@@ -147,7 +147,6 @@ public  static class Crypto
                 Data =
                 {
                     {"TextoRecebido", cryptoBase64Text},
-                    {"KeyRecebida", key.IsNotEmpty() ? Convert.ToBase64String(key!) : null},
                     {"Error", e.ToString()},
                 }
             };
