@@ -19,6 +19,8 @@ public class ConfigAndQueryTests
         Assert.Equal("Chaves.Servidor", Chaves.Servidor.Key);
         var copia = new LibCfg<string>(Chaves.Servidor);
         Assert.Equal(("Chaves.Servidor", "localhost"), (copia.Key, copia.Default));
+        var ordem = new LibCfg<string>(new LibCfg<string>("Ordem") { Default = "", Repositorios = { "IN_MEMORY", "IN_FILE_CONFIG" } });
+        Assert.Equal(new[] { "IN_MEMORY", "IN_FILE_CONFIG" }, ordem.Repositorios);
 
         var configuration = new ConfigurationBuilder()
             .AddInMemoryCollection(new Dictionary<string, string?> { ["Chaves.Servidor"] = "api.local" })
@@ -33,6 +35,9 @@ public class ConfigAndQueryTests
         var commandLine = new InCommandLineRepoService();
         Assert.Null(await commandLine.Get(Chaves.Servidor)); // the test host has no KEY=value argument
         await Assert.ThrowsAsync<NotSupportedException>(() => commandLine.Delete(Chaves.Servidor));
+        var busca = typeof(InCommandLineRepoService).GetMethod("SearchKeyInCommandLine", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!;
+        var achado = (LibCfgRetorno)busca.Invoke(null, new object[] { Chaves.Servidor, new[] { "--Chaves.ServidorReserva=b", "--Chaves.Servidor=a" } })!;
+        Assert.Equal("a", achado.ValueString);
 
         var memory = new InMemoryConfigRepoService();
         Assert.Null(await memory.Get(Chaves.Servidor));

@@ -23,7 +23,7 @@ public class InCommandLineRepoService:IConfigRepository, IConfigRepositorySync {
       var key = pCfg.Key.ToUpper().Trim();
       var lineKey = argumentos.FirstOrDefault(a => {
          var item =a.ToUpper();
-         return item.TrimStart('-').StartsWith(key)
+         return item.TrimStart('-').StartsWith(key + "=")
                 &&a.Contains('=');
       });
 

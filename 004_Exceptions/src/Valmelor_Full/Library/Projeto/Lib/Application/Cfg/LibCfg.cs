@@ -56,6 +56,7 @@ namespace JaldaTo {
       public LibCfg( LibCfg<T> pCfg ) {
             Key = pCfg.Key;
             Repositorio = pCfg.Repositorio;
+            Repositorios = new List<string>( pCfg.Repositorios );
             Default = pCfg.Default;
             PorArea = pCfg.PorArea;
             Observacao = pCfg.Observacao;
