@@ -180,6 +180,7 @@ public class HttpTests
         await LibHttpApi.ValidaEnderecoAPI(server.Url + "api");
         await Assert.ThrowsAsync<ValmelorException>(() => LibHttpApi.ValidaEnderecoAPI(""));
         await Assert.ThrowsAnyAsync<ValmelorException>(() => LibHttpApi.ValidaEnderecoAPI(server.Url + "outro"));
+        await Assert.ThrowsAsync<ValmelorException>(() => new JaldaTo.Utils.HttpClients.HttpClientFactory().ValidaEnderecoAPI(server.Url + "api/", new CancellationToken(true)));
         await Assert.ThrowsAsync<InvalidOperationException>(() => LibHttpApi.NewClient(new TokenHandler { Url = null! }));
     }
 

@@ -34,7 +34,7 @@ namespace JaldaTo.Valmelor_Api
 			//---- client.GetAsync não funciona com timeouts curtos (3s)
 			var requestTask = client.GetAsync("home/handshake", cancellationToken);
 			await Task.WhenAny(requestTask, Task.Delay(client.Timeout, cancellationToken));
-			if (requestTask.IsFaulted || !requestTask.IsCompleted)
+			if (!requestTask.IsCompletedSuccessfully)
 				throw new ValmelorException($"Não foi possível conectar ao servidor através do endereço informado!\n{newUrlBase}");
 		}
 	}
