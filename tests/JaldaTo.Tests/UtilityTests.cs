@@ -21,6 +21,8 @@ public class UtilityTests
         public int Idade { get; set; }
     }
 
+    public class Cliente : Pessoa { }
+
     public enum Cor { [Description("Vermelho vivo")] Vermelho, Azul }
 
     [Fact]
@@ -66,6 +68,9 @@ public class UtilityTests
         Assert.IsType<List<Pessoa>>(ListUtil.CreateListFromType(typeof(Pessoa)));
         Expression<Func<Pessoa, bool>> porNome = p => p.Nome == "Ana";
         Assert.Single(porNome.Parameters);
+        Expression<Func<Pessoa, bool>> aninhada = p => new[] { 30 }.Any(i => i == p.Idade) && p.Nome == "Ana";
+        var convertida = (Func<Cliente, bool>)aninhada.ConvertTypeParameter(typeof(Pessoa), typeof(Cliente)).Compile();
+        Assert.True(convertida(new Cliente { Nome = "Ana", Idade = 30 }));
         Assert.Equal(2, 1.25m.DecimalDigits());
     }
 
@@ -143,9 +148,10 @@ public class UtilityTests
             new() { Latitude = -23.5505, Longitude = -46.6333, Label = "A" },
             new() { Latitude = -23.5506, Longitude = -46.6334, Label = "B" },
             new() { Latitude = -22.9068, Longitude = -43.1729, Label = "C" },
+            new() { Latitude = -22.9068, Longitude = -43.1730, Label = "D" },
         };
         var grupos = LibOpenStreetMap.AgruparCoordenadas(pontos, 50);
-        Assert.Equal(new[] { "AB", "C" }, grupos.Select(g => g.Label));
+        Assert.Equal(new[] { "AB", "CD" }, grupos.Select(g => g.Label));
 
         var html = LibOpenStreetMap.GetMapByLocations(new List<OpenStreetMapModel>
         {

@@ -24,9 +24,13 @@ namespace JaldaTo
 
             protected override Expression VisitLambda<T>(Expression<T> node)
             {
-                _parameters = VisitAndConvert(node.Parameters, "VisitLambda");
+                var externos = _parameters;
+                var parametros = VisitAndConvert(node.Parameters, "VisitLambda");
+                _parameters = new(parametros.Concat(externos ?? Enumerable.Empty<ParameterExpression>()).ToList());
 
-                return Expression.Lambda(Visit(node.Body), _parameters);
+                var lambda = Expression.Lambda(Visit(node.Body), parametros);
+                _parameters = externos;
+                return lambda;
             }
 
             protected override Expression VisitParameter(ParameterExpression node)
