@@ -29,6 +29,9 @@ public class ReportAndLogTests
         Assert.Equal("falha <grave>", dados.Exception.Message);
         Assert.Equal("InvalidOperationException", dados.Exception.ExceptionType);
         Assert.Contains(dados.Exception.StackTrace, s => s.MethodName == "Thrown");
+        var varios = new DadosExcecao();
+        ColetorExcecaoJaldaTo.PreencheDadosExcecao(varios, Assert.Throws<FormatException>(() => int.Parse("x")));
+        Assert.Contains(varios.Exception.StackTrace, s => s.MethodName == "Parse");
         Assert.True(dados.DadosExtras.ContainsKey("Dados das exceções"));
         Assert.False(dados.Sistema.NomePrograma.IsEmpty());
         Assert.Equal(Environment.MachineName, dados.Processo.ComputerName);

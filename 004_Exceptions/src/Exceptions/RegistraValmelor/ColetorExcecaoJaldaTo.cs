@@ -180,6 +180,8 @@ namespace JaldaTo.Exceptions.RegistraValmelor
 
                     var classe = ExtractBracketed(stack?.GetMethod()?.ReflectedType?.FullName ?? "");
 
+                    method = ExtractBracketed(stack?.GetMethod()?.Name ?? "");
+
                     if (!classe.IsEmpty() || !method.IsEmpty())
                     {
                         pDadosExcecao.Exception.StackTrace.Add(new ExceptionStack()
