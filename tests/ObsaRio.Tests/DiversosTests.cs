@@ -78,7 +78,7 @@ namespace ObsaRio.Tests
             t.Entrar();
             string tela = t.Executar("menu", "wait Atualizar Aplicativo", "tap Atualizar Aplicativo");
             string apk = Path.Combine(t.Pasta, "Download", "br.com.obsario.fv_2.apk");
-            Assert.Contains("open: " + new Uri(apk).AbsoluteUri, tela);
+            Assert.Contains("open file: " + apk, tela);
             Assert.Equal(File.ReadAllBytes(Path.Combine(t.Servidores.Armazem().PastaSementes, "apk", "obsario_fv_2.apk")), File.ReadAllBytes(apk));
         }
 

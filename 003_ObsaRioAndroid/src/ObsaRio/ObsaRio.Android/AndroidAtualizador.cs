@@ -1,5 +1,4 @@
 using CyleRa.Services;
-using System;
 using System.IO;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
@@ -10,7 +9,7 @@ namespace ObsaRio.Droid
 {
     /// <summary>
     /// The APK installer: downloads go to the phone's download folder and installing asks Android's package installer
-    /// to open the APK (an ACTION_VIEW of its file).
+    /// to open the APK (an ACTION_VIEW of its content URI, as other apps take no plain file URI).
     /// </summary>
     public class AndroidAtualizador : IAtualizador
     {
@@ -37,7 +36,7 @@ namespace ObsaRio.Droid
 
         public async Task IniciarInstalacao(string pPath)
         {
-            await Launcher.OpenAsync(new Uri(Path.GetFullPath(pPath)).AbsoluteUri);
+            await Launcher.OpenAsync(new OpenFileRequest { File = new ReadOnlyFile(pPath) });
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Essentials (Launcher, Map, Email, PhoneDialer, Share): the phone hands these to other
+// Stand-in for Xamarin.Essentials (Launcher with OpenFileRequest, Map, Email, PhoneDialer, Share): the phone hands these to other
 // apps, which are not here; the text screen says what the phone was asked to do.
 using System;
 using System.Collections.Generic;
@@ -23,6 +23,24 @@ namespace Xamarin.Essentials
             Screen.Notice("open", uri);
             return Task.CompletedTask;
         }
+
+        /// <summary>Hands a file of the app to the app that opens its kind (through a content URI on the phone).</summary>
+        public static Task OpenAsync(OpenFileRequest request)
+        {
+            if (request?.File == null) throw new ArgumentException("A file to open is required.", nameof(request));
+            Screen.Notice("open file", request.File.FullPath);
+            return Task.CompletedTask;
+        }
+    }
+
+    public class ReadOnlyFile : FileBase
+    {
+        public ReadOnlyFile(string fullPath) : base(fullPath) { }
+    }
+
+    public class OpenFileRequest
+    {
+        public ReadOnlyFile File { get; set; }
     }
 
     public enum NavigationMode { None = 0, Default = 1, Bicycling = 2, Driving = 3, Transit = 4, Walking = 5 }
