@@ -71,7 +71,11 @@ namespace ObsaRio.Tests
 
             // Variations (Tabela Sul prices only the GG ones), then a product by its barcode, with IPI and ST.
             Fazer(t, "answer Ok", "tap Itens", "tap Incluir Produto", "wait Selecionar Produto", "tap Camiseta Básica Algodão",
-                "wait == Variações", "type 11 2", "type 15 1", "tap [icon e161]", "wait Branco - GG");
+                "wait == Variações", "type 11 2", "type 15 1");
+            tela = Fazer(t, "tap [icon e8b6]", "answer Azul"); // the search keeps the table's variations
+            Assert.Contains("Azul - GG", tela);
+            Assert.DoesNotContain("Azul - P", tela);
+            Fazer(t, "tap [icon e161]", "wait Branco - GG");
             tela = Fazer(t, "tap [icon f206]", "answer 7890001000111", "wait TEN-001");
             Assert.Contains("Camiseta Básica Algodão Caixa com 12 - Azul - GG | Unitário bruto: R$ 32,89", tela);
             Assert.Contains("IPI: 15,00%   ST: 12,50%   Impostos: R$ 63,22 | Total: R$ 293,12", tela);

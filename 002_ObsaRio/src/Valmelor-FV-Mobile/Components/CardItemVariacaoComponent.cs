@@ -101,7 +101,8 @@ namespace ObsaRio.Components
         private async Task<System.Collections.ObjectModel.ObservableCollection<IGrouping<string, TabelaPrecoProdutoModel>>> GetPrecosProduto(PedidoFVItemModel pItem)
         {
             System.Collections.ObjectModel.ObservableCollection<IGrouping<string, TabelaPrecoProdutoModel>> PrecosGrouped = await ItemPedidoService.GetPrecosProdutoAgrupado(pItem.Id_Produto, IdsTabelasPrecoLiberadas);
-            pItem.TabelaPreco.Id_TabelaPreco = PrecosGrouped.FirstOrDefault()?.Key;
+            if (!PrecosGrouped.Any(p => p.Key == pItem.TabelaPreco.Id_TabelaPreco))
+                pItem.TabelaPreco.Id_TabelaPreco = PrecosGrouped.FirstOrDefault()?.Key;
             return PrecosGrouped;
         }
 

@@ -148,6 +148,7 @@ namespace ObsaRio.Views.Pedido
         }
         
         string UltimoFiltroVariacao = "";
+        IGrouping<string, TabelaPrecoProdutoModel> UltimaTabelaPreco;
         private bool permiteEditar = true;
 
         public ProdutoVariacao(ProdutoService pProdutoService, ProdutoVariacaoService pProdutoVariacaoService, ItemPedidoFVService pItemPedidoFVService, ISpeechToText pSpeechToText, IServiceProvider pServiceProvider, FileService pFileService) 
@@ -286,6 +287,8 @@ namespace ObsaRio.Views.Pedido
         
         private void AplicaFiltroVariacoes(IGrouping<string, TabelaPrecoProdutoModel> pTabelaPrecoAtual = null)
         {
+            /* sem tabela informada (filtro por descrição), mantém a última escolhida */
+            pTabelaPrecoAtual = UltimaTabelaPreco = pTabelaPrecoAtual ?? UltimaTabelaPreco;
             /* coloca as variações em uma carteira diferente para poder aplicar filtragens */
             ObservableCollection<PedidoFVItemVariacaoModel> variacoesFiltradas;
             
