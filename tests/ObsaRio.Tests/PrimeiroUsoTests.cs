@@ -160,11 +160,16 @@ namespace ObsaRio.Tests
             Assert.DoesNotContain("-- toast", t.Executar("show")); // the complements' saves (ProdutoAtributoSincronizador)
 
             t.Executar("menu", "tap Debug", "wait Número de Clientes", "type Número de Clientes 1", "tap Criar Cadastros", "wait Concluído", "answer OK");
+            var pedido = t.Servidores.Armazem().Buscar("pedido-fv", "5003").DeepClone().AsObject();
+            pedido["Itens"][0]["Id_Produto"] = "99"; // a product the server no longer has: asked for once, not forever
+            t.Servidores.Armazem().Gravar("pedido-fv", pedido);
             tela = t.Executar("menu", "tap Sincronização", "wait Sincronizar com o Sistema", "tap Sincronizar com o Sistema", "answer Sim");
             Assert.Contains("Sincronizando Cidade...", tela);
             tela = t.Executar("wait Sincronização concluída", "answer Ok", "wait Imagens dos Atributos");
             Assert.Contains("Sincronizando as Imagens dos Produtos... | 100% | Finalizado!",
                 t.Executar("wait Sincronizando as Imagens dos Produtos... | 100% | Finalizado!"));
+            Assert.Contains("Sincronizando os produtos complementares... | 100% | Finalizado!",
+                t.Executar("wait Sincronizando os produtos complementares... | 100% | Finalizado!"));
             Assert.Contains(t.Servidores.Armazem().Todos("cliente"), c => (string)c["Nome"] == "Cliente teste 1");
             Assert.DoesNotContain("-- toast", tela);
         }

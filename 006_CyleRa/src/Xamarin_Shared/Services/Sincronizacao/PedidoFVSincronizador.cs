@@ -75,12 +75,13 @@ namespace CyleRa.Services.Sincronizacao
         public override async Task SincronizarComplementos()
         {
             ProgressoComplemento.MensagemTitulo = "Sincronizando os produtos complementares...";
+            var idsSolicitados = new List<string>();
             while (true)
             {
                 var dbContext = DBContextFactory.NewDBContext(true);
                 var query = dbContext.PedidoFVItem
                     .SelectMany(pedidoItem => dbContext.Produto.Where(p => p.Id == pedidoItem.Id_Produto).DefaultIfEmpty(), (pedidoItem, produto) => new { pedidoItem, produto })
-                    .Where(e => e.produto == null)
+                    .Where(e => e.produto == null && !idsSolicitados.Contains(e.pedidoItem.Id_Produto))
                     .Select(e => e.pedidoItem.Id_Produto);
                 var RegistrosTotais = query.Count();
                 ProgressoComplemento.MensagemProgresso = string.Format("Encontrado {0} registros para sincronização!", RegistrosTotais);
@@ -89,6 +90,7 @@ namespace CyleRa.Services.Sincronizacao
                     .ToListAsync();
                 if (idsProdutos.Count > 0)
                 {
+                    idsSolicitados.AddRange(idsProdutos);
                     ProgressoComplemento.Percentual = idsProdutos.Count * 100 / RegistrosTotais;
                     ProgressoComplemento.Percentual = idsProdutos.Count * 100 / RegistrosTotais;
                     var httpClient = await LibHttpApi.NewClient();
