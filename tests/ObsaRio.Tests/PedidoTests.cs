@@ -113,9 +113,13 @@ namespace ObsaRio.Tests
         }
 
         [Fact]
-        public async Task Pedido_enviado_abre_somente_leitura_e_gera_o_pdf()
+        public async Task Pedido_enviado_abre_somente_leitura_gera_o_pdf_e_a_copia_guarda_o_endereco_de_entrega()
         {
             await using var t = await Telefone.Ligar();
+            var enviado = t.Servidores.Armazem().Buscar("pedido-fv", "5002").DeepClone().AsObject();
+            enviado["Id_Cliente"] = "105";
+            enviado["Id_EnderecoEntrega"] = "CE105-1"; // not the client's delivery address
+            t.Servidores.Armazem().Gravar("pedido-fv", enviado);
             t.Entrar();
             string tela = Fazer(t, Busca + "5002", "tap 5002 (FV5002)", "wait == Pedido 5002");
             Assert.Contains("toolbar: [1] Opções", tela);
@@ -127,6 +131,10 @@ namespace ObsaRio.Tests
                 tela = t.Executar("wait share:");
             string pdf = System.Text.RegularExpressions.Regex.Match(tela, @"share: ""[^""]*"": (\S+\.pdf)").Groups[1].Value;
             Assert.StartsWith("%PDF", File.ReadAllText(pdf).Substring(0, 4));
+
+            // A copy keeps the order's delivery address.
+            tela = Fazer(t, "tap Opções", "answer Copiar pedido", "wait Novo Pedido");
+            Assert.Contains("\"Endereço de Entrega\": Principal:", tela);
         }
 
         [Fact]

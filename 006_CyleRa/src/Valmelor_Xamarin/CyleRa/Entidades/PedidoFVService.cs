@@ -171,7 +171,7 @@ namespace CyleRa.Entidades
             pedidoClonado.ObservacaoPedido = pPedidoBase.ObservacaoPedido;
             pedidoClonado.ObservacaoEntrega = pPedidoBase.ObservacaoEntrega;
             pedidoClonado.TipoFrete = pPedidoBase.TipoFrete;
-            pedidoClonado.Id_EnderecoEntrega = pedidoClonado.Id_EnderecoEntrega;
+            pedidoClonado.Id_EnderecoEntrega = pPedidoBase.Id_EnderecoEntrega;
             pedidoClonado.Bonificacao = pPedidoBase.Bonificacao;
 
 
