@@ -555,6 +555,7 @@ namespace CyleRa.Entidades
             using (var fileStream = new FileStream(cacheFile, FileMode.Create))
             {
                 await pStream.CopyToAsync(fileStream);
+                fileStream.Close();
                 await DeviceUtil.InvokeOnMainThreadAsync(async () => await Share.RequestAsync(new ShareFileRequest()
                 {
                     Title = "Compartilhar Pedido...",
