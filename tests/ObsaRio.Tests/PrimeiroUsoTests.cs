@@ -267,5 +267,30 @@ namespace ObsaRio.Tests
                 try { Directory.Delete(pasta, true); } catch (IOException) { }
             }
         }
+
+        /// <summary>A download whose connection drops after the first blocks.</summary>
+        sealed class DownloadInterrompido : MemoryStream
+        {
+            public DownloadInterrompido() : base(new byte[200000]) { }
+
+            public override ValueTask<int> ReadAsync(Memory<byte> pBuffer, System.Threading.CancellationToken pCancelamento = default)
+                => Position < 100000 ? base.ReadAsync(pBuffer, pCancelamento) : throw new IOException("Conexão interrompida.");
+        }
+
+        [Fact]
+        public async Task Imagem_com_o_download_interrompido_falha_e_nao_fica_pela_metade()
+        {
+            string pasta = Path.Combine(Path.GetTempPath(), "obsario-arq-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                var arquivos = new FileService(null, new AndroidSpecificPlatform(new Settings(pasta, "obsario-aparelho-01")), null);
+                await Assert.ThrowsAsync<IOException>(() => arquivos.SalvarArquivo(new DownloadInterrompido(), "produto_cam001.png", "Fotos/produto"));
+                Assert.False(File.Exists(arquivos.GetPathFile("produto_cam001.png", "Fotos/produto")));
+            }
+            finally
+            {
+                try { Directory.Delete(pasta, true); } catch (IOException) { }
+            }
+        }
     }
 }

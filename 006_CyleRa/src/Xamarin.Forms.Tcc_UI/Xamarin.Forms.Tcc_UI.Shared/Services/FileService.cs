@@ -79,10 +79,12 @@ namespace CyleRa.Services
             {
                 await FileAsync.DeleteAsync(fileDestPath);
             }
+            var arquivoCriado = false;
             try
             {
                 using (var fileStream = new FileStream(fileDestPath, FileMode.Create, FileAccess.ReadWrite))
                 {
+                    arquivoCriado = true;
                     pStreamArquivo.ResetStream();
                     await pStreamArquivo.CopyToAsync(fileStream);
                     pStreamArquivo.ResetStream();
@@ -90,6 +92,7 @@ namespace CyleRa.Services
             }
             catch (IOException)
             {
+                if (arquivoCriado){ File.Delete(fileDestPath); }
                 if (!File.Exists(fileDestPath)){ throw; }
             }
             return fileDestPath;
