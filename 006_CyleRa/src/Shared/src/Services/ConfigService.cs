@@ -150,7 +150,7 @@ namespace CyleRa.Services {
 
 		public async Task ResetPropriedades() {
 			var ListPropriedade = await ((DBContextFactory.NewDBContextApp(true).Propriedade)).ToObservableCollectionAsync();
-			ListPropriedade?.ForEach(async (PropriedadeModel propriedade) => { await ResetDateUpdated(propriedade.Id); });
+			await ListPropriedade.ForEachAsync(async (PropriedadeModel propriedade) => { await ResetDateUpdated(propriedade.Id); });
 		}
 	}
 }
