@@ -1,6 +1,7 @@
 using TaldaNo.Enderecos;
 using CyleRa.Util;
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
@@ -39,8 +40,8 @@ namespace CyleRa.Services
                 return;
             }
 
-            var latitude = endereco.Latitude.ToString();
-            var longitude = endereco.Longitude.ToString();
+            var latitude = endereco.Latitude.ToString(CultureInfo.InvariantCulture);
+            var longitude = endereco.Longitude.ToString(CultureInfo.InvariantCulture);
             var placeName = nome_destino;
             await DeviceUtil.InvokeOnMainThreadAsync(async () => 
             {
@@ -61,7 +62,11 @@ namespace CyleRa.Services
         public async Task OpenMapByGeo(EnderecoModel endereco, string nome_destino = "")
         {
             var locations = await Geocoding.GetLocationsAsync(endereco.Logradouro + "," + endereco.Numero + " " + endereco.Id_Cidade + " " + endereco.Estado);
-            var location = locations.FirstOrDefault();
+            var location = locations?.FirstOrDefault();
+            if (location == null)
+            {
+                return;
+            }
             var options = new MapLaunchOptions { Name = nome_destino, NavigationMode = NavigationMode.Driving };
             await DeviceUtil.InvokeOnMainThreadAsync(async () =>
             {
