@@ -28,8 +28,12 @@ namespace CyleRa.Services
                     DefaultOverlayBottomText = string.Empty,
                     DefaultOverlayShowFlashButton = true,
                 };
+                var lido = false;
                 scanPage.OnScanResult += (result) =>
                 {
+                    if (lido)
+                        return;
+                    lido = true;
                     DeviceUtil.InvokeOnMainThreadNoWait(async () =>
                     {
                         Application.Current.GetNavigationPage().Navigation.RemovePage(scanPage);
