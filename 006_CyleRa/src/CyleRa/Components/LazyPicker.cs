@@ -150,7 +150,7 @@ namespace CyleRa.Components
                 return;
             }
 
-            this.Content = pPicker;
+            CurrentContent = pPicker;
         }
     }
 }
