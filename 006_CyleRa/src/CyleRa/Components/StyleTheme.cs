@@ -102,7 +102,7 @@ namespace CyleRa.Components
             Style entryStyle = new Style(typeof(Entry))
             {
                 ApplyToDerivedTypes = true,
-                BasedOn = vBase,
+                BasedOn = inputStyle,
                 Setters =
                 {
                     new Setter { Property = Entry.FontSizeProperty, Value = 14d },
@@ -114,7 +114,7 @@ namespace CyleRa.Components
             Style editorStyle = new Style(typeof(Editor))
             {
                 ApplyToDerivedTypes = true,
-                BasedOn = vBase,
+                BasedOn = inputStyle,
                 Setters =
                 {
                     new Setter { Property = Editor.FontSizeProperty, Value = 14d },
