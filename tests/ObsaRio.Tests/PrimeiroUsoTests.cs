@@ -125,6 +125,19 @@ namespace ObsaRio.Tests
                 Assert.Contains("== " + titulo, pagina);
             }
 
+            // The pages left (a content page and a tabbed one) no longer follow the theme; the page on screen does.
+            dynamic debug = Xamarin.Forms.Application.Current.GetCurrentPage();
+            t.Executar("menu", "tap Clientes", "wait Pesquisar");
+            dynamic clientes = Xamarin.Forms.Application.Current.GetCurrentPage();
+            t.Executar("menu", "tap Página Inicial", "wait == Página Inicial");
+            var tema = JaldaTo.Applications.TemaStyle.GetTemaDefault();
+            await ApplicationService.GlobalServiceProvider.GetRequiredService<ConfigService>().Set(Config.APP_TEMA, tema);
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(() => ConfigTemas.Configurar(tema));
+            t.Executar("show");
+            Assert.Same(tema, ((dynamic)Xamarin.Forms.Application.Current.GetCurrentPage()).TemaStyle);
+            Assert.NotSame(tema, debug.TemaStyle);
+            Assert.NotSame(tema, clientes.TemaStyle);
+
             string tela = t.Executar("menu", "tap JOÃO CARLOS DA SILVA");
             Assert.Contains("-- prompt: Seu nome", tela);
             Assert.Contains("tappable label: JOÃO CARLOS DA SILVA", t.Executar("answer Cancelar"));

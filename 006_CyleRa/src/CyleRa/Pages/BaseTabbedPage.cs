@@ -507,6 +507,10 @@ namespace CyleRa.Pages
                             FirstRender = false;
                             await OnFirstAppearingAsync();
                         }
+                        else
+                        {
+                            await CarregaTemaAtual();
+                        }
                         await OnAppearingAsync();
                     }
                     catch (Exception ex)
@@ -533,6 +537,12 @@ namespace CyleRa.Pages
                 }
                 await OnAfterAppearingAsync();
             });
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            ConfigTemas.TemaChanged -= CarregaTemaAtualEvent;
         }
 
         protected virtual void DefineFocoInicial()

@@ -180,10 +180,12 @@ namespace CyleRa.Pages
       {
          TemaStyle = await ConfigService.Get<TemaStyle>(Config.APP_TEMA);
 
-         ConfigTemas.TemaChanged += async () =>
-         {
-            TemaStyle = await ConfigService.Get<TemaStyle>(Config.APP_TEMA);
-         };
+         ConfigTemas.TemaChanged += CarregaTemaAtualEvent;
+      }
+
+      private async void CarregaTemaAtualEvent()
+      {
+         TemaStyle = await ConfigService.Get<TemaStyle>(Config.APP_TEMA);
       }
 
       private async Task ChangeFlyout()
@@ -378,6 +380,10 @@ namespace CyleRa.Pages
 
                   await OnFirstAppearingAsync();
                }
+               else
+               {
+                  await CarregaTemaAtual();
+               }
 
                await OnAppearingAsync();
             }
@@ -409,6 +415,13 @@ namespace CyleRa.Pages
 
             await OnAfterAppearingAsync();
          });
+      }
+
+      protected override void OnDisappearing()
+      {
+         base.OnDisappearing();
+
+         ConfigTemas.TemaChanged -= CarregaTemaAtualEvent;
       }
 
       protected virtual void DefineFocoInicial()
