@@ -121,7 +121,10 @@ namespace ObsaRio.Tests
             enviado["Id_EnderecoEntrega"] = "CE105-1"; // not the client's delivery address
             t.Servidores.Armazem().Gravar("pedido-fv", enviado);
             t.Entrar();
-            string tela = Fazer(t, Busca + "5002", "tap 5002 (FV5002)", "wait == Pedido 5002");
+            // A copy for a client with an overdue title: its credit notice closes, then the block's message, and the copy opens without the client.
+            Assert.Contains("parcela(s) vencida(s)", Fazer(t, Busca + "5001", "tap 5001 (FV5001)", "wait == Pedido 5001", "tap Opções", "answer Copiar pedido", "wait == Aviso"));
+            Assert.Contains("\"Cliente\":  (read-only)", Fazer(t, "back", "wait restrições de crédito", "answer Ok", "wait Novo Pedido"));
+            string tela = Fazer(t, "back", "answer Sim", "back", Busca + "5002", "tap 5002 (FV5002)", "wait == Pedido 5002");
             Assert.Contains("toolbar: [1] Opções", tela);
             Assert.Contains("picker \"Tipo do Pedido\": Venda (disabled)", tela);
             Assert.Contains("\"Quantidade\": 15 (disabled)", Fazer(t, "tap Itens"));

@@ -123,6 +123,7 @@ namespace ObsaRio.Views.Pedido
             IdPedidoCopia = pIdPedidoBase;
             Editar = false;
             SomenteLeitura = false;
+            SemLoadInicializacao = true; // the client's credit notice may open while the copy loads
         }
 
         /// <summary>A new order for a client, delivered at one of its addresses.</summary>
@@ -132,6 +133,7 @@ namespace ObsaRio.Views.Pedido
             IdEnderecoInicial = pIdEndereco;
             Editar = false;
             SomenteLeitura = false;
+            SemLoadInicializacao = true; // the client's credit notice may open while the order loads
         }
 
         protected override async Task OnInitAsync()
