@@ -167,9 +167,6 @@ namespace JaldaTo.Exceptions.RegistraValmelor
             {
                 StackTrace stackTrace = new StackTrace(pException, true);
 
-                string method = pException.TargetSite?.Name ?? "";
-                method = ExtractBracketed(method);
-
                 for (int i = 0; i < stackTrace.FrameCount; i++)
                 {
                     var stack = stackTrace.GetFrame(i);
@@ -180,7 +177,7 @@ namespace JaldaTo.Exceptions.RegistraValmelor
 
                     var classe = ExtractBracketed(stack?.GetMethod()?.ReflectedType?.FullName ?? "");
 
-                    method = ExtractBracketed(stack?.GetMethod()?.Name ?? "");
+                    var method = ExtractBracketed(stack?.GetMethod()?.Name ?? "");
 
                     if (!classe.IsEmpty() || !method.IsEmpty())
                     {
