@@ -3,12 +3,12 @@ namespace JaldaTo.Tasks
     public static class TaskUtil
     {
         /// <summary>Continues the caller on a thread-pool thread, with no synchronization context (off the UI thread).</summary>
-        public static async Task ChangeThread()
+        public static ThreadPoolAwaitable ChangeThread()
         {
-            await new ThreadPoolAwaitable();
+            return new ThreadPoolAwaitable();
         }
 
-        private readonly struct ThreadPoolAwaitable : System.Runtime.CompilerServices.ICriticalNotifyCompletion
+        public readonly struct ThreadPoolAwaitable : System.Runtime.CompilerServices.ICriticalNotifyCompletion
         {
             public ThreadPoolAwaitable GetAwaiter() => this;
             public bool IsCompleted => SynchronizationContext.Current == null && Thread.CurrentThread.IsThreadPoolThread;
