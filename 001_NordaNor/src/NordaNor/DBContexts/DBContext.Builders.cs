@@ -9,8 +9,7 @@ using System.Collections.ObjectModel;
 namespace NordaNor
 {
     /// <summary>
-    /// The part of the area context that the first commit lacked: the product attribute set and the
-    /// builders shared by the address and contact entities.
+    /// The area context's product attribute set and the builders shared by the address and contact entities.
     /// </summary>
     public partial class DBContext
     {
