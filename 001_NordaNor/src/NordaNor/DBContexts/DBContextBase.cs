@@ -54,9 +54,9 @@ namespace NordaNor
         {
             using (ICriticalSection semaforo = await source.EntityEntry.GetInternalEntityEntry().GetConcurrencyDetector().EnterCriticalSectionAsync())
             {
-                (source.CurrentValue)?.Cast<object>().ToList().ForEach(item => source.EntityEntry.Context.Entry(item).State = EntityState.Detached);
-                ((Microsoft.EntityFrameworkCore.ChangeTracking.CollectionEntry)source).CurrentValue = null;
-                ((Microsoft.EntityFrameworkCore.ChangeTracking.NavigationEntry)source).IsLoaded = false;
+                source.CurrentValue?.Cast<object>().ToList().ForEach(item => source.EntityEntry.Context.Entry(item).State = EntityState.Detached);
+                source.CurrentValue = null;
+                source.IsLoaded = false;
 
                 await source.LoadAsync(new CancellationToken());
             }
