@@ -254,7 +254,7 @@ namespace ObsaRio.Views.Pedido
                 case PedidoFVStatusEnum.FATURADO: return Color.FromRgb(135, 250, 148);
                 case PedidoFVStatusEnum.PARCIALMENTEFATURADO: return Color.FromRgb(250, 255, 148);
                 case PedidoFVStatusEnum.EMABERTO: default:
-                    return (Color)TemaStyle.CardBackgroundColor;
+                    return TemaStyle.CardBackgroundColor;
             }
         }
 
@@ -319,7 +319,7 @@ namespace ObsaRio.Views.Pedido
                                 new Label()
                                 {
                                     Text = "Pedido:",
-                                    TextColor = (Color)TemaStyle.PlaceholderColor,
+                                    TextColor = TemaStyle.PlaceholderColor,
                                     Padding = new Thickness(10, 0,0,0)
                                 }.SetFontSize(14).Row(1).Column(0),
                                 new Label()
@@ -330,7 +330,7 @@ namespace ObsaRio.Views.Pedido
                                 new Label()
                                 {
                                     Text = "Data:",
-                                    TextColor = (Color)TemaStyle.PlaceholderColor
+                                    TextColor = TemaStyle.PlaceholderColor
                                 }.SetFontSize(14).Row(1).Column(1),
                                 new Label()
                                 {
@@ -339,7 +339,7 @@ namespace ObsaRio.Views.Pedido
                                 new Label()
                                 {
                                     Text = "Total:",
-                                    TextColor = (Color)TemaStyle.PlaceholderColor
+                                    TextColor = TemaStyle.PlaceholderColor
                                 }.SetFontSize(14).Row(1).Column(2),
                                 new Label()
                                 {
@@ -348,7 +348,7 @@ namespace ObsaRio.Views.Pedido
                                 new Label()
                                 {
                                     Text = "Tipo:",
-                                    TextColor = (Color)TemaStyle.PlaceholderColor,
+                                    TextColor = TemaStyle.PlaceholderColor,
                                     Padding = new Thickness(0,0,10,0)
                                 }.SetFontSize(14).Row(1).Column(3),
                                 new Label()
@@ -467,7 +467,7 @@ namespace ObsaRio.Views.Pedido
                         new Label()
                         {
                             Text = pPedido.Id_ClienteNavigation?.Nome,
-                            TextColor = (Color)TemaStyle.TitleTextColor,
+                            TextColor = TemaStyle.TitleTextColor,
                             Padding = new Thickness(10, 10,10,0),
                             FontAttributes = FontAttributes.Bold,
                             LineBreakMode = LineBreakMode.NoWrap
@@ -475,7 +475,7 @@ namespace ObsaRio.Views.Pedido
                         new Label()
                         {
                             Text = "Código:",
-                            TextColor = (Color)TemaStyle.PlaceholderColor,
+                            TextColor = TemaStyle.PlaceholderColor,
                             Padding = new Thickness(10, 0,0,0)
                         }.SetFontSize(14).Row(1).Column(0),
                         new Label()
@@ -486,7 +486,7 @@ namespace ObsaRio.Views.Pedido
                         new Label()
                         {
                             Text = "Data:",
-                            TextColor = (Color)TemaStyle.PlaceholderColor,
+                            TextColor = TemaStyle.PlaceholderColor,
                             Padding = new Thickness(10, 0,0,0)
                         }.SetFontSize(14).Row(1).Column(1),
                         new Label()
@@ -497,7 +497,7 @@ namespace ObsaRio.Views.Pedido
                         new Label()
                         {
                             Text = "Total:",
-                            TextColor = (Color)TemaStyle.PlaceholderColor
+                            TextColor = TemaStyle.PlaceholderColor
                         }.SetFontSize(14).Row(1).Column(2),
                         new Label()
                         {
@@ -506,7 +506,7 @@ namespace ObsaRio.Views.Pedido
                         new Label()
                         {
                             Text = "Tipo:",
-                            TextColor = (Color)TemaStyle.PlaceholderColor,
+                            TextColor = TemaStyle.PlaceholderColor,
                             Padding = new Thickness(0,0,10,0)
                         }.SetFontSize(14).Row(1).Column(3),
                         new Label()

@@ -46,7 +46,7 @@ namespace ObsaRio.Views.Pedido
         
         public ObservableCollection<ProdutoVariacaoModel> Variacoes {
             set {
-                if (object.Equals((object) variacoes, (object) value)) return;
+                if (object.Equals(variacoes, value)) return;
                 
                 variacoes = value;
                 OnPropertyChanged(nameof(Variacoes));
@@ -59,7 +59,7 @@ namespace ObsaRio.Views.Pedido
         
         public ObservableCollection<PedidoFVItemVariacaoModel> ItemVariacoes {
             set {
-                if (object.Equals((object) itemVariacoes, (object) value)) return;
+                if (object.Equals(itemVariacoes, value)) return;
                 
                 itemVariacoes = value;
                 OnPropertyChanged(nameof(ItemVariacoes));
@@ -71,7 +71,7 @@ namespace ObsaRio.Views.Pedido
         
         public ObservableCollection<PedidoFVItemVariacaoModel> ItemVariacoesVisiveis {
             set {
-                if (object.Equals((object) itemVariacoesVisiveis, (object) value)) return;
+                if (object.Equals(itemVariacoesVisiveis, value)) return;
                 
                 itemVariacoesVisiveis = value;
                 OnPropertyChanged(nameof(ItemVariacoesVisiveis));
@@ -94,7 +94,7 @@ namespace ObsaRio.Views.Pedido
         
         public  ObservableCollection<string> IdTabelasPrecoLiberadas {
             set {
-                if (object.Equals((object) idTabelasPrecoLiberadas, (object) value)) return;
+                if (object.Equals(idTabelasPrecoLiberadas, value)) return;
                 
                 idTabelasPrecoLiberadas = value;
                 OnPropertyChanged(nameof(IdTabelasPrecoLiberadas));
@@ -106,7 +106,7 @@ namespace ObsaRio.Views.Pedido
         
         public PedidoFVItemModel PedidoItem {
             set {
-                if (object.Equals((object) pedidoItem, (object) value)) return;
+                if (object.Equals(pedidoItem, value)) return;
                 
                 pedidoItem = value;
                 OnPropertyChanged(nameof(PedidoItem));
@@ -118,7 +118,7 @@ namespace ObsaRio.Views.Pedido
         
         public PedidoFVModel Pedido {
             set {
-                if (object.Equals((object) pedido, (object) value)) return;
+                if (object.Equals(pedido, value)) return;
                 
                 pedido = value;
                 OnPropertyChanged(nameof(Pedido));
@@ -340,7 +340,7 @@ namespace ObsaRio.Views.Pedido
             get => buttonSalvar;
             private set
             {
-                if (object.Equals((object) buttonSalvar, (object) value))
+                if (object.Equals(buttonSalvar, value))
                     return;
                 
                 buttonSalvar = value;
