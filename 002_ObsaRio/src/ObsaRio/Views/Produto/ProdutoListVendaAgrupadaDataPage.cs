@@ -252,7 +252,7 @@ namespace ObsaRio.Views.Produto
         private async Task Ouvir()
         {
             string texto = await this.SpeechToText.StartSpeechToText("Deseja localizar qual produto?");
-            if (JaldaTo.ObjectExtension.IsEmpty<string>(texto))
+            if (texto.IsEmpty())
                 return;
 
             this.TextoPesquisa = texto;
@@ -306,7 +306,7 @@ namespace ObsaRio.Views.Produto
                 Margin = new Thickness(5, 5, 5, 5),
                 Padding = 0
             };
-            StackLayout pLayout = new StackLayout
+            StackLayout layout = new StackLayout
             {
                 Padding = new Thickness(0, 5, 0, 5),
             };
@@ -438,10 +438,10 @@ namespace ObsaRio.Views.Produto
                         }
                     }
 
-                    pLayout.Children.Add(grdLayout);
+                    layout.Children.Add(grdLayout);
                 }
 
-            frame.Content = pLayout;
+            frame.Content = layout;
             return frame;
         }
 
@@ -460,7 +460,7 @@ namespace ObsaRio.Views.Produto
         protected async Task SelecionarProdutoPorData(string pTexto = "")
         {
             pTexto = pTexto.ToUpper().Trim();
-            var listAux = new List<ProdutoPorDataPedido>();
+            var produtosPorData = new List<ProdutoPorDataPedido>();
 
             IEnumerable<PedidoFVModel> pedidos;
 
@@ -480,50 +480,50 @@ namespace ObsaRio.Views.Produto
 
             if (pedidos.Any())
             {
-                foreach (var item1 in pedidos)
+                foreach (var pedido in pedidos)
                 {
                     var itensPedido = new List<ProdutoPorDataPedidoItem>();
 
                     //Itens
-                    foreach (var item2 in item1.Itens)
+                    foreach (var itemPedido in pedido.Itens)
                     {
                         if (string.IsNullOrEmpty(pTexto) ||
-                                item2.Id_ProdutoNavigation != null &&
-                                (item2.Id_ProdutoNavigation.Descricao.ToUpper().Contains(pTexto) ||
-                                    item2.Id_ProdutoNavigation.Id == pTexto ||
-                                    item2.Id_ProdutoNavigation.CodigoBarras.Contains(pTexto)))
+                                itemPedido.Id_ProdutoNavigation != null &&
+                                (itemPedido.Id_ProdutoNavigation.Descricao.ToUpper().Contains(pTexto) ||
+                                    itemPedido.Id_ProdutoNavigation.Id == pTexto ||
+                                    itemPedido.Id_ProdutoNavigation.CodigoBarras.Contains(pTexto)))
                         {
-                            var contemProdutoNaTabela = produtosQueConstamTabelaPreco.Any(i => i.Id_Produto == item2.Id_Produto);
+                            var contemProdutoNaTabela = produtosQueConstamTabelaPreco.Any(i => i.Id_Produto == itemPedido.Id_Produto);
 
                             itensPedido.Add(new ProdutoPorDataPedidoItem
                             {
-                                Id = item2.Id,
-                                Id_Produto = item2.Id_Produto,
-                                Id_TabelaPreco = item2.TabelaPreco.Id_TabelaPreco,
-                                Quantidade = item2.Quantidade,
-                                ValorUnitario = item2.ValorUnitario,
-                                Ipi = item2.Ipi != null ? item2.Ipi.Aliquota : 0,
-                                ST = item2.ST != null ? item2.ST.Aliquota : 0,
-                                DescontoAcrescimo = item2.DescontoAcrescimo,
-                                ValorTotalLiquido = item2.ValorTotalLiquido,
-                                Descricao = item2.Id_ProdutoNavigation?.Descricao ?? "PRODUTO " + item2.Id_Produto + " NÃO LOCALIZADO",
-                                Embalagem = item2.Id_ProdutoNavigation?.Embalagem ?? "",
-                                Ativo = item2.Id_ProdutoNavigation != null && (contemProdutoNaTabela && item2.Id_ProdutoNavigation.Ativo),
+                                Id = itemPedido.Id,
+                                Id_Produto = itemPedido.Id_Produto,
+                                Id_TabelaPreco = itemPedido.TabelaPreco.Id_TabelaPreco,
+                                Quantidade = itemPedido.Quantidade,
+                                ValorUnitario = itemPedido.ValorUnitario,
+                                Ipi = itemPedido.Ipi != null ? itemPedido.Ipi.Aliquota : 0,
+                                ST = itemPedido.ST != null ? itemPedido.ST.Aliquota : 0,
+                                DescontoAcrescimo = itemPedido.DescontoAcrescimo,
+                                ValorTotalLiquido = itemPedido.ValorTotalLiquido,
+                                Descricao = itemPedido.Id_ProdutoNavigation?.Descricao ?? "PRODUTO " + itemPedido.Id_Produto + " NÃO LOCALIZADO",
+                                Embalagem = itemPedido.Id_ProdutoNavigation?.Embalagem ?? "",
+                                Ativo = itemPedido.Id_ProdutoNavigation != null && (contemProdutoNaTabela && itemPedido.Id_ProdutoNavigation.Ativo),
                             });
                         }
                     }
 
                     if (itensPedido.Count > 0)
-                        listAux.Add(new ProdutoPorDataPedido
+                        produtosPorData.Add(new ProdutoPorDataPedido
                         {
-                            Id = item1.PedidoPendente ? item1.CodigoInterno : item1.Id,
-                            dataPedido = item1.DateCreated.ToString("dd'/'MM'/'yyyy"),
+                            Id = pedido.PedidoPendente ? pedido.CodigoInterno : pedido.Id,
+                            dataPedido = pedido.DateCreated.ToString("dd'/'MM'/'yyyy"),
                             produtoPorDataItems = itensPedido
                         });
                 }
             }
 
-            this.ProdutoPorData = listAux.ToObservableCollection();
+            this.ProdutoPorData = produtosPorData.ToObservableCollection();
         }
 
         public void SetOnClickProduto(Func<ProdutoPorDataPedidoItem, Task> pAddPedidoProdutoEvent)
