@@ -73,7 +73,7 @@ namespace ObsaRio.Components
 
         private Func<IGrouping<string, TabelaPrecoProdutoModel>, Task> TabelaPrecoAlteradaEvent = (e) => Task.CompletedTask;
 
-        public CardItemVariacaoComponent(IBasePage pPage, PedidoFVItemModel pItem, PedidoFVModel pPedido, bool pEditar, System.Collections.ObjectModel.ObservableCollection<string> pIdsTabelasPrecoLiberadas, bool NaoAlterarQuantidade = false, bool pPaginaVariacao = false)
+        public CardItemVariacaoComponent(IBasePage pPage, PedidoFVItemModel pItem, PedidoFVModel pPedido, bool pEditar, System.Collections.ObjectModel.ObservableCollection<string> pIdsTabelasPrecoLiberadas, bool pNaoAlterarQuantidade = false, bool pPaginaVariacao = false)
         {
             this.ServiceProvider = pPage.ServiceProvider;
             this.PaginaAtual = pPage;
@@ -82,7 +82,7 @@ namespace ObsaRio.Components
             this.ItemPedidoService = ServiceProvider.GetRequiredService<ItemPedidoFVService>();
             this.ProdutoService = ServiceProvider.GetRequiredService<ProdutoService>();
             this.ConfigService = ServiceProvider.GetRequiredService<ConfigService>();
-            this.NaoAlterarQuantidade = NaoAlterarQuantidade;
+            this.NaoAlterarQuantidade = pNaoAlterarQuantidade;
             Pedido = pPedido;
             this.PermiteEditar = pEditar;
             IdsTabelasPrecoLiberadas = pIdsTabelasPrecoLiberadas;
@@ -94,16 +94,16 @@ namespace ObsaRio.Components
 
         public async Task<string> GetDescricaoProduto(PedidoFVItemModel pItem)
         {
-            ProdutoModel? Produto = await DbContextFactory.NewDBContext().Produto.GetAsync(pItem.Id_Produto);
-            return Produto == null ? "PRODUTO " + pItem.Id_Produto + " NÃO LOCALIZADO" : Produto?.Descricao.Trim() + (!string.IsNullOrEmpty(Produto?.Embalagem) ? " " + Produto?.Embalagem.Trim() : "");
+            ProdutoModel? produto = await DbContextFactory.NewDBContext().Produto.GetAsync(pItem.Id_Produto);
+            return produto == null ? "PRODUTO " + pItem.Id_Produto + " NÃO LOCALIZADO" : produto?.Descricao.Trim() + (!string.IsNullOrEmpty(produto?.Embalagem) ? " " + produto?.Embalagem.Trim() : "");
         }
 
         private async Task<System.Collections.ObjectModel.ObservableCollection<IGrouping<string, TabelaPrecoProdutoModel>>> GetPrecosProduto(PedidoFVItemModel pItem)
         {
-            System.Collections.ObjectModel.ObservableCollection<IGrouping<string, TabelaPrecoProdutoModel>> PrecosGrouped = await ItemPedidoService.GetPrecosProdutoAgrupado(pItem.Id_Produto, IdsTabelasPrecoLiberadas);
-            if (!PrecosGrouped.Any(p => p.Key == pItem.TabelaPreco.Id_TabelaPreco))
-                pItem.TabelaPreco.Id_TabelaPreco = PrecosGrouped.FirstOrDefault()?.Key;
-            return PrecosGrouped;
+            System.Collections.ObjectModel.ObservableCollection<IGrouping<string, TabelaPrecoProdutoModel>> precosAgrupados = await ItemPedidoService.GetPrecosProdutoAgrupado(pItem.Id_Produto, IdsTabelasPrecoLiberadas);
+            if (!precosAgrupados.Any(p => p.Key == pItem.TabelaPreco.Id_TabelaPreco))
+                pItem.TabelaPreco.Id_TabelaPreco = precosAgrupados.FirstOrDefault()?.Key;
+            return precosAgrupados;
         }
 
         private async Task<string> GetDescricaoComboTabelaPreco(IGrouping<string, TabelaPrecoProdutoModel> pPrecoProduto)
@@ -204,11 +204,11 @@ namespace ObsaRio.Components
                             {
                                 ProdutoModel? produto = await DbContextFactory.NewDBContext().Produto.GetAsync(pItem.Id_Produto);
 
-                                var ci = produto?.CodigoInterno;
+                                var codigoInterno = produto?.CodigoInterno;
 
                                 ProdutoModel? produtoSku = await DbContextFactory.NewDBContext().Produto.GetAsync(pItem.Id_Produto);
 
-                                return "Código Interno: " + ci + " SKU: " + produtoSku?.CodigoBarras;
+                                return "Código Interno: " + codigoInterno + " SKU: " + produtoSku?.CodigoBarras;
 
                             }).Row(0).Column(1),
                             new ReloadView().Row(1).Column(1).Bind(this,c=>c.Pedido.Id_CondicaoPagamento,BindingMode.Default,ReloadView.ReloadProperty).Bind(pItem,c=>c.TabelaPreco.Id_TabelaPreco,BindingMode.Default,ReloadView.ReloadProperty).Bind(this,c=>c.IdsTabelasPrecoLiberadas.Count,BindingMode.Default,ReloadView.ReloadProperty).SetContent(()=>new PickerTyped<IGrouping<string, TabelaPrecoProdutoModel>>()
