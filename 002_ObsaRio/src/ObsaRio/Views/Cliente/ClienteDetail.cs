@@ -19,7 +19,6 @@ using System.Linq;
 using NordaNor;
 using Microsoft.EntityFrameworkCore;
 using TaldaNo.Pessoas;
-using Country = TaldaNo.Enderecos.EstadoEnum;
 using TaldaNo.Enderecos;
 using Xamarin.CommunityToolkit.Markup;
 using JaldaTo.Utils.HttpClients;
@@ -107,7 +106,7 @@ namespace ObsaRio.Views.Cliente
 
         private string IdCliente = null;
 
-        private Dictionary<Country, ObservableCollection<CidadeModel>> cidadesPorEstado = new Dictionary<Country, ObservableCollection<CidadeModel>>();
+        private Dictionary<EstadoEnum, ObservableCollection<CidadeModel>> cidadesPorEstado = new Dictionary<EstadoEnum, ObservableCollection<CidadeModel>>();
         private List<CidadeModel> cidades = new List<CidadeModel>();
 
         public ClienteDetail(ClienteService pClienteService, ClienteRepresentanteService pClienteRepresenanteService, IServiceProvider pServiceProvider) : base(pServiceProvider)
@@ -444,7 +443,7 @@ namespace ObsaRio.Views.Cliente
         };
         #endregion
         
-        public Dictionary<Country, ObservableCollection<CidadeModel>> CidadesPorEstado
+        public Dictionary<EstadoEnum, ObservableCollection<CidadeModel>> CidadesPorEstado
         {
             get => cidadesPorEstado;
             set
