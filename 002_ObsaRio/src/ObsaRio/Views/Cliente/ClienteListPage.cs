@@ -65,15 +65,15 @@ namespace ObsaRio.Views.Cliente
                 return;
             }
 
-            var ClienteDetail = PageFactory.GetPage<ClienteDetail>();
-            await ClienteDetail.Carregar(pCliente.Id);
-            await ClienteDetail.Show();
+            var clienteDetail = PageFactory.GetPage<ClienteDetail>();
+            await clienteDetail.Carregar(pCliente.Id);
+            await clienteDetail.Show();
         }
 
         async Task GoIncludeCliente()
         {
-            var ClienteDetail = PageFactory.GetPage<ClienteDetail>();
-            await ClienteDetail.Show();
+            var clienteDetail = PageFactory.GetPage<ClienteDetail>();
+            await clienteDetail.Show();
         }
 
         async Task OnItemListLongTapped(string pIdCliente)
@@ -198,8 +198,8 @@ namespace ObsaRio.Views.Cliente
         { 
             if (pTexto != null) 
             { 
-                var Db = DBContextFactory.NewDBContext(); 
-                Clientes = await Db.Cliente.QueryListaClientes(pTexto).ToObservableCollectionAsync(); 
+                var dbContext = DBContextFactory.NewDBContext(); 
+                Clientes = await dbContext.Cliente.QueryListaClientes(pTexto).ToObservableCollectionAsync(); 
                 if (!Clientes.Any()) 
                     Alert.DisplayToast("Nenhum cadastro foi localizado utilizando este filtro!"); 
             } 
@@ -207,12 +207,12 @@ namespace ObsaRio.Views.Cliente
 
         async Task Ouvir()
         {
-            var pedido = await SpeechToText.StartSpeechToText("Deseja localizar qual cliente?");
+            var texto = await SpeechToText.StartSpeechToText("Deseja localizar qual cliente?");
 
-            if (!pedido.IsEmpty())
+            if (!texto.IsEmpty())
             {
-                TextoPesquisa = pedido;
-                await FiltraCliente(pedido);
+                TextoPesquisa = texto;
+                await FiltraCliente(texto);
             }
         }
 
