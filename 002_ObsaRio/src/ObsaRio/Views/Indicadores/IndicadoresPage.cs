@@ -67,12 +67,12 @@ namespace ObsaRio.Views.Indicadores
         protected override async Task OnInitAsync()
         {
             await this.LoadingPopup.OpenLoadPopup(this.GuidLoadingNavigation);
-            var AuthService = await this.ConfigService
+            var login = await this.ConfigService
                     .Get<LoginApiModel>(Config.AUTHENTICACAO_LOGIN, false);
 
-            if (AuthService != null)
+            if (login != null)
             {
-                this.Token = AuthService.Token ?? "";
+                this.Token = login.Token ?? "";
             }
 
             this.UrlAPI = await this.ConfigService
