@@ -59,10 +59,10 @@ namespace ObsaRio.Services
 
         private async Task VerificarPrimeiraSincronizacao()
         {
-            var aux = DBContextFactory.NewDBContext();
-            var clientes = await aux.Cliente.AnyAsync();
+            var dbContext = DBContextFactory.NewDBContext();
+            var possuiClientes = await dbContext.Cliente.AnyAsync();
 
-            if (!clientes)
+            if (!possuiClientes)
             {
                 await ChamaSincronizacao();
             }
