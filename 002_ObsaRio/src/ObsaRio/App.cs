@@ -16,7 +16,7 @@ namespace ObsaRio
 
         protected override Type ConfigureApplication(IServiceCollection serviceCollection)
         {
-            ObsaRio.Configuration.ConfiguracaoInjecaoDependencia.ConfigurarObsaRio(serviceCollection);
+            serviceCollection.ConfigurarObsaRio();
             return typeof(MainPage);
         }
     }
