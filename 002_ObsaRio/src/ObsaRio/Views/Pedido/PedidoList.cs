@@ -92,8 +92,8 @@ namespace ObsaRio.Views.Pedido
             int? tempoMaximoSemSincronizar = await ConfigService.Get<int>(Config.FV_TEMPO_MAXIMO_SEM_SINCRONIZAR);
             if (ultimaSinc != null)
             {
-                var d = DateTime.Now - ultimaSinc;
-                if (tempoMaximoSemSincronizar > 0 && d.Value.TotalHours >= tempoMaximoSemSincronizar)
+                var intervalo = DateTime.Now - ultimaSinc;
+                if (tempoMaximoSemSincronizar > 0 && intervalo.Value.TotalHours >= tempoMaximoSemSincronizar)
                 {
                     await Alert.DisplayAlert("ATENÇÃO", $"Não é permitido incluir e alterar pedidos sem ter sincronizado por {tempoMaximoSemSincronizar} horas.", "OK");
                     PermiteAdicionar = false;
