@@ -446,9 +446,9 @@ namespace ObsaRio.Views.Pedido
             string descricao = $"{produto.CodigoInterno} - {produto.Descricao?.Trim()}" + (produto.Embalagem.IsEmpty() ? "" : " " + produto.Embalagem.Trim());
             if (!pItem.Id_Variacao.IsEmpty())
             {
-                var variacao = ServiceProvider.GetService(typeof(ProdutoVariacaoService)) as ProdutoVariacaoService;
-                if (variacao != null)
-                    descricao += " - " + await variacao.GetDecricaoVariacao(pItem.Id_Variacao);
+                var variacaoService = ServiceProvider.GetService(typeof(ProdutoVariacaoService)) as ProdutoVariacaoService;
+                if (variacaoService != null)
+                    descricao += " - " + await variacaoService.GetDecricaoVariacao(pItem.Id_Variacao);
             }
 
             return descricao;
