@@ -15,7 +15,7 @@ namespace ObsaRio.Views
         private readonly FileService FileService;
 
         private HtmlWebViewSource _webViewSource = new HtmlWebViewSource();
-        public HtmlWebViewSource webView
+        public HtmlWebViewSource WebViewSource
         {
             get { return _webViewSource; }
             set
@@ -38,7 +38,7 @@ namespace ObsaRio.Views
             string Html = await ConfigService.Get<string>(Config.FV_PAGINA_INICIAL, false);
             if(!Html.IsEmpty())
             {
-                webView.Html = Html;
+                WebViewSource.Html = Html;
             }
             else
             {
@@ -47,7 +47,7 @@ namespace ObsaRio.Views
                 using (var reader = new StreamReader(stream))
                 {
                     var text = await reader.ReadToEndAsync();
-                    webView.Html = text.Replace("[logo]", "splash_logo.png");
+                    WebViewSource.Html = text.Replace("[logo]", "splash_logo.png");
                     Console.WriteLine(text);
                 }
             }
@@ -58,7 +58,7 @@ namespace ObsaRio.Views
             Title = "Página Inicial";
             Content = new Frame
             {
-                Content = new WebView { Source = this.webView }
+                Content = new WebView { Source = this.WebViewSource }
             };
         }
     }
