@@ -396,17 +396,17 @@ namespace ObsaRio.Views.Produto
                         grdLayout.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
                         string percentualDescontoAcrescimo = produto.DescontoAcrescimo > 0 ? "%Acrescimo" : "%Desconto";
                         Label lblDescontoAcrescimo = new Label { Text = percentualDescontoAcrescimo, TextColor = Color.Gray, VerticalOptions = LayoutOptions.Start, Padding = 0, Margin = 0, FontSize = 10 };
-                        Label lblVenda = new Label { Text = "%IPI", TextColor = Color.Gray, VerticalOptions = LayoutOptions.Start, Padding = 0, Margin = 0, FontSize = 10 };
-                        Label lblCompra = new Label { Text = "%ST", TextColor = Color.Gray, VerticalOptions = LayoutOptions.Start, Padding = 0, Margin = 0, FontSize = 10 };
+                        Label lblIpi = new Label { Text = "%IPI", TextColor = Color.Gray, VerticalOptions = LayoutOptions.Start, Padding = 0, Margin = 0, FontSize = 10 };
+                        Label lblST = new Label { Text = "%ST", TextColor = Color.Gray, VerticalOptions = LayoutOptions.Start, Padding = 0, Margin = 0, FontSize = 10 };
                         Label lblValorFinal = new Label { Text = "Total Líquido", TextColor = Color.Gray, VerticalOptions = LayoutOptions.Start, Padding = 0, Margin = 0, FontSize = 10 };
 
                         grdLayout.Children.Add(lblDescontoAcrescimo, 1, linha);
-                        grdLayout.Children.Add(lblVenda, 3, linha);
-                        grdLayout.Children.Add(lblCompra, 4, linha);
+                        grdLayout.Children.Add(lblIpi, 3, linha);
+                        grdLayout.Children.Add(lblST, 4, linha);
                         grdLayout.Children.Add(lblValorFinal, 6, linha);
                         Grid.SetColumnSpan(lblDescontoAcrescimo, 2);
-                        Grid.SetColumnSpan(lblVenda, 1);
-                        Grid.SetColumnSpan(lblCompra, 1);
+                        Grid.SetColumnSpan(lblIpi, 1);
+                        Grid.SetColumnSpan(lblST, 1);
                         Grid.SetColumnSpan(lblValorFinal, 3);
 
                         //Quarta Linha
