@@ -68,8 +68,7 @@ namespace ObsaRio.Views.RecursosDiversos
             {
                 Token = login.Token ?? "";
             }
-            var urlApi = await ConfigService.Get<string>(Config.GERAL_URL_API, false);
-            UrlAPI = urlApi;
+            UrlAPI = await ConfigService.Get<string>(Config.GERAL_URL_API, false);
             var urlBuilder = new UriBuilder(UrlAPI);
             var path = await ConfigService.Get<string>(Config.FV_URL_RECURSOS_DIVERSOS, false);
             var uri = HttpUtil.SetPath(urlBuilder, path ?? "");
