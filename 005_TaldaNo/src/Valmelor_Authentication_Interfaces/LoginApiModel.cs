@@ -1,6 +1,6 @@
 using JaldaTo.Reflection;
 
-// The company's authentication DTOs (their own library, absent from the first commit): what the app sends and receives at login.
+// The company's authentication DTOs (their own library): what the app sends and receives at login.
 namespace Valmelor_Authentication_Interfaces
 {
     /// <summary>Login request (user, password, area) and, from the server, the logged session (token, user, company).</summary>
