@@ -18,7 +18,6 @@ namespace TaldaNo.Pessoas
             set
             {
                 if (string.Equals(_id, value, StringComparison.Ordinal)) return;
-#nullable disable
                 _id = value;
                 base.OnPropertyChanged(nameof(IModelo.Id));
                 OnPropertyChanged();
@@ -32,7 +31,6 @@ namespace TaldaNo.Pessoas
             set
             {
                 if (string.Equals(_nome, value, StringComparison.Ordinal)) return;
-#nullable disable
                 _nome = value;
                 OnPropertyChanged();
             }
@@ -57,7 +55,6 @@ namespace TaldaNo.Pessoas
             set
             {
                 if (string.Equals(_telefone, value, StringComparison.Ordinal)) return;
-#nullable disable
                 _telefone = value;
                 OnPropertyChanged();
             }
@@ -70,7 +67,6 @@ namespace TaldaNo.Pessoas
             set
             {
                 if (string.Equals(_celular, value, StringComparison.Ordinal)) return;
-#nullable disable
                 _celular = value;
                 OnPropertyChanged();
             }
@@ -83,7 +79,6 @@ namespace TaldaNo.Pessoas
             set
             {
                 if (string.Equals(_setor, value, StringComparison.Ordinal)) return;
-#nullable disable
                 _setor = value;
                 OnPropertyChanged();
             }
@@ -135,7 +130,6 @@ namespace TaldaNo.Pessoas
             set
             {
                 if (string.Equals(_id_Pessoa, value, StringComparison.Ordinal)) return;
-#nullable disable
                 _id_Pessoa = value;
                 OnPropertyChanged();
             }

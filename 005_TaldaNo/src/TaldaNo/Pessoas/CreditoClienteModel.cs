@@ -12,7 +12,6 @@ namespace TaldaNo.Pessoas
             set
             {
                 if (string.Equals(_mensagem, value, StringComparison.Ordinal)) return;
-#nullable disable
                 _mensagem = value;
                 OnPropertyChanged();
             }

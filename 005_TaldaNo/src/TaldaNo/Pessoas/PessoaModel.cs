@@ -16,7 +16,6 @@ namespace TaldaNo.Pessoas
             set
             {
                 if (string.Equals(_id, value, StringComparison.Ordinal)) return;
-#nullable disable
                 _id = value;
                 base.OnPropertyChanged(nameof(IModelo.Id));
                 OnPropertyChanged();
@@ -30,7 +29,6 @@ namespace TaldaNo.Pessoas
             set
             {
                 if (string.Equals(_nome, value, StringComparison.Ordinal)) return;
-#nullable disable
                 _nome = value;
                 OnPropertyChanged();
             }
@@ -43,7 +41,6 @@ namespace TaldaNo.Pessoas
             set
             {
                 if (string.Equals(_fantasia, value, StringComparison.Ordinal)) return;
-#nullable disable
                 _fantasia = value;
                 OnPropertyChanged();
             }
@@ -107,7 +104,6 @@ namespace TaldaNo.Pessoas
             set
             {
                 if (string.Equals(_documento, value, StringComparison.Ordinal)) return;
-#nullable disable
                 _documento = value;
                 OnPropertyChanged(nameof(DocumentoComMascara));
                 OnPropertyChanged();
@@ -121,7 +117,6 @@ namespace TaldaNo.Pessoas
             set
             {
                 if (string.Equals(_documento2, value, StringComparison.Ordinal)) return;
-#nullable disable
                 _documento2 = value;
                 OnPropertyChanged(nameof(Documento2ComMascara));
                 OnPropertyChanged();

@@ -48,7 +48,6 @@ namespace TaldaNo.Pessoas
             set
             {
                 if (string.Equals(_id, value, StringComparison.Ordinal)) return;
-#nullable disable
                 _id = value;
                 OnPropertyChanged();
             }
@@ -61,7 +60,6 @@ namespace TaldaNo.Pessoas
             set
             {
                 if (string.Equals(_id_TabelaPreco, value, StringComparison.Ordinal)) return;
-#nullable disable
                 _id_TabelaPreco = value;
                 OnPropertyChanged();
             }
@@ -74,7 +72,6 @@ namespace TaldaNo.Pessoas
             set
             {
                 if (string.Equals(_id_Representante, value, StringComparison.Ordinal)) return;
-#nullable disable
                 _id_Representante = value;
                 OnPropertyChanged();
             }

@@ -14,7 +14,6 @@ namespace TaldaNo.Pessoas
             set
             {
                 if (string.Equals(_login, value, StringComparison.Ordinal)) return;
-#nullable disable
                 _login = value;
                 OnPropertyChanged();
             }
@@ -39,7 +38,6 @@ namespace TaldaNo.Pessoas
             set
             {
                 if (string.Equals(_fotoUsuario, value, StringComparison.Ordinal)) return;
-#nullable disable
                 _fotoUsuario = value;
                 OnPropertyChanged();
             }
@@ -52,7 +50,6 @@ namespace TaldaNo.Pessoas
             set
             {
                 if (string.Equals(_imagemPlanoFundo, value, StringComparison.Ordinal)) return;
-#nullable disable
                 _imagemPlanoFundo = value;
                 OnPropertyChanged();
             }
@@ -65,7 +62,6 @@ namespace TaldaNo.Pessoas
             set
             {
                 if (string.Equals(_id_Representante, value, StringComparison.Ordinal)) return;
-#nullable disable
                 _id_Representante = value;
                 OnPropertyChanged();
             }
