@@ -11,7 +11,7 @@ namespace TaldaNo.Enderecos
     {
         private string _id;
 
-        public new string Id
+        public string Id
         {
             get => _id;
             set

@@ -13,7 +13,7 @@ namespace TaldaNo.ConferenciaEntrega.Models
         }
 
         private string _id = "";
-        public new string Id
+        public string Id
         {
             get => _id;
             set
