@@ -75,12 +75,12 @@ namespace TaldaNo.Pedidos
 
         public decimal? IndiceReajustePreco
         {
-            get { return IdcReajustePreco; }
+            get { return _IndiceReajustePreco; }
             set
             {
-                if( Nullable.Equals( this.IdcReajustePreco, value ) ) return;
+                if( Nullable.Equals( this._IndiceReajustePreco, value ) ) return;
         
-                this.IdcReajustePreco = value;
+                this._IndiceReajustePreco = value;
                 this.OnPropertyChanged( nameof( this.IndiceReajustePreco ) );
             }
         }
@@ -91,6 +91,6 @@ namespace TaldaNo.Pedidos
         private DateTime? _DateUpdated;
         private bool _PagamentoAvista;
         private bool _Ativo = true;
-        private decimal? IdcReajustePreco;
+        private decimal? _IndiceReajustePreco;
     }
 }
