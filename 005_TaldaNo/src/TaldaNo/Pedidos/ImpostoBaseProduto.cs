@@ -68,7 +68,7 @@ namespace TaldaNo.Pedidos
             if( pValorTotal > 0 )
             {
                 decimal? aValorAliquota =  pValorSt / pValorTotal;
-                decimal? aAliquota = (decimal)aCemPorcento * aValorAliquota ;
+                decimal? aAliquota = aCemPorcento * aValorAliquota ;
 
                 return Math.Round( aAliquota.GetValueOrDefault(), 2 );
             }
