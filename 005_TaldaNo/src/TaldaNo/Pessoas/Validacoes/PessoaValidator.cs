@@ -55,9 +55,7 @@ namespace TaldaNo.Pessoas.Validacoes
                 .RuleFor( x => x.Documento )
                 .Must( ( pessoa, documento ) =>
                 {
-                    bool aResult = CnpjCpf.Validar( documento );
-
-                    return aResult;
+                    return CnpjCpf.Validar( documento );
                 } )
                 .WithMessage( "O documento informado não é um CPF / CNPJ válido" );
         }
