@@ -158,8 +158,7 @@ public  static class Crypto
         // 256 bits = 256/8 = 32 bytes.
         // base64 8 characters represents 6 bytes.
         // 32 bytes * 8 = 256 / 6 = (42+2/3)  = arredonda pra 44
-        // Mended: the legacy key was 8 zero bytes ("AAAAAAAAAAA="), a DES weak key that .NET refuses
-        // (CryptographicException); a fixed key that is not weak stands in its place.
+        // The legacy DES key must not be a weak key (such as 8 zero bytes), which .NET refuses.
         return legacy
             ? Convert.FromBase64String("AQIDBAUGBwg=")
             : Convert.FromBase64String("AAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAA=");

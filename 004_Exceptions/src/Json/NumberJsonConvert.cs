@@ -46,7 +46,7 @@ namespace JaldaTo.Json {
                 }
             }
 
-            // Gap filled: the first commit lacked Write (CS0534). Numbers are written as JSON numbers;
+            // Numbers are written as JSON numbers;
             // a double/float that is not finite (NaN, Infinity) has no JSON number form and is written as a string.
             public override void Write(Utf8JsonWriter writer, T value, JsonSerializerOptions options) {
                 switch (value) {

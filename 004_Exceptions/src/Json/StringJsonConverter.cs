@@ -28,8 +28,7 @@ namespace JaldaTo.Json {
         }
 
         public override void Write(Utf8JsonWriter writer, string value, JsonSerializerOptions options) {
-            // Mended: skipping the value here left a property name without a value (invalid JSON);
-            // a converter cannot drop the property, so the text is always written.
+            // A converter cannot drop the property, so the text is always written.
             writer.WriteStringValue(value);
         }
     }

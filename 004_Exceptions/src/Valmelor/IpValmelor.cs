@@ -50,8 +50,7 @@ namespace JaldaTo.Valmelor
 			}
 
 
-			// Mended: the fallback was "http://fornecedor-adm.example", which the portal client turned into
-			// "http://http://fornecedor-adm.example:81"; it is a host name like the other answers.
+			// The fallback is a host name like the other answers: the portal client adds the scheme and port.
 			if (blError || string.IsNullOrEmpty(sIP))
 				sIP = "fornecedor-adm.example";
 
@@ -62,7 +61,7 @@ namespace JaldaTo.Valmelor
 		public static async Task<string> ArquivoIPValmelor()
 		{
 			string sIPLocal = "";
-			// Mended: the path was built with a literal backslash (Windows only); IP.txt sits in the program folder.
+			// IP.txt sits in the program folder.
 			string sArqLocal = System.IO.Path.Combine(JaldaTo.Utils.ProgramUtil.GetPathProgram(), "IP.txt");
 
 			if (await FileAsync.ExistsAsync(sArqLocal))

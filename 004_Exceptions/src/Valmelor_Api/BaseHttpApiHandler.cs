@@ -69,7 +69,7 @@ namespace JaldaTo.Valmelor_Api
 			if (!response.IsSuccessStatusCode)
 			{
 				// Ler exceção retornada pelo WEB API
-				// Mended: a body that is not the API's exception JSON (plain text, HTML) made ReadAs throw a JsonException.
+				// A body that is not the API's exception JSON (plain text, HTML) makes ReadAs throw a JsonException.
 				HttpException httpException = null;
 				try
 				{
@@ -81,7 +81,7 @@ namespace JaldaTo.Valmelor_Api
 				if (httpException != null && httpException.CustomMessage.IsEmpty())
 					httpException = null;
 				httpException ??= await HttpException.CreateInstance(response);
-				// Mended: the API's exception JSON has no Request: without it a refused login (401) was taken for an expired session.
+				// The API's exception JSON has no Request: without it a refused login (401) would be taken for an expired session.
 				if (httpException.Request.IsEmpty())
 					httpException.Request = request.RequestUri?.ToString() ?? "";
 				if (httpException.StatusCode == 0 || httpException.StatusCode == 400)
