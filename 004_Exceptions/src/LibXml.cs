@@ -43,8 +43,7 @@ namespace JaldaTo
         public static T XmlDeserialize<T>(this string value)
         {
             object obj;
-            var stringXml = value;
-            using (MemoryStream memoryStream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(stringXml)))
+            using (MemoryStream memoryStream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(value)))
             {
                 XmlSerializer xmlSerializer = new System.Xml.Serialization.XmlSerializer(typeof(T));
                 obj = xmlSerializer.Deserialize(memoryStream);

@@ -21,16 +21,15 @@ public  static class Crypto
         
     public static async Task<string> ToBase64(Stream pStream)
     {
-        var b = await pStream.ToArray();
-        var byteArray = b;
+        var byteArray = await pStream.ToArray();
         return await Task.Run(() => Convert.ToBase64String(byteArray));
     }
 
     public static async Task<string> FromBase64ToString(string pBase64)
     {
-        var byteConvertido = new UTF8Encoding();
-        var b = await FromBase64(pBase64);
-        return byteConvertido.GetString(b);
+        var encoding = new UTF8Encoding();
+        var bytes = await FromBase64(pBase64);
+        return encoding.GetString(bytes);
     }
 
     public static async Task<byte[]> FromBase64(string pBase64)

@@ -33,12 +33,10 @@ public static class SymmetricCrypto
         var crypted = await Encrypt(encryptor, texto);
         if (fixedIV == null)
         {
-            var originalBuffer = crypted;
-            var texto1 = originalBuffer;
-            var cryptedBuffer2 = new byte[iv.Length + crypted.Length];
-            BlockCopy(iv, 0, cryptedBuffer2, 0, iv.Length);
-            BlockCopy(texto1, 0, cryptedBuffer2, iv.Length, texto1.Length);
-            crypted = cryptedBuffer2;
+            var cryptedBuffer = new byte[iv.Length + crypted.Length];
+            BlockCopy(iv, 0, cryptedBuffer, 0, iv.Length);
+            BlockCopy(crypted, 0, cryptedBuffer, iv.Length, crypted.Length);
+            crypted = cryptedBuffer;
         }
 
         return crypted;
@@ -93,10 +91,10 @@ public static class SymmetricCrypto
 
     private static async Task<byte[]> Encrypt(this ICryptoTransform encryptor, string texto )
     {
-        var b = Encoding.UTF8.GetBytes(texto);
+        var bytes = Encoding.UTF8.GetBytes(texto);
         using var _memoryStream = new MemoryStream();
         using var _cryptoStream = new CryptoStream(_memoryStream, encryptor, CryptoStreamMode.Write);
-        await _cryptoStream.WriteAsync(b, 0, b.Length);
+        await _cryptoStream.WriteAsync(bytes, 0, bytes.Length);
         await _cryptoStream.FlushFinalBlockAsync();
         return _memoryStream.ToArray();
     }
