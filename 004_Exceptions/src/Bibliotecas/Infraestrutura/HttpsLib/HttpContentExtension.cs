@@ -26,30 +26,30 @@ namespace JaldaTo
 
         public static async Task<string> ReadStringParts(this HttpContent content)
         {
-            var mt = content.Headers.GetContentType();
+            var contentType = content.Headers.GetContentType();
             if (content.Headers.IsStringContentType() == true)
             {
                 return await content.ReadAsStringAsync();
             }
-            else if (content is MultipartFormDataContent mtpfrmdata)
+            else if (content is MultipartFormDataContent multipart)
             {
-                var contents = await mtpfrmdata.SelectAsync(async part =>
+                var contents = await multipart.SelectAsync(async part =>
                 {
-                    var p1 = part.Headers.GetContentType();
-                    var p2 = (part.Headers.ContentDisposition)?.ToString();
-                    var p3 = part.Headers.IsStringContentType() == true ?
+                    var partContentType = part.Headers.GetContentType();
+                    var partDisposition = part.Headers.ContentDisposition?.ToString();
+                    var partBody = part.Headers.IsStringContentType() == true ?
                      await part.ReadAsStringAsync() : null;
 
                     return (
-                        ContentType: p1,
-                        ContentDisposition: p2,
-                        Body: p3
+                        ContentType: partContentType,
+                        ContentDisposition: partDisposition,
+                        Body: partBody
                     );
                 });
                 return string.Join("\n---------------------------------\n\n", contents.Select(p => $"Content-Type: {p.ContentType}\nContent-Disposition: {p.ContentDisposition}\nBody: {p.Body}"));
             }
 
-            return mt ?? "";
+            return contentType ?? "";
         }
     }
 }
