@@ -7,13 +7,13 @@ namespace JaldaTo.Valmelor
 	{
 		public static async Task<HttpClient> NewClient()
 		{
-			string strIpOfertasNuvemShop = await IpValmelor.GetIpValmelor();
+			string strIpPortal = await IpValmelor.GetIpValmelor();
 
 			// The portal listens on http port 81. An address that already has a scheme or a port
 			// (e.g. "http://127.0.0.1:5080" in IP.txt) is used as it is.
-			string url = strIpOfertasNuvemShop.Contains("://") ? strIpOfertasNuvemShop
-				: strIpOfertasNuvemShop.Contains(':') ? $"http://{strIpOfertasNuvemShop}"
-				: $"http://{strIpOfertasNuvemShop}:81";
+			string url = strIpPortal.Contains("://") ? strIpPortal
+				: strIpPortal.Contains(':') ? $"http://{strIpPortal}"
+				: $"http://{strIpPortal}:81";
 
 			return LibHttp.NewClient
 			(

@@ -24,8 +24,8 @@ public static class RegistraExcecao {
       exceptionContent.Add(new StringContent(sJson,null,"application/json"),"pExcecao");
 
       if(!await Interno.IsInterno()||File.Exists("enviar_email_excecao.txt")) {
-         var response1=await httpClient.PostAsync("portalcliente/webcontrole.asmx/RegistraFalhaPrograma",exceptionContent);
-         await response1.ReadStringResponse();
+         var response=await httpClient.PostAsync("portalcliente/webcontrole.asmx/RegistraFalhaPrograma",exceptionContent);
+         await response.ReadStringResponse();
       } else {
          //quando está na nossa empresa, ao invés de enviar, vai salvar em um arquivo e mostrar no console para melhorarmos a visualização e/ou testarmos as informações
          try {
