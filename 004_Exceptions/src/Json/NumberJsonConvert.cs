@@ -32,8 +32,8 @@ namespace JaldaTo.Json {
                                     return resultLong;
                                 }
 
-                                if (reader.TryGetDecimal(out var decimalValue) && decimalValue.TryTo<T>(out var resultDouble)) {
-                                    return resultDouble;
+                                if (reader.TryGetDecimal(out var decimalValue) && decimalValue.TryTo<T>(out var resultDecimal)) {
+                                    return resultDecimal;
                                 }
 
                                 break;

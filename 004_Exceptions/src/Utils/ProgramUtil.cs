@@ -15,9 +15,9 @@ public static class ProgramUtil
 
     public static Assembly GetEntryAssembly()
     {
-        var v = CustomEntryAssembly ?? Assembly.GetEntryAssembly();
-        v ??= Assembly.GetExecutingAssembly();
-        return v;
+        var assembly = CustomEntryAssembly ?? Assembly.GetEntryAssembly();
+        assembly ??= Assembly.GetExecutingAssembly();
+        return assembly;
     }
 
     public static string GetPathProgram()
@@ -73,9 +73,9 @@ public static class ProgramUtil
     {
         try
         {
-            var v = typeof(System.Object).Assembly;
-            return (v.GetCustomAttribute<AssemblyFileVersionAttribute>()?.Version).OrValue(v.GetCustomAttribute<AssemblyVersionAttribute>()?.Version ?? "")
-                   .OrValue(v.ImageRuntimeVersion);
+            var coreAssembly = typeof(System.Object).Assembly;
+            return (coreAssembly.GetCustomAttribute<AssemblyFileVersionAttribute>()?.Version).OrValue(coreAssembly.GetCustomAttribute<AssemblyVersionAttribute>()?.Version ?? "")
+                   .OrValue(coreAssembly.ImageRuntimeVersion);
         }
         catch (Exception e)
         {
@@ -129,8 +129,8 @@ public static class ProgramUtil
             case "SIMPLES_API":
                 return ProgramasEnum.VALMELOR_SIMPLES;
             default:
-                if (Enum.TryParse(nome, out ProgramasEnum v))
-                    return v;
+                if (Enum.TryParse(nome, out ProgramasEnum programa))
+                    return programa;
                 break;
         }
         

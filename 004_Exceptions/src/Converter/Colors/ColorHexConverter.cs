@@ -24,10 +24,10 @@ public class ColorHexConverter
         {
             pHex = "FF" + pHex;
         }
-        var VarValue = Int32.TryParse(pHex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out var pValue);
-        if (VarValue)
+        var convertido = Int32.TryParse(pHex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out var argb);
+        if (convertido)
         {
-            return Color.FromArgb(pValue);
+            return Color.FromArgb(argb);
         }
 
         return null;

@@ -12,11 +12,11 @@ public class CurrencyConverter
 
     public static decimal ToDecimal(string texto, int decimais = 2)
     {
-        var v = Regex.Replace(texto,"\\D","");
-        if (v.Length <= 0)
+        var digitos = Regex.Replace(texto,"\\D","");
+        if (digitos.Length <= 0)
             return decimal.Zero;
             
-        if(!long.TryParse(v, out var longValue))
+        if(!long.TryParse(digitos, out var longValue))
             return decimal.Zero;
             
         if (longValue > 0)

@@ -12,10 +12,10 @@ public static class StringConverter
         if (string.IsNullOrWhiteSpace(psString))
             return psString;
             
-        var v = psString.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
-        foreach (var s in v)
+        var linhas = psString.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+        foreach (var linha in linhas)
         {
-            html += "<p>"+ s +"</p>";
+            html += "<p>"+ linha +"</p>";
         }
 
         return html; 

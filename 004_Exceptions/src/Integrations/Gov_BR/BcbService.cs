@@ -11,14 +11,14 @@ namespace JaldaTo.Integrations.Gov_BR
             var dataFinal = pDataFinal?.ToString("MM-dd-yyyy") ?? DateTime.Now.ToString("MM-dd-yyyy");
             var client = LibHttp.NewClient("https://olinda.bcb.gov.br");
             var url = $"https://olinda.bcb.gov.br/olinda/servico/PTAX/versao/v1/odata/CotacaoDolarPeriodo(dataInicial=@dataInicial,dataFinalCotacao=@dataFinalCotacao)?@dataInicial='{dataInicial}'&@dataFinalCotacao='{dataFinal}'&$format=json&$select=cotacaoCompra,dataHoraCotacao";
-            var obj = (await client.GetStringAsync(url)).JsonDeserialize<BcbApiDolar>();
-            if (obj != null)
+            var cotacoes = (await client.GetStringAsync(url)).JsonDeserialize<BcbApiDolar>();
+            if (cotacoes != null)
             {
                 var result = new BcbIndice
                 {
                     Indice = "US$",
                 };
-                foreach (var valor in obj.value)
+                foreach (var valor in cotacoes.value)
                 {
                     var data = DateTime.Parse(valor.dataHoraCotacao);
                     if (pDataInicial.HasValue && data < pDataInicial)

@@ -47,12 +47,12 @@ namespace JaldaTo.Utils.OS
 
         public double GetProcessorUsage()
         {
-            var a = CpuTimes();
-            if (a == null)
+            var antes = CpuTimes();
+            if (antes == null)
                 return GetProcessorUsageCurrentProgram();
             Thread.Sleep(200);
-            var b = CpuTimes()!.Value;
-            long total = b.total - a.Value.total, idle = b.idle - a.Value.idle;
+            var depois = CpuTimes()!.Value;
+            long total = depois.total - antes.Value.total, idle = depois.idle - antes.Value.idle;
             return total <= 0 ? 0 : Math.Round(100.0 * (total - idle) / total, 2);
         }
 

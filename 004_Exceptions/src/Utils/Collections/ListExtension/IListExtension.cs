@@ -34,7 +34,7 @@ namespace JaldaTo
             Func<TItem, bool> pFuncao,
             TItem pNovoElemento)
         {
-            int num = 0;
+            int indice = 0;
             foreach (var item in pLista)
             {
                 if (pFuncao(item))
@@ -42,12 +42,12 @@ namespace JaldaTo
                     break;
                 }
 
-                num++;
+                indice++;
             }
 
-            if (num < pLista.Count)
+            if (indice < pLista.Count)
             {
-                pLista[num] = pNovoElemento;
+                pLista[indice] = pNovoElemento;
             }
             else
             {
