@@ -58,8 +58,8 @@ namespace JaldaTo.Integrations.Ibpt
             LibHttpClient httpClient = LibHttp.NewClient(IBPT_URL_BASE, new LibHttpConfig() { UseCookies = true, AllowAutoRedirect = false, InvalidStatusCodeIgnored = { 302 } });
             var tResponse = await httpClient.GetAsync(IBPT_GETTOKEN_PATH);
             var response = await tResponse.Content.ReadAsByteArrayAsync();
-            var iso = System.Text.Encoding.GetEncoding(65001);
-            string html = iso.GetString(response);
+            var utf8 = System.Text.Encoding.GetEncoding(65001);
+            string html = utf8.GetString(response);
             html = System.Web.HttpUtility.HtmlDecode(html);
 
             Match match = Regex.Match(html, @"<input[^>]*name=""__RequestVerificationToken""[^>]*value=""([^""]*)""", RegexOptions.IgnoreCase);
@@ -72,7 +72,7 @@ namespace JaldaTo.Integrations.Ibpt
 
             tResponse = await httpClient.GetAsync(IBPT_GETVERSAO_PATH);
             response = await tResponse.Content.ReadAsByteArrayAsync();
-            html = iso.GetString(response);
+            html = utf8.GetString(response);
             html = System.Web.HttpUtility.HtmlDecode(html);
             
             Match matchVersao = Regex.Match(html, @"Última versão disponível:\s*<strong>(.*?)<\/strong>", RegexOptions.IgnoreCase);
@@ -96,8 +96,8 @@ namespace JaldaTo.Integrations.Ibpt
 
                 tResponse = await httpClient.GetAsync(IBPT_GETTOKEN_PATH);
                 byte[] response = await tResponse.Content.ReadAsByteArrayAsync();
-                var iso = System.Text.Encoding.GetEncoding(65001);
-                string html = iso.GetString(response);
+                var utf8 = System.Text.Encoding.GetEncoding(65001);
+                string html = utf8.GetString(response);
                 html = System.Web.HttpUtility.HtmlDecode(html);
 
                 Match match = Regex.Match(html, @"<input[^>]*name=""__RequestVerificationToken""[^>]*value=""([^""]*)""", RegexOptions.IgnoreCase);
@@ -111,7 +111,7 @@ namespace JaldaTo.Integrations.Ibpt
 
                 tResponse = await httpClient.GetAsync(IBPT_GETVERSAO_PATH);
                 response = await tResponse.Content.ReadAsByteArrayAsync();
-                html = iso.GetString(response);
+                html = utf8.GetString(response);
                 html = System.Web.HttpUtility.HtmlDecode(html);
 
                 Match matchVersao = Regex.Match(html, @"Última versão disponível:\s*<strong>(.*?)<\/strong>", RegexOptions.IgnoreCase);
@@ -127,8 +127,8 @@ namespace JaldaTo.Integrations.Ibpt
                 string url = $"{IBPT_GETHISTORICO_PATH}?cnpj={cnpj}";
                 tResponse = await httpClient.GetAsync(url);
                 response = await tResponse.Content.ReadAsByteArrayAsync();
-                iso = System.Text.Encoding.GetEncoding(65001);
-                html = iso.GetString(response);
+                utf8 = System.Text.Encoding.GetEncoding(65001);
+                html = utf8.GetString(response);
                 html = System.Web.HttpUtility.HtmlDecode(html);
                 ibptDadosRequisicao = await VerificaJaTemSolicitacao(ibptDadosRequisicao.VersaoAtual, html, ibptDadosRequisicao);
 
@@ -137,7 +137,7 @@ namespace JaldaTo.Integrations.Ibpt
                     url = $"{IBPT_SOLICITAR_PATH}?cnpj={cnpj}";
                     tResponse = await httpClient.GetAsync(url);
                     response = await tResponse.Content.ReadAsByteArrayAsync();
-                    html = iso.GetString(response);
+                    html = utf8.GetString(response);
                     html = System.Web.HttpUtility.HtmlDecode(html);
                     match = Regex.Match(html, @"<input[^>]*name=""__RequestVerificationToken""[^>]*value=""([^""]*)""", RegexOptions.IgnoreCase);
 
@@ -157,7 +157,7 @@ namespace JaldaTo.Integrations.Ibpt
                     url = $"{IBPT_GETHISTORICO_PATH}?cnpj={cnpj}";
                     tResponse = await httpClient.GetAsync(url);
                     response = await tResponse.Content.ReadAsByteArrayAsync();
-                    html = iso.GetString(response);
+                    html = utf8.GetString(response);
                     html = System.Web.HttpUtility.HtmlDecode(html);
                     ibptDadosRequisicao = await VerificaJaTemSolicitacao(ibptDadosRequisicao.VersaoAtual, html, ibptDadosRequisicao);
                 }
@@ -173,8 +173,8 @@ namespace JaldaTo.Integrations.Ibpt
 
                 var tResponse = await httpClient.SendAsync(request);
                 var response = await tResponse.Content.ReadAsByteArrayAsync();
-                var iso = System.Text.Encoding.GetEncoding(65001);
-                string html = iso.GetString(response);
+                var utf8 = System.Text.Encoding.GetEncoding(65001);
+                string html = utf8.GetString(response);
                 html = System.Web.HttpUtility.HtmlDecode(html);
 
                 ibptDadosRequisicao = await VerificaJaTemSolicitacao(ibptDadosRequisicao.VersaoAtual, html, ibptDadosRequisicao);
@@ -269,11 +269,11 @@ namespace JaldaTo.Integrations.Ibpt
                     Regex regex_link = new Regex(@"href=""(.*?)""");
                     ibptDadosRequisicao.StatusSolicitacao = Status_Solicitacao_enum.DISPONIVEL_PARA_DOWNLOAD;
 
-                    Match math = regex_link.Match(stringResposta);
+                    Match matchLink = regex_link.Match(stringResposta);
 
-                    if (math.Success)
+                    if (matchLink.Success)
                     {
-                        ibptDadosRequisicao.LinkDownload = math.Groups[1].Value;
+                        ibptDadosRequisicao.LinkDownload = matchLink.Groups[1].Value;
                     }
                     else
                     {
