@@ -49,18 +49,16 @@ namespace JaldaTo.Exceptions {
         }
 
         public static HttpException CreateInstance(Exception pEx) {
-            do {
-                switch (pEx) {
-                    case HttpException httpException:
-                        return httpException;
-                    case ValidationException validationException:
-                        return CreateInstance(validationException);
-                    case ValmelorException valmelorException:
-                        return CreateInstance(valmelorException);
-                }
+            switch (pEx) {
+                case HttpException httpException:
+                    return httpException;
+                case ValidationException validationException:
+                    return CreateInstance(validationException);
+                case ValmelorException valmelorException:
+                    return CreateInstance(valmelorException);
+            }
 
-                return CreateInstance(ValmelorException.CreateInstance(pEx));
-            } while (false);
+            return CreateInstance(ValmelorException.CreateInstance(pEx));
         }
 
         public static HttpException CreateInstance(ValmelorException pEx) {
