@@ -67,7 +67,7 @@ namespace CyleRa.Services.Sincronizacao
 						atributo.ErroDownloadImagem = exception.ToString();
 					}
 
-					// Mended: a scope of its own: the saves run in parallel and one shared state manager saw another's entries ('Unchanged').
+					// A context of its own: the saves run in parallel, and a shared context would track the other saves' entries.
 					var context = DBContextFactory.NewDBContext(true);
 					context.ProdutoAtributo.Update(atributo);
 
