@@ -83,16 +83,15 @@ namespace CyleRa.Services.Sincronizacao
                     .SelectMany(pedidoItem => dbContext.Produto.Where(p => p.Id == pedidoItem.Id_Produto).DefaultIfEmpty(), (pedidoItem, produto) => new { pedidoItem, produto })
                     .Where(e => e.produto == null && !idsSolicitados.Contains(e.pedidoItem.Id_Produto))
                     .Select(e => e.pedidoItem.Id_Produto);
-                var RegistrosTotais = query.Count();
-                ProgressoComplemento.MensagemProgresso = string.Format("Encontrado {0} registros para sincronização!", RegistrosTotais);
+                var registrosTotais = query.Count();
+                ProgressoComplemento.MensagemProgresso = string.Format("Encontrado {0} registros para sincronização!", registrosTotais);
                 var idsProdutos = await query
                     .Take(LimitPadrao)
                     .ToListAsync();
                 if (idsProdutos.Count > 0)
                 {
                     idsSolicitados.AddRange(idsProdutos);
-                    ProgressoComplemento.Percentual = idsProdutos.Count * 100 / RegistrosTotais;
-                    ProgressoComplemento.Percentual = idsProdutos.Count * 100 / RegistrosTotais;
+                    ProgressoComplemento.Percentual = idsProdutos.Count * 100 / registrosTotais;
                     var httpClient = await LibHttpApi.NewClient();
                     QueryModel queryModel = new QueryModel();
                     queryModel.AddFilters(new FilterModel[]
@@ -107,9 +106,9 @@ namespace CyleRa.Services.Sincronizacao
                     {
                         Limit = LimitPadrao
                     });
-                    var queryRetornoTipoEstoque = await httpClient.PutAsync<QueryModel, QueryRetornoModel<ProdutoModel>>("mobile/produto", queryModel);
-                    var produtos = queryRetornoTipoEstoque.Results.ToList();
-                    await ProdutoSincronizador.InsertRegistrosDB(produtos, 0, queryRetornoTipoEstoque.Pagination.Total.GetValueOrDefault());
+                    var queryRetornoProdutos = await httpClient.PutAsync<QueryModel, QueryRetornoModel<ProdutoModel>>("mobile/produto", queryModel);
+                    var produtos = queryRetornoProdutos.Results.ToList();
+                    await ProdutoSincronizador.InsertRegistrosDB(produtos, 0, queryRetornoProdutos.Pagination.Total.GetValueOrDefault());
                 }
                 else
                 {

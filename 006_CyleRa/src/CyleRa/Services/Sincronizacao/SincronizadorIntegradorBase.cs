@@ -93,7 +93,6 @@ namespace CyleRa.Services.Sincronizacao
             NewDBContext(createScope: true);
 
             List<TEntity> registrosNovos = await GetRegistrosNovos();
-            registrosNovos.Count();
             await registrosNovos.ForEachParallelAsync(registro => EnviaRegistroApi(registro, httpClient));
             Progresso.MensagemProgresso = $"Envios concluídos!";
         }
@@ -110,10 +109,10 @@ namespace CyleRa.Services.Sincronizacao
             TEntity registro = await dbContext.Set<TEntity>().GetAsync(pRegistro.Id);
             if (registro != null)
             {
-                TEntity registooRetorno;
+                TEntity registroRetorno;
                 try
                 {
-                    registooRetorno = await httpClient.PostAsync<TEntity, TEntity>(PathUrl ?? "", registro);
+                    registroRetorno = await httpClient.PostAsync<TEntity, TEntity>(PathUrl ?? "", registro);
 
                 }
                 catch (Exception ex)
@@ -121,9 +120,9 @@ namespace CyleRa.Services.Sincronizacao
                     throw ValmelorException.CreateInstance(ex, $"Não foi possível enviar o registro {DescricaoRegistro(registro)}");
                 }
                 //Removendo o registro antigo
-                registooRetorno.DateUpdated = null;
+                registroRetorno.DateUpdated = null;
                 dbContext.Set<TEntity>().Remove(registro);
-                dbContext.Set<TEntity>().Add(registooRetorno);
+                dbContext.Set<TEntity>().Add(registroRetorno);
                 await dbContext.SaveChangesAsync();
             }
         }
@@ -163,7 +162,6 @@ namespace CyleRa.Services.Sincronizacao
                     {
                         await InsertRegistrosDB(registrosAlterados, apiOffsetAtual, apiTotalRegistros);
 
-                        Progresso.Percentual = (apiOffsetAtual + registrosAlterados.Count) * 100 / apiTotalRegistros;
                         Progresso.Percentual = (apiOffsetAtual + registrosAlterados.Count) * 100 / apiTotalRegistros;
                     });
                     Progresso.Percentual = (apiOffsetAtual + registrosAlterados.Count) * 100 / apiTotalRegistros;
