@@ -25,8 +25,7 @@ namespace CyleRa.Services.Sincronizacao
         }
         protected override async Task<List<ClienteModel>> GetRegistrosNovos()
         {
-            List<ClienteModel> result = await DBContextFactory.NewDBContext().Cliente.Where(c => c.RegistroPendente == true).ToListAsync();
-            return result;
+            return await DBContextFactory.NewDBContext().Cliente.Where(c => c.RegistroPendente == true).ToListAsync();
         }
         protected override async Task EnviaRegistroApi(ClienteModel registro, HttpClient httpClient)
         {

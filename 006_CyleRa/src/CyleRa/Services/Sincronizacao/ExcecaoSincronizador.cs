@@ -37,8 +37,7 @@ namespace CyleRa.Services.Sincronizacao
         }
         protected override async Task<List<ExceptionModel>> GetRegistrosNovos()
         {
-            List<ExceptionModel> result = await DBContextFactory.NewDBContextApp().Excecoes.ToListAsync();
-            return result;
+            return await DBContextFactory.NewDBContextApp().Excecoes.ToListAsync();
         }
         protected override async Task EnviaRegistroApi(ExceptionModel pRegistro, HttpClient httpClient)
         {

@@ -35,8 +35,7 @@ namespace CyleRa.Services.Sincronizacao
             var semaphoro = new SemaphoreSlim(maxCount);
             var client = await LibHttpApi.NewClient();
             var apenasPrincipal = await ConfigService.Get(Config.APP_APENAS_IMAGEM_PRINCIPAL, false);
-            var imagens = new List<ProdutoImagemModel>();
-            imagens = await dbContext.ProdutoImagem.AsTracking().Where(imagem => (!apenasPrincipal || imagem.Principal) && ((imagem.DataDownloadImagem == null || imagem.DateUpdated > imagem.DataDownloadImagem) && !string.IsNullOrEmpty(imagem.Imagem))).ToListAsync();
+            var imagens = await dbContext.ProdutoImagem.AsTracking().Where(imagem => (!apenasPrincipal || imagem.Principal) && ((imagem.DataDownloadImagem == null || imagem.DateUpdated > imagem.DataDownloadImagem) && !string.IsNullOrEmpty(imagem.Imagem))).ToListAsync();
             var count = 1;
             var countTotal = imagens.Count;
             async Task baixarImagem(ProdutoImagemModel imagem)
