@@ -30,8 +30,7 @@ namespace CyleRa.Components
                 {
                     if( property == null ) property = CustomDefaultBindableProperties.GetFor(componente);
                
-                    TComponentProperty obj = await funcAsync.Invoke(componente);
-                    TComponentProperty retorno = obj;
+                    TComponentProperty retorno = await funcAsync.Invoke(componente);
                     DeviceUtil.BeginInvokeOnMainThread(() => componente.SetValue(property, retorno));    
                 });
                 
@@ -55,7 +54,7 @@ namespace CyleRa.Components
             where TBindable : BindableObject
             where TContext : INotifyPropertyChanged
         {
-            string property2 = PropertyUtil.GetPropertyName(keySelector);
+            string propertyName = PropertyUtil.GetPropertyName(keySelector);
                 
             var reloadProperty = ReloadProperty.Create<TBindable>((bindable, oldValue, newValue) =>
             {
@@ -64,15 +63,14 @@ namespace CyleRa.Components
                     await ApplicationService.ConfigureThreadEvents();
 
                     if( property == null ) property = CustomDefaultBindableProperties.GetFor(componente);
-                    var obj = await converter.Invoke((TBindable)bindable, (TContextProperty)oldValue, (TContextProperty)newValue);
-                    TComponentProperty retorno = obj;
+                    TComponentProperty retorno = await converter.Invoke((TBindable)bindable, (TContextProperty)oldValue, (TContextProperty)newValue);
                     if (retorno != null)
                     {
                         DeviceUtil.BeginInvokeOnMainThread(() => bindable.SetValue(property, retorno));    
                     }
                 });
             });
-            componente.Bind(reloadProperty, property2, mode: BindingMode.OneWay, source: pContext);
+            componente.Bind(reloadProperty, propertyName, mode: BindingMode.OneWay, source: pContext);
             return componente;
         }
     }
