@@ -33,17 +33,17 @@ namespace CyleRa.Pages
         public string EmailResponsavel { get => emailResponsavel; set { if (string.Equals(emailResponsavel, value, StringComparison.Ordinal)) return; emailResponsavel = value; OnPropertyChanged(); } }
         private string emailResponsavel = "";
 
-        public bool bArea { get => ba; set { if (ba == value) return; ba = value; OnPropertyChanged(); } }
-        private bool ba = false;
+        public bool bArea { get => limparArea; set { if (limparArea == value) return; limparArea = value; OnPropertyChanged(); } }
+        private bool limparArea = false;
 
-        public bool bApp { get => bb; set { if (bb == value) return; bb = value; OnPropertyChanged(); } }
-        private bool bb = false;
+        public bool bApp { get => limparApp; set { if (limparApp == value) return; limparApp = value; OnPropertyChanged(); } }
+        private bool limparApp = false;
 
-        public bool bImagem { get => bc; set { if (bc == value) return; bc = value; OnPropertyChanged(); } }
-        private bool bc = false;
+        public bool bImagem { get => limparImagem; set { if (limparImagem == value) return; limparImagem = value; OnPropertyChanged(); } }
+        private bool limparImagem = false;
 
-        public bool bBackup { get => bd; set { if (bd == value) return; bd = value; OnPropertyChanged(); } }
-        private bool bd = true;
+        public bool bBackup { get => fazerBackup; set { if (fazerBackup == value) return; fazerBackup = value; OnPropertyChanged(); } }
+        private bool fazerBackup = true;
 
         protected Dictionary<string, View> NovasAbas = new Dictionary<string, View>();
 
