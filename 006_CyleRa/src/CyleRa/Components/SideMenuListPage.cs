@@ -206,9 +206,9 @@ namespace CyleRa.Components
             return stream ?? FileService.GetResourceFile("CyleRa.Assets.Images.fundo_azul.jpg");
         }
 
-        async Task ItemSelecionado(SideMenuItem obj)
+        async Task ItemSelecionado(SideMenuItem pItem)
         {
-            if (obj.FinalizarApp)
+            if (pItem.FinalizarApp)
                 Sair();
             else
             {
@@ -217,17 +217,17 @@ namespace CyleRa.Components
                     ItemSelected.TextColor = corPrimaria;
                     ItemSelected.BackgroundColor = Color.Transparent;
                 }
-                ItemSelected = obj;
-                obj.TextColor = corSecundaria;
-                obj.BackgroundColor = this.corItemSelecionado;
-                if (obj.Page != null)
+                ItemSelected = pItem;
+                pItem.TextColor = corSecundaria;
+                pItem.BackgroundColor = this.corItemSelecionado;
+                if (pItem.Page != null)
                 {
-                    var page = this.PageFactory.GetPage(obj.Page);
-                    if (!string.IsNullOrEmpty(obj.Parameter))
+                    var page = this.PageFactory.GetPage(pItem.Page);
+                    if (!string.IsNullOrEmpty(pItem.Parameter))
                         if (page is WebViewPage webPage)
                         {
-                            webPage.URI = obj.Parameter;
-                            webPage.Title = obj.Title;
+                            webPage.URI = pItem.Parameter;
+                            webPage.Title = pItem.Title;
                         }
 
                     await page.Show(TipoAberturaEnum.Root);
