@@ -12,11 +12,11 @@ namespace CyleRa.Https
 {
     public class MobileHttpApiHandler : BaseHttpApiHandler, IHttpNestedClientHandler
     {
-        private ConfigService ckm;
+        private ConfigService ConfigService;
 
-        public MobileHttpApiHandler(ConfigService ConfigService)
+        public MobileHttpApiHandler(ConfigService pConfigService)
         {
-            this.ckm = ConfigService;
+            ConfigService = pConfigService;
         }
 
         decimal IHttpNestedClientHandler.Order => base.Order;
@@ -31,7 +31,7 @@ namespace CyleRa.Https
             {
                 Uri uri = request.RequestUri;
 
-                string empresacliente = await ckm.Get<string>(Config.GERAL_ID_EMPRESA, false);
+                string empresacliente = await ConfigService.Get<string>(Config.GERAL_ID_EMPRESA, false);
 
                 if (!empresacliente.IsEmpty())
                 {
@@ -41,7 +41,7 @@ namespace CyleRa.Https
                     {
                         string baseUrl = uri.Scheme + "://" + novaurl;
 
-                        await ckm.Set(Config.GERAL_URL_API, baseUrl);
+                        await ConfigService.Set(Config.GERAL_URL_API, baseUrl);
                         request.RequestUri = new Uri(baseUrl + uri.PathAndQuery);
 
                         ex.Data.Add("HTTP_RETRY_REQUESTED", true);
@@ -67,22 +67,22 @@ namespace CyleRa.Https
 
         public override async Task<string> GetUrlApi()
         {
-            return await ckm.Get<string>(Config.GERAL_URL_API, false);
+            return await ConfigService.Get<string>(Config.GERAL_URL_API, false);
         }
 
         public override async Task<string> GetCurrentToken()
         {
-            return (await ckm.Get<Valmelor_Authentication_Interfaces.LoginApiModel>(Config.AUTHENTICACAO_LOGIN, false))?.Token ?? "";
+            return (await ConfigService.Get<Valmelor_Authentication_Interfaces.LoginApiModel>(Config.AUTHENTICACAO_LOGIN, false))?.Token ?? "";
         }
 
         public override async Task SetNewToken(string newToken)
         {
-            Valmelor_Authentication_Interfaces.LoginApiModel loginApi = await ckm.Get<Valmelor_Authentication_Interfaces.LoginApiModel>(Config.AUTHENTICACAO_LOGIN, false);
+            Valmelor_Authentication_Interfaces.LoginApiModel loginApi = await ConfigService.Get<Valmelor_Authentication_Interfaces.LoginApiModel>(Config.AUTHENTICACAO_LOGIN, false);
 
             if (loginApi != null)
                 loginApi.Token = newToken;
 
-            await ckm.Set(Config.AUTHENTICACAO_LOGIN, loginApi);
+            await ConfigService.Set(Config.AUTHENTICACAO_LOGIN, loginApi);
         }
     }
 }
