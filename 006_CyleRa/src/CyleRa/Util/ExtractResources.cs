@@ -5,12 +5,12 @@ namespace CyleRa.Util
 {
 	public static class ExtractResources
 	{
-		public static byte[] ImageDataFromResource(string r)
+		public static byte[] ImageDataFromResource(string pResourceName)
 		{
 			Assembly assembly = Assembly.GetCallingAssembly();
 			byte[] buffer = new byte[] { };
 			var names = assembly.GetManifestResourceNames();
-			using (Stream strm = assembly.GetManifestResourceStream(r))
+			using (Stream strm = assembly.GetManifestResourceStream(pResourceName))
 			{
 				if (strm != null)
 				{
