@@ -155,7 +155,7 @@ namespace NordaNor.Internal
         {
             pEb.Metadata.ClrType.GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.Name.StartsWith("Id_") && (p.PropertyType == typeof(string) || p.PropertyType == typeof(int) || p.PropertyType == typeof(int?))).ToList().ForEach(idFK =>
             {
-                PropertyInfo? property = pEb.Metadata.ClrType.GetProperties(BindingFlags.Public | BindingFlags.Instance).FirstOrDefault(p => p.Name.StartsWith(idFK.Name) && p.Name.EndsWith("Navigation"));
+                PropertyInfo? property = pEb.Metadata.ClrType.GetProperties(BindingFlags.Public | BindingFlags.Instance).FirstOrDefault(p => p.Name == idFK.Name + "Navigation");
                 if (property != null)
                 {
                     if (pEb.Metadata.FindNavigation(property.Name).ForeignKey.Properties.FirstOrDefault()?.Name != idFK.Name)
