@@ -32,7 +32,7 @@ namespace TaldaNo.Pessoas.Validacoes
                 .RuleFor( x => x.Documento )
                 .Must( ( pessoa, documento ) =>
                 {
-                    bool aResult = Regex.IsMatch( documento, @"^((\d{11})|(\d{14}))$" );
+                    bool aResult = Regex.IsMatch( documento ?? string.Empty, @"^((\d{11})|(\d{14}))$" );
 
                     if( aResult )
                     {
