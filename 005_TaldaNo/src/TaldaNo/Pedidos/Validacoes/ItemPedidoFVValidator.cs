@@ -36,7 +36,7 @@ namespace TaldaNo.Pedidos.Validacoes
                 .WithMessage(item => $"Produto [{item.Id_Produto}]: Tabela de Preço não foi informada");
 
             RuleFor(x => x.TabelaPreco.Valor)
-                .NotEmpty()
+                .GreaterThan(0)
                 .WithMessage(item => $"Produto [{item.Id_Produto}]: Valor da Tabela de Preço deve ser maior que zero");
 
             RuleFor(x => x.ValorTotalLiquido)
