@@ -203,7 +203,7 @@ namespace ObsaRio.Views.Debugs
                     Cep = "99999999",
                     Estado = EstadoEnum.PR,
                     Logradouro = $"Rua teste {i}",
-                    Id_Cidade = cidade.Id,
+                    Id_Cidade = cidade?.Id,
                     Tipo = TipoEnderecoEnum.Principal,
                 });
 
