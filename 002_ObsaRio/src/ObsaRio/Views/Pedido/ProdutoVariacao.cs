@@ -280,7 +280,7 @@ namespace ObsaRio.Views.Pedido
 
         protected async Task ApresentaFiltroVariacoes()
         {
-            UltimoFiltroVariacao = await Alert.DisplayPromptAsync("Procurar por", $"Pesquise pela descrição da variação.{System.Environment.NewLine}{System.Environment.NewLine}Para remover o filtro deixe o campo abaixo em branco e clique em OK.", "OK", "Cancel", null, -1, null, UltimoFiltroVariacao);
+            UltimoFiltroVariacao = await Alert.DisplayPromptAsync("Procurar por", $"Pesquise pela descrição da variação.{System.Environment.NewLine}{System.Environment.NewLine}Para remover o filtro deixe o campo abaixo em branco e clique em OK.", "OK", "Cancel", null, -1, null, UltimoFiltroVariacao) ?? UltimoFiltroVariacao;
 
             AplicaFiltroVariacoes();
         }
