@@ -59,7 +59,7 @@ namespace ObsaRio.Services
 
         private async Task VerificarPrimeiraSincronizacao()
         {
-            var dbContext = DBContextFactory.NewDBContext();
+            using var dbContext = DBContextFactory.NewDBContext();
             var possuiClientes = await dbContext.Cliente.AnyAsync();
 
             if (!possuiClientes)

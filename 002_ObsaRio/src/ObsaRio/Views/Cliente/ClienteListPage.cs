@@ -80,7 +80,7 @@ namespace ObsaRio.Views.Cliente
         {
             var action = await Alert.DisplayActionSheet("Selecione a opção desejada:", "Cancelar", null, "Telefonar", "WhatsApp", "Mostrar no Mapa", "E-mail");
 
-            var dbContext = DBContextFactory.NewDBContext();
+            using var dbContext = DBContextFactory.NewDBContext();
             var cliente = await dbContext.Cliente.GetAsync(pIdCliente, true, false);
             await dbContext.Entry(cliente).Collection(c => c.Enderecos).LoadAsync();
 
@@ -198,7 +198,7 @@ namespace ObsaRio.Views.Cliente
         { 
             if (pTexto != null) 
             { 
-                var dbContext = DBContextFactory.NewDBContext(); 
+                using var dbContext = DBContextFactory.NewDBContext(); 
                 Clientes = await dbContext.Cliente.QueryListaClientes(pTexto).ToObservableCollectionAsync(); 
                 if (!Clientes.Any()) 
                     Alert.DisplayToast("Nenhum cadastro foi localizado utilizando este filtro!"); 

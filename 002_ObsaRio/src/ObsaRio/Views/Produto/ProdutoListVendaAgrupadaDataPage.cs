@@ -447,7 +447,7 @@ namespace ObsaRio.Views.Produto
 
         protected async Task ProdutosQueConstamTabelaPreco()
         {
-            var db = DBContextFactory.NewDBContext();
+            using var db = DBContextFactory.NewDBContext();
 
             if (IdTabelasPrecoLiberadas != null)
                 produtosQueConstamTabelaPreco = db.TabelaPrecoProduto.QueryLista().Where(
