@@ -47,7 +47,7 @@ namespace JaldaTo.Exceptions
             AtualizaException(ex, false);
 
             var dic = new Dictionary<string, List<string>>(ex.Errors);
-            Errors.Clear();
+            Errors = new Dictionary<string, List<string>>();
 
             dic.ForEach((campo, erros) => Errors.Add(campoPrefixo + "." + campo, erros));
         }
