@@ -94,7 +94,7 @@ namespace JaldaTo.Exceptions {
                     return CreateInstance(aggregateException, mensagem, messageInverse);
             }
 
-            string newMessage = ex.Message;
+            string newMessage = ex is ValmelorException exValmelor ? exValmelor._CustomMessage : ex.Message;
             if (mensagem != null) {
                 if (messageInverse == true) {
                     newMessage = newMessage + "\n" + mensagem;
