@@ -116,7 +116,7 @@ public class WhatsGWService : IProviderWhatsApp
                 "contact_phone_number", WhatsAppUtil.PhoneNumberFormat(messageModel.PhoneNumber)
             },
             {
-                "message_type", "document"
+                "message_type", "image"
             },
             {
                 "check_status", "1"
