@@ -75,7 +75,7 @@ public class UltraMsgService : IProviderWhatsApp
         });
 
         var result = await client.PostAsync($"/{phoneNumber}/messages/chat", content);
-        ResultValidation(result);
+        await ResultValidation(result);
 
         return new WhatsAppReturnModel();
     }
@@ -96,7 +96,7 @@ public class UltraMsgService : IProviderWhatsApp
         });
 
         var result = await client.PostAsync($"/{phoneNumber}/messages/image", content);
-        ResultValidation(result);
+        await ResultValidation(result);
 
         return new WhatsAppReturnModel();
     }
@@ -118,14 +118,14 @@ public class UltraMsgService : IProviderWhatsApp
         });
 
         var result = await client.PostAsync($"/{phoneNumber}/messages/document", content);
-        ResultValidation(result);
+        await ResultValidation(result);
 
         return new WhatsAppReturnModel();
     }
 
     #endregion
 
-    private void ResultValidation(HttpResponseMessage result)
+    private async Task ResultValidation(HttpResponseMessage result)
     {
         if (result == null)
             throw new ValmelorException("Não foi possível enviar a mensagem");
@@ -133,7 +133,7 @@ public class UltraMsgService : IProviderWhatsApp
         if (!result.IsSuccessStatusCode)
             throw new ValmelorException($"Não foi possível enviar a mensagem. StatusCode: {result.StatusCode}");
 
-        var content = result.ReadStringResponse().Result;
+        var content = await result.ReadStringResponse();
         if (content.Contains("error"))
             throw new ValmelorException($"Não foi possível enviar a mensagem. StatusCode: {result.StatusCode} - {content}");
     }
