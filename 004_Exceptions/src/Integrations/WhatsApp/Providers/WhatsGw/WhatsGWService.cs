@@ -92,7 +92,7 @@ public class WhatsGWService : IProviderWhatsApp
         var data = new StringContent(json, Encoding.UTF8, "application/json");
 
         var result = await client.PostAsync("/api/WhatsGw/Send/", data);
-        ResultValidation(result);
+        await ResultValidation(result);
 
         return new WhatsAppReturnModel();
     }
@@ -137,7 +137,7 @@ public class WhatsGWService : IProviderWhatsApp
         var data = new StringContent(json, Encoding.UTF8, "application/json");
 
         var result = await client.PostAsync("/api/WhatsGw/Send/", data);
-        ResultValidation(result);
+        await ResultValidation(result);
 
         return new WhatsAppReturnModel();
     }
@@ -182,7 +182,7 @@ public class WhatsGWService : IProviderWhatsApp
         var data = new StringContent(json, Encoding.UTF8, "application/json");
 
         var result = await client.PostAsync("/api/WhatsGw/Send/", data);
-        ResultValidation(result);
+        await ResultValidation(result);
 
         return new WhatsAppReturnModel();
     }
@@ -190,7 +190,7 @@ public class WhatsGWService : IProviderWhatsApp
 
     #endregion
 
-    private void ResultValidation(HttpResponseMessage result)
+    private async Task ResultValidation(HttpResponseMessage result)
     {
         if (result == null)
             throw new Exception("Não foi possível enviar a mensagem");
@@ -198,7 +198,7 @@ public class WhatsGWService : IProviderWhatsApp
         if (!result.IsSuccessStatusCode)
             throw new Exception($"Não foi possível enviar a mensagem. StatusCode: {result.StatusCode}");
 
-        var content = result.ReadStringResponse().Result;
+        var content = await result.ReadStringResponse();
         if (content.Contains("error"))
             throw new Exception($"Não foi possível enviar a mensagem. StatusCode: {result.StatusCode} - {content}");
     }
