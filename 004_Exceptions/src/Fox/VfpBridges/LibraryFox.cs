@@ -111,7 +111,7 @@ namespace JaldaTo.Fox.VfpBridges
 
                 return objRetorno;
             }
-            catch (TargetInvocationException tie)
+            catch (TargetInvocationException tie) when (!pNaoTratarExcecao)
             {
                 throw _tratarExcecao(tie);
             }
