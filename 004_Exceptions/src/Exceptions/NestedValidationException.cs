@@ -52,6 +52,7 @@ namespace JaldaTo.Exceptions {
             v.Itens.AddRange(erros);
             
             GroupNestedValidations();
+            v = this.Validations.First(n => n.Field == campo);
             
             return v;
         }
