@@ -157,8 +157,8 @@ namespace JaldaTo.Exceptions.RegistraValmelor
                 pDadosExcecao.Exception.StackTrace.ForEach(stack =>
                 {
                     tmpText.AppendLine("<tr>");
-                    tmpText.AppendLine("<td>" + stack.ClassName + "</td>");
-                    tmpText.AppendLine("<td>" + stack.MethodName + "</td>");
+                    tmpText.AppendLine("<td>" + EscapeHtml(stack.ClassName) + "</td>");
+                    tmpText.AppendLine("<td>" + EscapeHtml(stack.MethodName) + "</td>");
                     tmpText.AppendLine("<td>" + stack.LineNumber.ToString() + "</td>");
                     tmpText.AppendLine("<td>" + stack.ColumnNumber.ToString() + "</td>");
                     tmpText.AppendLine("</tr>");
