@@ -138,7 +138,7 @@ namespace JaldaTo.Exceptions.RegistraValmelor
                 tmpText.AppendLine("<tr><td>HResult</td><td>" + pDadosExcecao.Exception.HResult.ToString().Replace(Environment.NewLine, "<br>") + "</td></tr>");
                 tmpText.AppendLine("<tr><td>Mensagem</td><td>" + pDadosExcecao.Exception.Message.ToString().EscapeToHtml().Replace(Environment.NewLine, "<br>") + "</td></tr>");
                 tmpText.AppendLine("<tr><td>TargetSite</td><td>" + pDadosExcecao.Exception.TargetSite.EscapeToHtml().Replace(Environment.NewLine, "<br>") + "</td></tr>");
-                tmpText.AppendLine("<tr><td>Exceção</td><td><pre>" + pDadosExcecao.Exception.StringException.EscapeToHtml() + "</pre>");
+                tmpText.AppendLine("<tr><td>Exceção</td><td><pre>" + pDadosExcecao.Exception.StringException.EscapeToHtml() + "</pre></td></tr>");
             }
             catch (Exception ex)
             {
