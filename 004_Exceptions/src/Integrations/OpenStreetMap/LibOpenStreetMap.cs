@@ -139,7 +139,7 @@ namespace JaldaTo.Integrations.OpenStreetMap
             {
                 if (_item.Agrupado == false)
                 {
-                    IEnumerable<OpenStreetMapModel> listItem = pListaCoordenadas.Where(x => x.Latitude != _item.Latitude || x.Longitude != _item.Longitude);
+                    IEnumerable<OpenStreetMapModel> listItem = pListaCoordenadas.Where(x => !x.Agrupado && (x.Latitude != _item.Latitude || x.Longitude != _item.Longitude));
 
                     foreach (OpenStreetMapModel _itemTolerancia in listItem)
                     {
