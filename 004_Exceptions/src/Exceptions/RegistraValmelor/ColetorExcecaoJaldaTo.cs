@@ -207,7 +207,7 @@ namespace JaldaTo.Exceptions.RegistraValmelor
             }
 
             var inner = exception.InnerException;
-            while (inner != null)
+            if (inner != null)
             {
                 listData.AddRange(GetDataExceptions(inner));
 
