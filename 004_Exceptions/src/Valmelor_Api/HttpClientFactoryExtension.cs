@@ -36,6 +36,7 @@ namespace JaldaTo.Valmelor_Api
 			await Task.WhenAny(requestTask, Task.Delay(client.Timeout, cancellationToken));
 			if (!requestTask.IsCompletedSuccessfully)
 				throw new ValmelorException($"Não foi possível conectar ao servidor através do endereço informado!\n{newUrlBase}");
+			(await requestTask).Dispose();
 		}
 	}
 }
