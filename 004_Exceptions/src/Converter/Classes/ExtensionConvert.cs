@@ -192,6 +192,7 @@ namespace JaldaTo {
             }
             return true;
          } catch (InvalidConversionException) {
+         } catch (ArgumentException) when (type == typeof(Color)) {
          }
          return RetornoVazio(isVazio, type, out retorno);
       }
