@@ -56,8 +56,8 @@ namespace JaldaTo.Utils.LibHttps.Overrides
                     log.Body = Encoding.UTF8.GetString(Copy.GetBuffer(), 0, (int)Copy.Length);
                 return;
             }
-            if (Copy.Length + data.Length <= MaxLogBytes)
-                Copy.Write(data);
+            if (Copy.Length < MaxLogBytes)
+                Copy.Write(data.Slice(0, (int)Math.Min(data.Length, MaxLogBytes - Copy.Length)));
         }
 
         protected override void Dispose(bool disposing)
