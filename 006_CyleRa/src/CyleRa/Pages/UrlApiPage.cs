@@ -137,6 +137,7 @@ namespace CyleRa.Pages
             {
                 try
                 {
+                    pNewUrl = pNewUrl.Trim();
                     if (!pNewUrl.ToLower().StartsWith("http://") && !pNewUrl.ToLower().StartsWith("https://"))
                         pNewUrl = "http://" + pNewUrl.Trim();
 
