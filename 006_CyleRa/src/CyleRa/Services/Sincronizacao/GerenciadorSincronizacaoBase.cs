@@ -54,7 +54,7 @@ namespace CyleRa.Services.Sincronizacao
         public async Task SincronizarComplementos()
         {
             await Sincronizadores
-                .Where(s => s.PossuiBuscas)
+                .Where(s => s.PossuiComplementos)
                 .ForEachParallelAsync(async (sincronizador) =>
                 {
                     sincronizador.ProgressoComplemento.MensagemTitulo = $"Sincronizando {sincronizador.FriendlyName}...";
