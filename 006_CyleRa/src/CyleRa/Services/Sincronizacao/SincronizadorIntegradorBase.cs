@@ -158,11 +158,13 @@ namespace CyleRa.Services.Sincronizacao
                         await taskInsert;
 
                     //Gravando no banco os registros alterados
+                    int offsetPagina = apiOffsetAtual;
+                    int totalRegistrosPagina = apiTotalRegistros;
                     taskInsert = Task.Run(async () =>
                     {
-                        await InsertRegistrosDB(registrosAlterados, apiOffsetAtual, apiTotalRegistros);
+                        await InsertRegistrosDB(registrosAlterados, offsetPagina, totalRegistrosPagina);
 
-                        Progresso.Percentual = (apiOffsetAtual + registrosAlterados.Count) * 100 / apiTotalRegistros;
+                        Progresso.Percentual = (offsetPagina + registrosAlterados.Count) * 100 / totalRegistrosPagina;
                     });
                     Progresso.Percentual = (apiOffsetAtual + registrosAlterados.Count) * 100 / apiTotalRegistros;
                 }
