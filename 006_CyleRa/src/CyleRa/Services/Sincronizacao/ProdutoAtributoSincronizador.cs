@@ -75,7 +75,7 @@ namespace CyleRa.Services.Sincronizacao
 
 					semaphoro.Release();
 
-					count++;
+					Interlocked.Increment(ref count);
 				});
 
 				ProgressoComplemento.Percentual = 100;
