@@ -30,7 +30,7 @@ namespace CyleRa.Services.Sincronizacao
         public override async Task SincronizarComplementos()
         {
             ProgressoComplemento.MensagemTitulo = "Sincronizando as Imagens dos Produtos...";
-            var dbContext = DBContextFactory.NewDBContext();
+            using var dbContext = DBContextFactory.NewDBContext();
             var maxCount = 30;
             var semaphoro = new SemaphoreSlim(maxCount);
             var client = await LibHttpApi.NewClient();
@@ -85,7 +85,7 @@ namespace CyleRa.Services.Sincronizacao
 
         protected override async Task RemoveRegistrosLocais(IEnumerable<string> registros)
         {
-            var dbContext = DBContextFactory.NewDBContext();
+            using var dbContext = DBContextFactory.NewDBContext();
             dbContext.RemoveRange(await dbContext.Produto.QueryRemoveRegistrosSincronizador().AsTracking().Where(c => registros.Contains(c.Id)).ToListAsync());
             await dbContext.SaveChangesAsync();
         }
