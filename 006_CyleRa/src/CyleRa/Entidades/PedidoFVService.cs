@@ -536,7 +536,7 @@ namespace CyleRa.Entidades
                     {
                         var nomeArquivo = pedido.PedidoPendente ? pedido.CodigoInterno : pedido.Id;
                         var regex = new Regex("[^0-9a-zA-Z]+");
-                        var nomeCliente = regex.Replace(cliente.Nome.ToLower(), "");
+                        var nomeCliente = regex.Replace((cliente?.Nome ?? "").ToLower(), "");
                         await PrepararArquivo(stream, $"Pedido_{nomeArquivo}_{nomeCliente}_{pedido.Id_Cliente}.pdf");
                     }
                 }
