@@ -502,7 +502,7 @@ namespace CyleRa.Entidades
                     var codigoInterno = dbContext.Produto.Where(e => e.Id == codigo)
                             .Select(c => c.CodigoInterno)
                             .FirstOrDefault() ?? "";
-                    pExMessage = Regex.Replace(pExMessage, codigo, codigoInterno);
+                    pExMessage = pExMessage.Replace($"Produto [{codigo}]", $"Produto [{codigoInterno}]");
                 }
             }
 
