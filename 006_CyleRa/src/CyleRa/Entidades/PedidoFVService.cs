@@ -527,7 +527,7 @@ namespace CyleRa.Entidades
                 try
                 {
                     var PathUrl = "mobile/pedido-fv/gerar-pdf";
-                    var responseApi = pedido.PedidoPendente
+                    using var responseApi = pedido.PedidoPendente
                         ? await httpClient.PostAsync<PedidoFVModel>(PathUrl, pedido)
                         : await httpClient.GetAsync($"{PathUrl}/{pedido.Id}");
 
