@@ -63,7 +63,7 @@ namespace CyleRa.Services.Internal
             string mEstadoBD;
             try
             {
-                var mDbContext = ApplicationService.ScopedServiceProvider.GetRequiredService<DBContextFactory>().NewDBContext(false);
+                using var mDbContext = ApplicationService.ScopedServiceProvider.GetRequiredService<DBContextFactory>().NewDBContext(false);
                 mEstadoBD = mDbContext.ChangeTracker.DebugView.LongView;
             }
             catch (Exception e)
@@ -83,7 +83,7 @@ namespace CyleRa.Services.Internal
             try
             {
                 var usuarioLogado = await this.LoginService.GetLoginAtual();
-                var dbContext = this.DBContextFactory.NewDBContext(false);
+                using var dbContext = this.DBContextFactory.NewDBContext(false);
                 var empresaDb = await dbContext.Empresa.FirstOrDefaultAsync();
                 var usuarioDb = await dbContext.Usuario.GetAsync(usuarioLogado.Id_Usuario);
 
