@@ -54,7 +54,8 @@ namespace CyleRa.Services
             }
             if (!String.IsNullOrEmpty(pFileNameServer))
             {
-                var streamArquivo = await (await LibHttpApi.NewClient()).GetStreamAsync("download/" + pFileNameServer);
+                using var httpClient = await LibHttpApi.NewClient();
+                using var streamArquivo = await httpClient.GetStreamAsync("download/" + pFileNameServer);
                 await SalvarArquivo(streamArquivo, pFileDest, pSubPasta, pIgnorarSeExistir);
             }
             else
