@@ -71,7 +71,11 @@ namespace CyleRa.Pages
                 {
                     WidthRequest = 500,
                     HeightRequest = 500,
-                    ItemTemplate = new DataTemplate(() => new Image().BindImageSource(this, c => c.SelectedImage)),
+                    ItemTemplate = new DataTemplate(() =>
+                    {
+                        var imagem = new Image();
+                        return imagem.BindBindingContextChangedEvent(async e => imagem.SetImageSource(imagem.BindingContext as Stream));
+                    }),
                 }.Bind(this, c => c.Imagens)
                 .OnCurrentItemChanged(async (Xamarin.Forms.CurrentItemChangedEventArgs e) =>
                 {
