@@ -39,8 +39,12 @@ namespace CyleRa.Services {
 			string key = pPropriedade.Id.ToUpper().Trim();
 
 			object valueEncontrado;
+			bool encontrado;
+			lock (CachePropriedade) {
+				encontrado = CachePropriedade.TryGetValue(key, out valueEncontrado);
+			}
 
-			if (ignoraCache || !CachePropriedade.TryGetValue(key, out valueEncontrado)) {
+			if (ignoraCache || !encontrado) {
 				string strEncontrado = null;
 
 				/// se cache de propriedadeDB é null, busca propriedade direto do banco
@@ -122,7 +126,9 @@ namespace CyleRa.Services {
 		/// Limpa o cache de propriedades
 		/// </summary>
 		public void ClearCache() {
-			CachePropriedade.Clear();
+			lock (CachePropriedade) {
+				CachePropriedade.Clear();
+			}
 			CachePropriedadeDB = null;
 		}
 
