@@ -46,10 +46,13 @@ namespace CyleRa.Services {
 
 			if (ignoraCache || !encontrado) {
 				string strEncontrado = null;
+				var cachePropriedadeDB = CachePropriedadeDB;
 
 				/// se cache de propriedadeDB é null, busca propriedade direto do banco
-				if (!ignoraCache && CachePropriedadeDB != null) {
-					if (!CachePropriedadeDB.TryGetValue(key, out strEncontrado)) strEncontrado = null;
+				if (!ignoraCache && cachePropriedadeDB != null) {
+					lock (cachePropriedadeDB) {
+						if (!cachePropriedadeDB.TryGetValue(key, out strEncontrado)) strEncontrado = null;
+					}
 				}
 				else {
 					var propriedade = await (DBContextFactory.NewDBContextApp(true).Propriedade).GetAsync(key, true);
@@ -100,9 +103,10 @@ namespace CyleRa.Services {
 			if (newValue != null) newValueStr = newValue.To<string>();
 
 			//se cache de propriedadeDB estiver carregada, atualiza a propriedade na memoria
-			if (CachePropriedadeDB != null) {
-				lock (CachePropriedadeDB) {
-					CachePropriedadeDB[key] = newValueStr;
+			var cachePropriedadeDB = CachePropriedadeDB;
+			if (cachePropriedadeDB != null) {
+				lock (cachePropriedadeDB) {
+					cachePropriedadeDB[key] = newValueStr;
 				}
 			}
 
