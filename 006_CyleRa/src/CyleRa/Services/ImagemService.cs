@@ -87,12 +87,14 @@ namespace CyleRa.Services
             await Task.Yield();
 
             var skColor = new SKColor(pColor.R, pColor.G, pColor.B);
-            var skBitmap = new SKBitmap(1, 1, false);
+            using var skBitmap = new SKBitmap(1, 1, false);
 
-            var surface = new SKCanvas(skBitmap);
+            using var surface = new SKCanvas(skBitmap);
             surface.Clear(skColor);
 
-            return SKImage.FromPixels(skBitmap.PeekPixels()).Encode().AsStream();
+            using var pixmap = skBitmap.PeekPixels();
+            using var skImage = SKImage.FromPixels(pixmap);
+            return skImage.Encode().AsStream(true);
         }
 
         public async Task<Stream> ScreenShot()
