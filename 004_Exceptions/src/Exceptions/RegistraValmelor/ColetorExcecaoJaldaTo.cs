@@ -210,8 +210,6 @@ namespace JaldaTo.Exceptions.RegistraValmelor
             if (inner != null)
             {
                 listData.AddRange(GetDataExceptions(inner));
-
-                inner = inner.InnerException;
             }
 
             if (exception is AggregateException aggregateEx)
